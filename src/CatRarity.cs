@@ -1,0 +1,9 @@
+public enum CatRarity
+{
+    Common,
+    Uncommon,
+    Rare,
+    Epic,
+    Legendary,
+    Invalid = 99,
+}

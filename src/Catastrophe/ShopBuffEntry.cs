@@ -1,0 +1,6 @@
+namespace Catastrophe
+{
+	public class ShopBuffEntry : ShopItemEntry
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public enum EnemyType
+{
+    Regular,
+    Boss,
+    SuperBoss,
+    HyperBoss,
+}

@@ -1,0 +1,4 @@
+namespace PlayFab
+{
+	public delegate void ErrorCallback(PlayFabError error);
+}

@@ -1,0 +1,9 @@
+using System;
+namespace Quavarel.Social
+{
+    [Serializable]
+    public class DeserializedFBScoreContainer
+    {
+        public FBScore[] data;
+    }
+}

@@ -1,0 +1,10 @@
+using Quavarel;
+using UnityEngine;
+
+namespace Quavarel.Utils
+{
+    [DisallowMultipleComponent]
+    public class DestroyOnCobble : KoBaseMonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Quavarel.Utils {
+    public class KoDialogueActiveBlockingObject : KoBaseMonoBehaviour {
+
+        public bool canDrag = false;
+    }
+}

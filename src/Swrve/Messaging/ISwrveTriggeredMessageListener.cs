@@ -1,0 +1,9 @@
+namespace Swrve.Messaging
+{
+    public interface ISwrveTriggeredMessageListener
+    {
+        void OnMessageTriggered(SwrveMessage message);
+
+        void DismissCurrentMessage();
+    }
+}

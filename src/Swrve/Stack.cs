@@ -1,0 +1,7 @@
+namespace Swrve
+{
+    public enum Stack
+    {
+        US, EU
+    }
+}

@@ -1,0 +1,8 @@
+using Quavarel;
+using Quavarel.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TabShop : UIPanelBase, IEventListener
+{
+}
