@@ -7,7 +7,7 @@ using Catastrophe;
 using System.Linq;
 using Catastrophe.Tutorials;
 using System.Text;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 [Quavarel.AutoImport(typeof(KoLocalizableText))]
 public class CatLocalizationManager : KoLocalizationManager

@@ -7,7 +7,7 @@ using Quavarel.Extensions;
 using Quavarel.Managers;
 using Quavarel.Social;
 using Quavarel.Utils;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using PlayFab;
 using UnityEngine;
 using Quavarel.PlayFab;

@@ -7,7 +7,7 @@ using Quavarel;
 using Quavarel.Debugging;
 using Quavarel.Extensions;
 using Quavarel.Managers;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Quavarel.Store;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.Store;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Catastrophe;
 
 public class EnemyInstance : IDamager, IEventListener

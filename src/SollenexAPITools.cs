@@ -23,7 +23,7 @@ public class SollenexAPITools
         UserInfoResponse response = null;
         try
         {
-            response = Quavarel.Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfoResponse>(result);
+            response = Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfoResponse>(result);
         }
         catch
         {
@@ -62,7 +62,7 @@ public class SollenexAPITools
         UserItemResponse response = null;
         try
         {
-            response = Quavarel.Newtonsoft.Json.JsonConvert.DeserializeObject<UserItemResponse>(result);
+            response = Newtonsoft.Json.JsonConvert.DeserializeObject<UserItemResponse>(result);
         }
         catch
         {
@@ -97,7 +97,7 @@ public class SollenexAPITools
         PrivateMessageResponse response = null;
         try
         {
-            response = Quavarel.Newtonsoft.Json.JsonConvert.DeserializeObject<PrivateMessageResponse>(result);
+            response = Newtonsoft.Json.JsonConvert.DeserializeObject<PrivateMessageResponse>(result);
         }
         catch
         {

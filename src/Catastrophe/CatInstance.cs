@@ -5,7 +5,7 @@ using Quavarel;
 using Quavarel.Utils;
 using Catastrophe.Consts;
 using Quavarel.Managers;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using LabyrinthReference;
 
 namespace Catastrophe

@@ -7,7 +7,7 @@ using Quavarel.Debugging;
 using Quavarel.Dashboard;
 using Quavarel.Managers;
 using Quavarel.Notifications;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Quavarel.UI;
 using Quavarel.Utils;
 using UnityEngine.SceneManagement;

@@ -8,7 +8,7 @@ using Quavarel;
 using Quavarel.Extensions.RichString;
 using Quavarel.Managers;
 using Quavarel.Sideloading;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System.Collections;
 using Quavarel.Utils;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Quavarel.Managers;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel
 {

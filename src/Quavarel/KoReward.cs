@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Quavarel.Managers;
 
 namespace Quavarel

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Quavarel.Store;
 using UnityEngine;
 

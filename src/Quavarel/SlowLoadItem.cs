@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Quavarel.Managers;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel
 {

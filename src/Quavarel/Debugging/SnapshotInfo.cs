@@ -1,5 +1,5 @@
 using System;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel.Debugging
 {

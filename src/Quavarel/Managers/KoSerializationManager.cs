@@ -9,7 +9,7 @@ using System.IO;
 using System.Threading;
 using Quavarel;
 using Quavarel.Extensions.RichString;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Quavarel.PlayFab;
 using Quavarel.Debugging;
 using Quavarel.Cryptography;

@@ -4,7 +4,7 @@ namespace Quavarel.Net
 	using System.Security.Cryptography;
 
 	using UnityEngine;
-	using Quavarel.Newtonsoft.Json;
+	using Newtonsoft.Json;
 	using Quavarel.Managers;
 	
 	public abstract partial class DataDownloader<DerivedType> : KoSingletonManager<DerivedType>, IDataDownloader where DerivedType : KoBaseMonoBehaviour, ILoadable

@@ -2,7 +2,7 @@ using Quavarel.Cryptography;
 using Quavarel.Dashboard;
 using Quavarel.Dashboard.SuperUser;
 using Quavarel.Extensions;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Internal;

@@ -9,7 +9,7 @@ using UnityEngine;
 using Quavarel;
 using Quavarel.Debugging;
 using Quavarel.Managers;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel.Sideloading
 {

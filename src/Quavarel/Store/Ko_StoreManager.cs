@@ -1,4 +1,4 @@
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System.Collections;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel.Store
 {

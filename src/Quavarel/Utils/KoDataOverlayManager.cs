@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using PlayFab;
 using PlayFab.Json;
 using Quavarel.Cryptography;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Quavarel.Utils
 {

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
-using Quavarel.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Quavarel.Managers;
 using Quavarel.Utils;
 

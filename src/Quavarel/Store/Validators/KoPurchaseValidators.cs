@@ -1,6 +1,6 @@
 using Quavarel.Managers;
-using Quavarel.Newtonsoft.Json;
-using Quavarel.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Quavarel.Utils;
 using PlayFab;
 using PlayFab.ClientModels;
