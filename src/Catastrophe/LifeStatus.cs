@@ -1,0 +1,8 @@
+namespace Catastrophe
+{
+	public enum LifeStatus
+	{
+		Alive,
+		Dead,
+	}
+}
