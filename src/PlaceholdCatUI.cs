@@ -195,7 +195,7 @@ public class PlaceholdCatUI : IWidgetUI, ICatUI, IListIndex
 		set;
 	}
 
-	public void  SetActorPos ( ActorPosition actorPos, float x, float y ) {
+	public void  SetActorPos ( ActorPosition actorPos, float x, float y, bool performPortAnim ) {
 		this.ActorPos = actorPos;
 		_actorPosX = x;
 		_actorPosY = y;
@@ -300,4 +300,15 @@ public class PlaceholdCatUI : IWidgetUI, ICatUI, IListIndex
 	public bool HasUI (ICatUI catUI) {
 		return this == catUI;
 	}
+
+	public bool CanPerformTutorials { get; set; }
+	public double CritDamage { get; set; }
+	public CatSlotID SlotID { set {} }
+	public bool IsReady { get { return false; } }
+	public void StartDead(bool isDead) {}
+	public void UpgradePurchased() {}
+	public void UpdatePowerTimer(double secondsRemaining) {}
+	public void SetUpgradeCost(PurchaseScaleMode scaleMode, double cost, int numLevels, bool scaleTabEnabled) {}
+	public void SetUpgradeButtonEnabled(PurchaseScaleMode scaleMode, bool active) {}
+	public void SetDPSDiff(PurchaseScaleMode scaleMode, double diff) {}
 }

@@ -129,7 +129,7 @@ public class PopupRevive : UIPopupBase, IEventListener
 		{
 			if (successful)
 			{
-				ButtonHandler.ClickForRevive(watchedAd: false);
+				ButtonHandler.ClickForRevive(deductCurrency: false);
 				AnimateAndClose();
 			}
 			KoEvents.DispatchEvent("AdEnded", null, "Rewarded Video", successful);
@@ -140,7 +140,7 @@ public class PopupRevive : UIPopupBase, IEventListener
 	{
 		if (KoSingletonManager<PlayerInfo>.Get.HardCurrency >= reviveCost)
 		{
-			ButtonHandler.ClickForRevive(watchedAd: true);
+			ButtonHandler.ClickForRevive(deductCurrency: true);
 			AnimateAndClose();
 		}
 		else

@@ -1,0 +1,7 @@
+namespace Quavarel.Managers
+{
+    /// <summary>A row of stat data.</summary>
+    public interface IStatData
+    {
+    }
+}
