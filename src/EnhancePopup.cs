@@ -36,7 +36,7 @@ public class EnhancePopup : UIPopupBase
 		catFace.sprite = cat;
 
 		CatabasePanel.ChangeBorder(data.defaultRarity, rarityBG, false);
-		TraitData td = data.FindTypeTrait();
+		ActorTrait td = data.FindTypeTrait();
 		CatabasePanel.ChangeIcon(td, data.defaultRarity, catIcon);
 		CalculateInfo();
 	}

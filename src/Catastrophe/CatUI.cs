@@ -180,7 +180,7 @@ namespace Catastrophe
 
 		private RectTransform rectT;
 
-		private CatSlotID slotID = null;
+		private CatSlotID slotID = CatSlotID.Null;
 
 		private enum CatUIMode
 		{

@@ -459,7 +459,7 @@ namespace Catastrophe
 			List<CatInstance> itemsSorted = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
 
             List<CatInstance> itemsTicker = new List<CatInstance>();
-            foreach(TickerSaveData saveData in PlayerInfo.Get.tickerSaves)
+            foreach(TickerSave saveData in PlayerInfo.Get.tickerSaves)
             {
                 itemsTicker.Add(saveData.catInstance);
             }
