@@ -268,7 +268,7 @@ namespace Catastrophe
             Vector3 currentEndVectors = CalcAnimEndPos();
             Vector3 currentStartVector = (Vector3)GetCoinPosition(coinsData.go.transform.parent.GetComponent<RectTransform>());
             Vector3 endVectors = coinsData.go.transform.localPosition + (currentStartVector - currentEndVectors);
-            GOTweaker.StartLater( coinsData.go, buffer, new GOTweakerMove( startVectors, endVectors, delay, true, GOTweaker.MoveStyle.Linear, "stack" ) );
+            GOTweaker.StartLater( coinsData.go, buffer, new GOTweaker.GOTweakerMove( startVectors, endVectors, delay, true, GOTweaker.MoveStyle.Linear, "stack" ) );
 
             if (!LowEndDeviceManager.instance.isLowEndDevice())
             {

@@ -131,7 +131,7 @@ namespace Catastrophe
         }
 
 		//trigger animStr on the first skel anim, queuing followupAnim after it when not looping
-		public static void TriggerAnim(GameObject go, string animStr, bool loop, string followupAnim, Spine.AnimationState.StartEndDelegate endOfAnimFunc, float blendTime = 0f)
+		public static void TriggerAnim(this GameObject go, string animStr, bool loop = false, string followupAnim = null, Spine.AnimationState.StartEndDelegate endOfAnimFunc = null, float blendTime = 0f)
         {
 			SkeletonAnimation[] skelAnims = go.GetComponentsInChildren<SkeletonAnimation>(true);
 			if(skelAnims != null && skelAnims.Length > 0)
@@ -215,7 +215,7 @@ namespace Catastrophe
         }
 
         //find the first skeletonAnimation component on our gameObject or children.  assume that there's just one
-        public static SkeletonAnimation FindSkelAnim(GameObject go, int index = -1)
+        public static SkeletonAnimation FindSkelAnim(this GameObject go, int index = -1)
         {
             SkeletonAnimation[] skelAnims = go.transform.GetComponentsInChildren<SkeletonAnimation>();
 
