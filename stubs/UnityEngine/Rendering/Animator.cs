@@ -1,0 +1,93 @@
+// Stand-in for Unity's Animator: no state machine runs; parameters (triggers, bools, ints, floats) are kept, Play
+// and SetTrigger record the current state name that GetCurrentAnimatorStateInfo(...).IsName answers; the controller
+// has no clips unless one is set.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class Animator : Behaviour
+	{
+		[SerializeField] RuntimeAnimatorController m_Controller;
+		[SerializeField] Avatar m_Avatar;
+
+		readonly Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
+		string m_State = "";
+		float m_StateTime;
+
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return m_Controller; }
+			set { m_Controller = value; }
+		}
+
+		public Avatar avatar { get { return m_Avatar; } set { m_Avatar = value; } }
+		public float speed { get; set; } = 1f;
+
+		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
+
+		public void SetTrigger(string name) { m_Parameters[name] = true; Enter(name); }
+		public void ResetTrigger(string name) { m_Parameters.Remove(name); }
+		public void SetBool(string name, bool value) { m_Parameters[name] = value; }
+		public bool GetBool(string name) { object v; return m_Parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
+		public void SetInteger(string name, int value) { m_Parameters[name] = value; }
+		public int GetInteger(string name) { object v; return m_Parameters.TryGetValue(name, out v) && v is int ? (int)v : 0; }
+		public void SetFloat(string name, float value) { m_Parameters[name] = value; }
+		public float GetFloat(string name) { object v; return m_Parameters.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
+
+		public void Play(string stateName) { Enter(stateName); }
+		public void Play(string stateName, int layer) { Enter(stateName); }
+		public void Play(string stateName, int layer, float normalizedTime) { Enter(stateName); }
+
+		void Enter(string state)
+		{
+			m_State = state ?? "";
+			m_StateTime = Time.time;
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			return new AnimatorStateInfo(m_State, Time.time - m_StateTime);
+		}
+	}
+
+	public struct AnimatorStateInfo
+	{
+		readonly string m_Name;
+		readonly float m_Time;
+
+		internal AnimatorStateInfo(string name, float time)
+		{
+			m_Name = name;
+			m_Time = time;
+		}
+
+		/// <summary>Whether the last played or triggered state has this name (or path ending in it).</summary>
+		public bool IsName(string name)
+		{
+			if (m_Name == null || name == null) return false;
+			return m_Name == name || name.EndsWith("." + m_Name) || m_Name.EndsWith("." + name);
+		}
+
+		public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
+		public float length { get { return 0f; } }
+		public float normalizedTime { get { return m_Time; } }
+	}
+
+	public class RuntimeAnimatorController : Object
+	{
+		[SerializeField] AnimationClip[] m_Clips = new AnimationClip[0];
+
+		public AnimationClip[] animationClips { get { return m_Clips; } }
+	}
+
+	public sealed class AnimationClip : Object
+	{
+		public float length { get; set; }
+	}
+
+	public sealed class Avatar : Object
+	{
+		public bool isValid { get { return false; } }
+		public bool isHuman { get { return false; } }
+	}
+}
