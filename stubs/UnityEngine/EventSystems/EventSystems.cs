@@ -6,6 +6,12 @@ namespace UnityEngine.EventSystems
 {
 	public abstract class UIBehaviour : MonoBehaviour
 	{
+		protected virtual void Awake() { }
+		protected virtual void OnEnable() { }
+		protected virtual void Start() { }
+		protected virtual void OnDisable() { }
+		protected virtual void OnDestroy() { }
+
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 	}
 
@@ -20,14 +26,16 @@ namespace UnityEngine.EventSystems
 
 		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
-		protected virtual void OnEnable()
+		protected override void OnEnable()
 		{
+			base.OnEnable();
 			if (current == null) current = this;
 		}
 
-		protected virtual void OnDisable()
+		protected override void OnDisable()
 		{
 			if (current == this) current = null;
+			base.OnDisable();
 		}
 	}
 

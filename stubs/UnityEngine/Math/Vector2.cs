@@ -56,6 +56,9 @@ namespace UnityEngine
 			}
 		}
 
+		public float SqrMagnitude() { return x * x + y * y; }
+		public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
+
 		public void Set(float newX, float newY) { x = newX; y = newY; }
 
 		public void Normalize()
