@@ -20,7 +20,9 @@
 // path of child names from the prefab's root ("" the root itself, "Frame/Close"), optionally ":Type" for a
 // component of that type on it (else the field's type); "res:Some/Path" loads another prefab from Resources. Any
 // other Object value (Sprite, Material, TextAsset, ...) is a Resources path. Arrays and lists of references are
-// JSON arrays of such strings. A "Transform"/"RectTransform" entry sets the object's own transform (RectTransform
+// JSON arrays of such strings. A Button's onClick (any UnityEvent) is wired with persistent calls:
+//   "onClick": { "m_Calls": [ { "m_Target": ":PopupShop", "m_MethodName": "OnClickClose", "m_Argument": null } ] }
+// (m_Argument, if set, is converted to the method's one parameter; else the event's own argument is passed). A "Transform"/"RectTransform" entry sets the object's own transform (RectTransform
 // replaces a plain one). Fields the file leaves empty get Unity's deserializer defaults and blank children
 // (see Serialization.FillNulls). The prefab is a template: not in the scene, never awake, until instantiated.
 using System;
@@ -109,25 +111,31 @@ namespace UnityEngine
 			{
 				try
 				{
-					FieldInfo f = FindField(c.GetType(), p.Name);
-					if (f != null)
-					{
-						f.SetValue(c, Convert(p.Value, f.FieldType, root));
-						continue;
-					}
-					PropertyInfo prop = c.GetType().GetProperty(p.Name, Flags);
-					if (prop != null && prop.CanWrite)
-					{
-						prop.SetValue(c, Convert(p.Value, prop.PropertyType, root), null);
-						continue;
-					}
-					Debug.LogError("Prefab " + file + ": " + c.GetType().Name + " has no field '" + p.Name + "'");
+					if (!SetMember(c, p, root)) Debug.LogError("Prefab " + file + ": " + c.GetType().Name + " has no field '" + p.Name + "'");
 				}
 				catch (Exception e)
 				{
 					Debug.LogError("Prefab " + file + ": " + c.GetType().Name + "." + p.Name + ": " + e.Message);
 				}
 			}
+		}
+
+		/// <summary>Sets the field (or settable property) named by the JSON property on the target.</summary>
+		static bool SetMember(object target, JProperty p, GameObject root)
+		{
+			FieldInfo f = FindField(target.GetType(), p.Name);
+			if (f != null)
+			{
+				f.SetValue(target, Convert(p.Value, f.FieldType, root));
+				return true;
+			}
+			PropertyInfo prop = target.GetType().GetProperty(p.Name, Flags);
+			if (prop != null && prop.CanWrite)
+			{
+				prop.SetValue(target, Convert(p.Value, prop.PropertyType, root), null);
+				return true;
+			}
+			return false;
 		}
 
 		static FieldInfo FindField(Type type, string name)
@@ -159,26 +167,45 @@ namespace UnityEngine
 				foreach (object item in items) list.Add(item);
 				return list;
 			}
+			JObject obj = token as JObject;
+			if (obj != null && Serialization.IsPlainSerializable(type))
+			{
+				// field by field, so that references inside nested [Serializable] classes resolve too
+				object value = Serialization.New(type);
+				foreach (JProperty p in obj.Properties())
+					if (!SetMember(value, p, root)) Debug.LogError("Prefab: " + type.Name + " has no field '" + p.Name + "'");
+				return value;
+			}
+			if (element != null && token is JArray && Serialization.IsPlainSerializable(element))
+			{
+				JArray items = (JArray)token;
+				Array array = Array.CreateInstance(element, items.Count);
+				for (int i = 0; i < items.Count; i++) array.SetValue(Convert(items[i], element, root), i);
+				if (type.IsArray) return array;
+				IList list = (IList)Activator.CreateInstance(type);
+				foreach (object item in array) list.Add(item);
+				return list;
+			}
 			return token.ToObject(type, JsonSerializer.Create(JsonUtility.Settings));
 		}
 
 		static Object Reference(string s, Type type, GameObject root)
 		{
 			if (s == null) return null;
-			bool inHierarchy = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
 			if (s.StartsWith("res:")) return Resources.Load(s.Substring(4), type);
+			bool inHierarchy = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || type == typeof(Object);
 			if (!inHierarchy) return Resources.Load(s, type);
 			string path = s;
-			Type componentType = type;
+			Type componentType = type == typeof(Object) ? null : type;
 			int colon = s.LastIndexOf(':');
 			if (colon >= 0)
 			{
 				path = s.Substring(0, colon);
-				componentType = TypeNames.Find(s.Substring(colon + 1)) ?? type;
+				componentType = TypeNames.Find(s.Substring(colon + 1)) ?? componentType;
 			}
 			Transform t = path.Length == 0 ? root.transform : root.transform.Find(path);
-			if (t == null) return null;
-			if (type == typeof(GameObject)) return t.gameObject;
+			if (t == null) return type == typeof(Object) ? Resources.Load(s, type) : null;
+			if (type == typeof(GameObject) || componentType == null) return t.gameObject;
 			return t.gameObject.GetComponent(componentType);
 		}
 	}
