@@ -10,13 +10,13 @@ namespace UnityEngine
 	internal static class Messages
 	{
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-		static readonly Dictionary<string, MethodInfo> s_Cache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<ValueTuple<Type, string, int, int>, MethodInfo> s_Cache = new Dictionary<ValueTuple<Type, string, int, int>, MethodInfo>();
 
 		/// <summary>The most-derived instance method of this name taking at most maxParams parameters, or exactly
 		/// exactParams when exactParams &gt;= 0.</summary>
 		internal static MethodInfo Find(Type type, string name, int exactParams, int maxParams)
 		{
-			string key = type.AssemblyQualifiedName + "|" + name + "|" + exactParams + "|" + maxParams;
+			ValueTuple<Type, string, int, int> key = ValueTuple.Create(type, name, exactParams, maxParams);
 			MethodInfo found;
 			if (s_Cache.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
