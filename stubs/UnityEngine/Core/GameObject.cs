@@ -166,7 +166,7 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			bool found = Messages.SendMessage(this, methodName, value, true);
+			bool found = Messages.SendMessage(this, methodName, value);
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
@@ -179,7 +179,7 @@ namespace UnityEngine
 		{
 			bool found = false;
 			foreach (GameObject go in Runtime.Hierarchy(this))
-				if (go.activeInHierarchy && Messages.SendMessage(go, methodName, parameter, true)) found = true;
+				if (Messages.SendMessage(go, methodName, parameter)) found = true;
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}

@@ -46,10 +46,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>SendMessage: every MonoBehaviour of the object with a method of this name (no parameter, or one that takes value).</summary>
-		internal static bool SendMessage(GameObject go, string name, object value, bool unused)
+		/// <summary>SendMessage: every MonoBehaviour of the (active) object with a method of this name (no parameter, or one that takes value).</summary>
+		internal static bool SendMessage(GameObject go, string name, object value)
 		{
 			bool found = false;
+			if (go.m_IsTemplate || !go.activeInHierarchy) return false;   // not sent to inactive objects, as Unity
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;

@@ -46,7 +46,7 @@ namespace UnityEngine
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 
 		public string url { get; private set; }
-		public bool isDone { get { return Time.frameCount > m_StartFrame || Runtime.HasQuit; } }
+		public bool isDone { get { return Time.frameCount > m_StartFrame; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public override bool keepWaiting { get { return !isDone; } }
 
