@@ -111,15 +111,15 @@ namespace UnityEngine
 
 		public static Object FindObjectOfType(Type type)
 		{
-			foreach (Object o in Runtime.FindObjects(type)) return o;
-			return null;
+			List<Object> found = Runtime.FindObjects(type, true);
+			return found.Count > 0 ? found[0] : null;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return new List<Object>(Runtime.FindObjects(type)).ToArray();
+			return Runtime.FindObjects(type).ToArray();
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

@@ -118,15 +118,27 @@ namespace UnityEngine
 			}
 		}
 
-		internal static IEnumerable<Object> FindObjects(Type type)
+		/// <summary>The objects and components of this type on active objects in the scene, in creation order.</summary>
+		internal static List<Object> FindObjects(Type type, bool firstOnly = false)
 		{
-			foreach (GameObject go in LiveObjects())
+			Compact();
+			List<Object> found = new List<Object>();
+			bool gameObjects = type.IsAssignableFrom(typeof(GameObject));
+			for (int i = 0; i < s_Objects.Count; i++)
 			{
-				if (!go.activeInHierarchy) continue;
-				if (type.IsInstanceOfType(go)) yield return go;
-				foreach (Component c in go.m_Components.ToArray())
-					if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
+				GameObject go = s_Objects[i];
+				if (go.m_Destroyed || !go.activeInHierarchy) continue;
+				if (gameObjects) { found.Add(go); if (firstOnly) return found; }
+				List<Component> components = go.m_Components;
+				for (int j = 0; j < components.Count; j++)
+				{
+					Component c = components[j];
+					if (c.m_Destroyed || !type.IsInstanceOfType(c)) continue;
+					found.Add(c);
+					if (firstOnly) return found;
+				}
 			}
+			return found;
 		}
 
 		// ---------------------------------------------------------------- components

@@ -65,8 +65,6 @@ namespace UnityEngine.Events
 	{
 		[SerializeField] internal List<PersistentCall> m_Calls = new List<PersistentCall>();
 
-		public int GetPersistentEventCount() { return m_Calls.Count; }
-
 		/// <summary>Stand-in only (Unity wires these in the editor): adds a persistent call.</summary>
 		public void AddPersistentCall(Object target, string methodName, string argument = null)
 		{

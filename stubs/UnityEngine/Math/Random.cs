@@ -34,20 +34,5 @@ namespace UnityEngine
 		}
 
 		public static float value { get { return (float)s_Random.NextDouble(); } }
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				double angle = s_Random.NextDouble() * Math.PI * 2;
-				double radius = Math.Sqrt(s_Random.NextDouble());
-				return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
-			}
-		}
-
-		public static Quaternion rotation
-		{
-			get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
-		}
 	}
 }

@@ -49,29 +49,15 @@ namespace UnityEngine
 
 		public static string dataPath { get { return Path.GetFullPath(AppContext.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar); } }
 		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-		public static string temporaryCachePath
-		{
-			get
-			{
-				string path = Path.Combine(persistentDataPath, "cache");
-				Directory.CreateDirectory(path);
-				return path;
-			}
-		}
-
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static bool isMobilePlatform { get { return true; } }
 		public static string identifier { get { return "com.quavarel.catastrophe"; } }
-		public static string productName { get { return "Catastrophe"; } }
-		public static string companyName { get { return "Quavarel"; } }
 		public static string version { get { return "1.0"; } }
-		public static string unityVersion { get { return "2017.4.0f1"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int targetFrameRate { get; set; } = 30;
-		public static bool runInBackground { get; set; }
 
 		public static void OpenURL(string url)
 		{

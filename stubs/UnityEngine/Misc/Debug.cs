@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
-
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }

@@ -13,8 +13,6 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; internal set; }
 		public static int touchCount { get { return 0; } }
-		public static bool touchSupported { get { return true; } }
-		public static bool anyKey { get { return s_Held.Count > 0; } }
 		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }

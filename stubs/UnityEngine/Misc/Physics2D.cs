@@ -41,7 +41,6 @@ namespace UnityEngine
 
 		public Vector2 velocity { get; set; }
 		public float gravityScale { get; set; } = 1f;
-		public bool isKinematic { get; set; }
 	}
 
 	public struct RaycastHit2D

@@ -8,12 +8,8 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static DeviceType deviceType { get { return DeviceType.Handheld; } }
-		public static string deviceModel { get { return "Headless Phone"; } }
-		public static string deviceName { get { return Environment.MachineName; } }
 		public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
 		public static int processorCount { get { return Environment.ProcessorCount; } }
-		public static int systemMemorySize { get { return 4096; } }
-		public static int graphicsMemorySize { get { return 1024; } }
 
 		public static string deviceUniqueIdentifier
 		{

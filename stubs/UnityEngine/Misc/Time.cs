@@ -16,10 +16,8 @@ namespace UnityEngine
 		internal static double Clock { get { return s_Clock.Elapsed.TotalSeconds - s_ClockOffset; } }
 
 		public static float time { get { return s_Time; } }
-		public static float unscaledTime { get { return s_UnscaledTime; } }
 		public static float deltaTime { get { return s_DeltaTime; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-		public static float smoothDeltaTime { get { return s_DeltaTime; } }
 		public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
 		public static float realtimeSinceStartup { get { return (float)Clock; } }
 		public static int frameCount { get { return s_FrameCount; } }

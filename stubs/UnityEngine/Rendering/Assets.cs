@@ -13,12 +13,9 @@ namespace UnityEngine
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
 	public sealed class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
 		/// <summary>Headless: keeps the size of a PNG (from its header); no pixels are decoded.</summary>
 		public bool LoadImage(byte[] data)

@@ -4,21 +4,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public sealed class Camera : Behaviour
 	{
 		[SerializeField] float m_OrthographicSize = 5f;
 		[SerializeField] bool m_Orthographic = true;
 		[SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-		[SerializeField] float m_Depth;
 
 		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
 		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
 		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-		public float depth { get { return m_Depth; } set { m_Depth = value; } }
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public int cullingMask { get; set; } = -1;
 		public RenderTexture targetTexture { get; set; }
 
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
@@ -34,7 +28,7 @@ namespace UnityEngine
 				{
 					Camera c = (Camera)o;
 					if (!c.enabled) continue;
-					if (c.gameObject.CompareTag("MainCamera")) return c;
+					if (c.gameObject.tag == "MainCamera") return c;
 					if (named == null && c.gameObject.name == "Main Camera") named = c;
 				}
 				return named;
@@ -52,8 +46,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static int allCamerasCount { get { return allCameras.Length; } }
-
 		/// <summary>Units of world per screen pixel (orthographic: 2 * size over the screen height).</summary>
 		float UnitsPerPixel { get { return 2f * m_OrthographicSize / pixelHeight; } }
 
@@ -70,11 +62,6 @@ namespace UnityEngine
 			float u = UnitsPerPixel;
 			return new Vector3((position.x - cam.x) / u + pixelWidth / 2f, (position.y - cam.y) / u + pixelHeight / 2f, position.z - cam.z);
 		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position) { return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z); }
-		public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z); }
-		public Vector3 WorldToViewportPoint(Vector3 position) { return ScreenToViewportPoint(WorldToScreenPoint(position)); }
-		public Vector3 ViewportToWorldPoint(Vector3 position) { return ScreenToWorldPoint(ViewportToScreenPoint(position)); }
 
 		/// <summary>Headless: draws nothing.</summary>
 		public void Render() { }

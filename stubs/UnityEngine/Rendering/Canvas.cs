@@ -9,7 +9,6 @@ namespace UnityEngine
 		[SerializeField] bool m_OverrideSorting;
 		[SerializeField] string m_SortingLayerName = "Default";
 		[SerializeField] int m_SortingOrder;
-		[SerializeField] float m_PlaneDistance = 100f;
 
 		public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
 		public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
@@ -17,33 +16,7 @@ namespace UnityEngine
 		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value ?? "Default"; } }
 		public int sortingLayerID { get { return SortingLayer.NameToID(m_SortingLayerName); } set { m_SortingLayerName = SortingLayer.IDToName(value); } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-		public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; } }
-		public float scaleFactor { get; set; } = 1f;
 
-		public bool isRootCanvas
-		{
-			get
-			{
-				Transform p = transform.parent;
-				return p == null || p.GetComponentInParent<Canvas>() == null;
-			}
-		}
-
-		public Canvas rootCanvas
-		{
-			get
-			{
-				Canvas root = this;
-				for (Transform t = transform.parent; t != null; t = t.parent)
-				{
-					Canvas c = t.GetComponent<Canvas>();
-					if (c != null) root = c;
-				}
-				return root;
-			}
-		}
-
-		public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
 	}
 
 	public sealed class CanvasGroup : Behaviour
@@ -61,16 +34,8 @@ namespace UnityEngine
 
 	public sealed class CanvasRenderer : Component
 	{
-		Color m_Color = Color.white;
-		float m_Alpha = 1f;
-
 		public Texture texture { get; private set; }
 
 		public void SetTexture(Texture texture) { this.texture = texture; }
-		public void SetColor(Color color) { m_Color = color; }
-		public Color GetColor() { return m_Color; }
-		public void SetAlpha(float alpha) { m_Alpha = alpha; }
-		public float GetAlpha() { return m_Alpha; }
-		public bool cull { get; set; }
 	}
 }

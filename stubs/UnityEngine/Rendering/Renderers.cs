@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers (Renderer, MeshRenderer, SpriteRenderer, LineRenderer) and SortingLayer: components
+// Stand-in for Unity's renderers (Renderer, MeshRenderer, LineRenderer) and SortingLayer: components
 // that hold their material, sorting and line settings and draw nothing.
 using System.Collections.Generic;
 
@@ -32,15 +32,6 @@ namespace UnityEngine
 	}
 
 	public class MeshRenderer : Renderer { }
-
-	public sealed class SpriteRenderer : Renderer
-	{
-		[SerializeField] Sprite m_Sprite;
-		[SerializeField] Color m_Color = Color.white;
-
-		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public Color color { get { return m_Color; } set { m_Color = value; } }
-	}
 
 	public sealed class LineRenderer : Renderer
 	{

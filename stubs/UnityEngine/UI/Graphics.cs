@@ -18,11 +18,9 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] protected Color m_Color = Color.white;
 		[SerializeField] protected Material m_Material;
-		[SerializeField] bool m_RaycastTarget = true;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
-		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public virtual Texture mainTexture { get { return null; } }
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
@@ -36,9 +34,6 @@ namespace UnityEngine.UI
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		[SerializeField] bool m_Maskable = true;
-
-		public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
 	}
 
 	public class Text : MaskableGraphic
@@ -64,12 +59,10 @@ namespace UnityEngine.UI
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Type m_Type = Type.Simple;
 		[SerializeField] float m_FillAmount = 1f;
-		[SerializeField] bool m_PreserveAspect;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Type type { get { return m_Type; } set { m_Type = value; } }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
 		public override Texture mainTexture { get { return m_Sprite != null ? m_Sprite.texture : null; } }
 	}
 }

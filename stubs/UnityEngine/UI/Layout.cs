@@ -34,14 +34,12 @@ namespace UnityEngine.UI
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] RectTransform m_Content;
-		[SerializeField] RectTransform m_Viewport;
 		[SerializeField] bool m_Horizontal = true;
 		[SerializeField] bool m_Vertical = true;
 		[SerializeField] Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
 		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public Vector2 velocity { get; set; }
@@ -71,7 +69,6 @@ namespace UnityEngine.UI
 			set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
 		}
 
-		public void StopMovement() { velocity = Vector2.zero; }
 	}
 
 	public class LayoutElement : UIBehaviour
@@ -105,12 +102,8 @@ namespace UnityEngine.UI
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		[SerializeField] protected float m_Spacing;
-		[SerializeField] protected bool m_ChildForceExpandWidth = true;
-		[SerializeField] protected bool m_ChildForceExpandHeight = true;
 
 		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-		public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
 	}
 
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -119,30 +112,19 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-
-		[SerializeField] protected Vector2 m_CellSize = new Vector2(100f, 100f);
 		[SerializeField] protected Vector2 m_Spacing = Vector2.zero;
-		[SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
-		[SerializeField] protected int m_ConstraintCount = 2;
 
-		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
 		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
-		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 	}
 
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
 		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
-		[SerializeField] ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
 		[SerializeField] Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
 		[SerializeField] ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
 		[SerializeField] float m_MatchWidthOrHeight;
 
-		public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
 		public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
 		public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
 		public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }

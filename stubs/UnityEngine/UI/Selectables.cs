@@ -84,14 +84,12 @@ namespace UnityEngine.UI
 
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1f;
-		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
 
 		public float value
 		{
@@ -99,16 +97,9 @@ namespace UnityEngine.UI
 			set { Set(value); }
 		}
 
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-
 		void Set(float input)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-			if (m_WholeNumbers) v = Mathf.Round(v);
 			if (m_Value == v) return;
 			m_Value = v;
 			m_OnValueChanged.Invoke(v);
@@ -126,13 +117,11 @@ namespace UnityEngine.UI
 		[SerializeField] Text m_TextComponent;
 		[SerializeField] Graphic m_Placeholder;
 		[SerializeField] protected string m_Text = "";
-		[SerializeField] int m_CharacterLimit;
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
 		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 
@@ -142,7 +131,6 @@ namespace UnityEngine.UI
 			set
 			{
 				string v = value ?? "";
-				if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit) v = v.Substring(0, m_CharacterLimit);
 				if (m_Text == v) return;
 				m_Text = v;
 				if (m_TextComponent != null) m_TextComponent.text = v;
@@ -151,8 +139,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		/// <summary>Ends an edit as the keyboard's done key would: fires onEndEdit with the text.</summary>
-		public void DeactivateInputField() { m_OnEndEdit.Invoke(m_Text); }
 	}
 
 	public class Dropdown : Selectable
@@ -175,18 +161,16 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
-		[SerializeField] Text m_CaptionText;
 		[SerializeField] List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] int m_Value;
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
 		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		public List<OptionData> options
 		{
 			get { return m_Options; }
-			set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); }
+			set { m_Options = value ?? new List<OptionData>(); }
 		}
 
 		public int value
@@ -197,28 +181,8 @@ namespace UnityEngine.UI
 				int v = Mathf.Clamp(value, 0, Mathf.Max(0, m_Options.Count - 1));
 				if (m_Value == v) return;
 				m_Value = v;
-				RefreshShownValue();
 				m_OnValueChanged.Invoke(v);
 			}
-		}
-
-		public void AddOptions(List<string> options)
-		{
-			foreach (string o in options) m_Options.Add(new OptionData(o));
-			RefreshShownValue();
-		}
-
-		public void ClearOptions()
-		{
-			m_Options.Clear();
-			m_Value = 0;
-			RefreshShownValue();
-		}
-
-		public void RefreshShownValue()
-		{
-			if (m_CaptionText == null) return;
-			m_CaptionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
 		}
 	}
 }
