@@ -390,6 +390,20 @@ namespace UnityEngine
 			Compact();
 		}
 
+		/// <summary>Destroys everything, also what OnDestroy callbacks create meanwhile (a singleton's Get, say);
+		/// whatever is still left after a few rounds is dropped without messages.</summary>
+		static void DestroyEverything()
+		{
+			for (int round = 0; round < 5 && LiveObjects().Count > 0; round++) DestroyAll(false);
+			foreach (GameObject go in s_Objects)
+			{
+				go.m_Destroyed = true;
+				foreach (Component c in go.m_Components) c.m_Destroyed = true;
+			}
+			s_ObjectsDirty = true;
+			Compact();
+		}
+
 		// ---------------------------------------------------------------- coroutines
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
@@ -630,15 +644,22 @@ namespace UnityEngine
 			QuitRequested = false;
 			SendToAll("OnApplicationQuit");
 			PlayerPrefs.Save();
-			DestroyAll(false);
+			DestroyEverything();
+			s_Coroutines.Clear();
+			s_Invokes.Clear();
+			s_DestroyQueue.Clear();
 			HasQuit = true;
 		}
 
 		internal static void Reset()
 		{
+			Suspended = 0;
+			CreatingTemplates = 0;
+			BuiltComponents = null;
+			InFrame = false;
+			InEndOfFrame = false;
 			s_DestroyQueue.Clear();
-			foreach (GameObject go in LiveObjects())
-				if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyGameObject(go);
+			DestroyEverything();
 			s_Objects.Clear();
 			s_Behaviours.Clear();
 			s_StartQueue.Clear();
@@ -646,11 +667,6 @@ namespace UnityEngine
 			s_Invokes.Clear();
 			s_DestroyQueue.Clear();
 			s_ObjectsDirty = false;
-			Suspended = 0;
-			CreatingTemplates = 0;
-			BuiltComponents = null;
-			InFrame = false;
-			InEndOfFrame = false;
 			QuitRequested = false;
 			HasQuit = false;
 			s_FocusSent = false;
