@@ -23,6 +23,9 @@ namespace Player
 				Console.Out.Flush();
 			}
 			game.Quit();
+			Console.Out.Flush();
+			// the game may have left a worker thread running (an internet time request, say): exit regardless
+			Environment.Exit(0);
 			return 0;
 		}
 
