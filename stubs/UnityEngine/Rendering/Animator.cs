@@ -14,9 +14,10 @@ namespace UnityEngine
 		string m_State = "";
 		float m_StateTime;
 
+		/// <summary>The controller set on the animator; else an empty one (no clips).</summary>
 		public RuntimeAnimatorController runtimeAnimatorController
 		{
-			get { return m_Controller; }
+			get { return m_Controller ?? (m_Controller = new RuntimeAnimatorController { name = name }); }
 			set { m_Controller = value; }
 		}
 
@@ -69,7 +70,8 @@ namespace UnityEngine
 		}
 
 		public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
-		public float length { get { return 0f; } }
+		/// <summary>Headless a state lasts one second: normalizedTime is the seconds since it was entered.</summary>
+		public float length { get { return 1f; } }
 		public float normalizedTime { get { return m_Time; } }
 	}
 
