@@ -47,11 +47,15 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
-		public bool activeInHierarchy
+		/// <summary>Active itself and all its parents; a prefab template is never active in the (scene) hierarchy.</summary>
+		public bool activeInHierarchy { get { return !m_IsTemplate && !m_Destroyed && ActiveChain; } }
+
+		/// <summary>Active itself and all its parents (for a prefab template too, as Unity's prefab assets answer
+		/// GetComponent(s)InChildren/InParent).</summary>
+		internal bool ActiveChain
 		{
 			get
 			{
-				if (m_IsTemplate || m_Destroyed) return false;
 				for (Transform t = m_Transform; t != null; t = t.m_Parent)
 					if (!t.m_GameObject.m_ActiveSelf) return false;
 				return true;
@@ -137,7 +141,7 @@ namespace UnityEngine
 		{
 			for (Transform t = m_Transform; t != null; t = t.m_Parent)
 			{
-				if (!t.m_GameObject.activeInHierarchy) continue;
+				if (!t.m_GameObject.ActiveChain) continue;
 				Component c = t.m_GameObject.GetComponent(type);
 				if (c != null) return c;
 			}

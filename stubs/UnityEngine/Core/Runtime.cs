@@ -112,7 +112,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in Hierarchy(root))
 			{
-				if (!includeInactive && !go.activeInHierarchy) continue;
+				if (!includeInactive && !go.ActiveChain) continue;
 				foreach (Component c in go.m_Components.ToArray())
 					if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
 			}
