@@ -130,7 +130,8 @@ namespace UnityEngine
 			Assembly engine = typeof(Object).Assembly;
 			foreach (FieldInfo f in Fields(c.GetType()))
 			{
-				if (f.DeclaringType.Assembly == engine) continue;
+				// the engine's own components: only the UI ones' sub-object references (ScrollRect.content, InputField.textComponent)
+				if (f.DeclaringType.Assembly == engine && f.DeclaringType.Namespace != "UnityEngine.UI") continue;
 				object v = f.GetValue(c);
 				Type ft = f.FieldType;
 				if (typeof(Object).IsAssignableFrom(ft))
