@@ -15,6 +15,7 @@ public class KoLogToFile : MonoBehaviour
     public static bool logToFile = false;
 
     StreamWriter streamWriter;
+    string logPath;
 
     void Start()
     {
@@ -28,7 +29,7 @@ public class KoLogToFile : MonoBehaviour
             Application.logMessageReceived += OnLogEntry;
 
             //create new log file with timestamp
-            string logPath = Application.persistentDataPath;
+            logPath = Application.persistentDataPath;
             logPath += string.Format(LOG_PATH_FORMAT, System.DateTime.Now.ToString().Replace("/", "_").Replace(" ", "_").Replace(":", "_"));
 
             streamWriter = File.AppendText(logPath);
@@ -96,6 +97,22 @@ public class KoLogToFile : MonoBehaviour
 
         streamWriter.WriteLine(string.Format("[{0}] {1}", type.ToString(), text));
         streamWriter.Flush();
+    }
+
+    public string GetSaveContent()
+    {
+        KoLogToFile logger = self != null ? self : this;
+        if (logger.streamWriter == null || !File.Exists(logger.logPath))
+        {
+            return string.Empty;
+        }
+
+        logger.streamWriter.Flush();
+        using (FileStream stream = new FileStream(logger.logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (StreamReader reader = new StreamReader(stream))
+        {
+            return reader.ReadToEnd();
+        }
     }
 
     void OnDestroy()

@@ -1,0 +1,9 @@
+namespace Quavarel
+{
+    /// <summary>
+    /// Marks an object whose state belongs to the save.
+    /// </summary>
+    public interface ISaveData
+    {
+    }
+}

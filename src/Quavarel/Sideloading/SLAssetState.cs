@@ -1,0 +1,12 @@
+namespace Quavarel.Sideloading
+{
+    public enum SLAssetState
+    {
+        UnknownFile,
+        NeedsDownload,
+        PendingDownload,
+        Downloading,
+        Downloaded,
+        Error
+    }
+}
