@@ -5,7 +5,6 @@ using UnityEngine.UI;
 
 using Quavarel.Utils;
 using Quavarel.Store;
-using Quavarel.Database;
 using Quavarel.Debugging;
 using Quavarel.Managers;
 

@@ -52,8 +52,8 @@ namespace Quavarel
 					} else {
 						KoEvents.RegisterEventListener(
 							eventName: svc.eventName, 
-							listener: this,
-							callback: new KoEvents.EventWithoutMessage(()=> {
+							this,
+							new KoEvents.EventWithoutMessage(()=> {
 								VarConnect(go, svc.variableName, svc.destination);
 							}));
 					}

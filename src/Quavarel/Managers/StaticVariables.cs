@@ -112,6 +112,17 @@ namespace Quavarel.Managers
             return raw;
         }
 
+        public T GetEnum<T>(string key) where T : struct
+        {
+            T value;
+            string raw;
+            if (TryGetRaw(key, out raw) && Enum.TryParse(raw.Trim(), true, out value))
+            {
+                return value;
+            }
+            return default(T);
+        }
+
         public List<string> GetStringList(string key)
         {
             List<string> result = new List<string>();

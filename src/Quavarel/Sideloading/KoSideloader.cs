@@ -483,6 +483,7 @@ namespace Quavarel.Sideloading
 
 			string result = url.Replace("{base}", this.baseURL ?? string.Empty);
 			result = result.Replace("{mode}", mode);
+			result = result.Replace("{game}", Application.identifier);
 			result = result.Replace("{bucket}", bucket ?? string.Empty);
 			result = result.Replace("{version}", Constants.gameVersion.ToString("x.y.z"));
 			result = result.Replace("{random}", ((uint)KoRandomizer.Next()).ToString());
