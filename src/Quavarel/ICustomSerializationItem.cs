@@ -3,7 +3,7 @@ namespace Quavarel
     /// <summary>
     /// An inventory item that writes itself to a string and reads itself back.
     /// </summary>
-    public interface ICustomSerializationItem
+    public interface ICustomSerializationItem : IItem
     {
         string SaveToString();
 
