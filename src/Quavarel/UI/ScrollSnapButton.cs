@@ -11,14 +11,14 @@ namespace Quavarel.UI
             get;
             set;
         }
-        public ShopScrollRowEntry rect
+        public ScrollSnapRect rect
         {
             get;
             set;
         }
         public void Click()
         {
-            rect.GoToItem(Index);
+            rect.GoToScreen(Index);
         }
 
     }

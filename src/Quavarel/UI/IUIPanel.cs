@@ -1,0 +1,9 @@
+namespace Quavarel.UI
+{
+    /// <summary>
+    /// Marks a UI entity as a panel.
+    /// </summary>
+    public interface IUIPanel : IUIEntity
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Quavarel.UI
+{
+    /// <summary>
+    /// Marks a UI entity as a popup.
+    /// </summary>
+    public interface IUIPopup : IUIEntity
+    {
+    }
+}
