@@ -1,0 +1,10 @@
+namespace Quavarel
+{
+    /// <summary>
+    /// A filter of items: only the items it can use pass.
+    /// </summary>
+    public interface IRestriction<T>
+    {
+        bool CanUseItem(T item);
+    }
+}
