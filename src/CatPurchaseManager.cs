@@ -136,7 +136,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     protected void LoadShopData()
     {
         shopItems = KoAssetLoader.LoadJSONList<ShopItemData>(SHOP_DATA_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
 
         for (int i = 0; i < shopItems.Count; ++i)
         {
@@ -149,7 +149,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
         }
 
         shopCategories = KoAssetLoader.LoadJSONList<ShopCategoryData>(SHOP_CATEGORY_DATA_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     protected void LoadDiscounts()
     {
         purchaseDiscounts = KoAssetLoader.LoadJSONList<KoPurchaseDiscount>(DISCOUNT_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
     }
 
     /// <summary>
@@ -167,7 +167,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     protected void LoadPurchaseItems()
     {
         List<KoPurchaseItem> loadedPurchaseItems = KoAssetLoader.LoadJSONList<KoPurchaseItem>(PURCHASE_ITEM_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
 
         if (loadedPurchaseItems != null)
         {
@@ -183,7 +183,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
         }
 
         List<CoolDownPurchaseItem> loadedCDPurchaseItems = KoAssetLoader.LoadJSONList<CoolDownPurchaseItem>(CD_PURCHASE_ITEM_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
 
         if (loadedCDPurchaseItems != null)
         {
@@ -206,7 +206,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     protected void LoadTimeWindows()
     {
         var loadedPruchaseWindows = KoAssetLoader.LoadJSONList<KoTimeWindow>(PURCHASE_WINDOW_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
 
         if (loadedPruchaseWindows != null)
         {
@@ -245,10 +245,10 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     protected void LoadShowcaseData()
     {
         showcaseItems = KoAssetLoader.LoadJSONList<ShopShowcaseData>(SHOWCASE_DATA_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
 
         landingShowcaseData = KoAssetLoader.LoadJSONList<LandingScreenShowcaseData>(LANDING_SHOWCASE_ASSET_PATH,
-            useCacheOnLoad: true);
+            allowOverlay: true);
 
     }
     #region Getters
@@ -307,7 +307,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
             {
                 KoPurchaseItemContext context = GetPurchaseItemContext(shopItemData.PurchaseItem);
                 KoIAPDefinition iapCost = shopItemData.PurchaseItem != null ? Get.IAPStore.GetIAPDefinition(shopItemData.PurchaseItem.UnmodifiedCost.iapID) : null;
-                if (context == null || context.timesPurchased <= 0 || (iapCost != null && iapCost.productType == IAPProductType.Consumable))
+                if (context == null || context.timesPurchased <= 0 || (iapCost != null && iapCost.productType == KoIAPDefinition.ProductType.Consumable))
                 {
                     yield return landingData;
                 }

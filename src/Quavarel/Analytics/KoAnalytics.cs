@@ -62,9 +62,9 @@ namespace Quavarel.Analytics
             }
         }
 
-        private static Gender _gender;
+        private static UserGender _gender;
 
-        public static Gender UserGender
+        public static UserGender UserGender
         {
             get
             {

@@ -47,6 +47,8 @@ namespace Quavarel.Analytics
 
         public bool postPlayerStatistics;
 
+        public bool IsDisabled { get { return !this.postPlayerStatistics; } }
+
         protected PostPlayerStatisticsRequest postPlayerRequest = new PostPlayerStatisticsRequest();
         protected Dictionary<string, int> lastPostedStatisticValue = new Dictionary<string, int>();
 
@@ -89,7 +91,7 @@ namespace Quavarel.Analytics
             return (result);
         }
 
-        public AnalyticResult LogRevenueTransaction(string iapID, double revenue)
+        public AnalyticResult LogRevenueTransaction(Store.KoPurchaseEvent purchaseEvent)
         {
             return (AnalyticResult.NotSupported);
         }
