@@ -23,7 +23,12 @@ namespace Quavarel
 
         protected override void AwardContent(IAwardable reward, int flags)
         {
-            RewardCategory category = ParseCategory(reward.Category);
+            RewardCategory category;
+            if (!Enum.TryParse(reward.Category, out category))
+            {
+                Debug.LogErrorFormat("[CatRewardManager] Award: Unknown reward category \"{0}\" of \"{1}\"", reward.Category, reward.ID);
+                return;
+            }
             double quantity = double.IsNaN(reward.Quantity) ? 1 : reward.Quantity;
 
             switch (category)
@@ -80,6 +85,10 @@ namespace Quavarel
                         });
                         CatInventoryManager.Get.ReconstructBuffsAndAbilities();
                     }
+                    break;
+
+                case RewardCategory.NotAwardable:
+                    // Given by the screen that sells it (a summon box is opened by the summon screen).
                     break;
 
                 default:
