@@ -1,5 +1,6 @@
 using System;
 using Quavarel;
+using Quavarel.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
