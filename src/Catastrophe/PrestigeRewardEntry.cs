@@ -1,4 +1,3 @@
-using System;
 using Quavarel;
 using UnityEngine;
 using UnityEngine.UI;
