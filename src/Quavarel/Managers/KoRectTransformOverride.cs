@@ -1,29 +1,37 @@
+using System;
 using UnityEngine;
 
 namespace Quavarel.Managers
 {
     /// <summary>
-    /// Optional placement of a <see cref="RectTransform"/>, read with the dialogue data, that replaces the
-    /// position and/or size the prefab gives it.
+    /// Overrides of a RectTransform's layout that a data row may give; a value left out keeps the transform's own.
     /// </summary>
+    [Serializable]
     public class KoRectTransformOverride
     {
-        public bool overridePosition;
-        public Vector2 anchoredPosition;
+        public float? positionX;
+        public float? positionY;
+        public float? width;
+        public float? height;
 
-        public bool overrideSize;
-        public Vector2 sizeDelta;
-
-        public void ApplyToTransform(RectTransform transform)
+        public void ApplyToTransform(RectTransform rectTransform)
         {
-            if (transform == null)
+            if (rectTransform == null)
+            {
                 return;
+            }
 
-            if (overridePosition)
-                transform.anchoredPosition = anchoredPosition;
+            if (positionX.HasValue || positionY.HasValue)
+            {
+                Vector2 position = rectTransform.anchoredPosition;
+                rectTransform.anchoredPosition = new Vector2(positionX ?? position.x, positionY ?? position.y);
+            }
 
-            if (overrideSize)
-                transform.sizeDelta = sizeDelta;
+            if (width.HasValue || height.HasValue)
+            {
+                Vector2 size = rectTransform.sizeDelta;
+                rectTransform.sizeDelta = new Vector2(width ?? size.x, height ?? size.y);
+            }
         }
     }
 }
