@@ -13,7 +13,7 @@ namespace Catastrophe
     /// prestige, powerups, session times and flags. Saved and loaded by the serialization manager.
     /// </summary>
     [AutoImport(typeof(KoSerializationManager))]
-    public class PlayerInfo : KoSingletonManager<PlayerInfo>, ISavableSystem, IEventListener
+    public class PlayerInfo : KoSingletonManager<PlayerInfo>, ISavableSystem, IEnumWallet, IEventListener
     {
         public const string EARNED_CURRENCY = "earnedCurrency";
         public const string EARNED_FREE_GACHA = "EARNED_FREE_GACHA";
@@ -217,9 +217,24 @@ namespace Catastrophe
         /// <summary>The wallet as the purchase manager reads and spends it.</summary>
         public IEnumWallet SecureWallet
         {
-            get { return mSecureWallet ?? (mSecureWallet = new PlayerWallet(this)); }
+            get { return this; }
         }
-        IEnumWallet mSecureWallet;
+
+        public double GetAmount(string currency)
+        {
+            CurrencyType type;
+            return Enum.TryParse(currency, out type) ? GetCurrency(type) : 0.0;
+        }
+
+        public bool Subtract(string currency, double amount)
+        {
+            CurrencyType type;
+            if (!Enum.TryParse(currency, out type) || !CanAfford(type, amount))
+                return false;
+
+            SubtractCurrency(type, amount, currency);
+            return true;
+        }
 
         #endregion
 
@@ -411,7 +426,7 @@ namespace Catastrophe
                         yield return tickerSaves[i].catInstance;
                 }
             }
-            if (includeInventory && CatInventoryManager.Get != null)
+            if (includeInventory && KoSingletonManager<KoInventoryManager>.Exists)
             {
                 List<CatInstance> inventory = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
                 for (int i = 0; i < inventory.Count; i++)
