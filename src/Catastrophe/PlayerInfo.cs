@@ -232,7 +232,7 @@ namespace Catastrophe
             if (!Enum.TryParse(currency, out type) || !CanAfford(type, amount))
                 return false;
 
-            SubtractCurrency(type, amount, currency);
+            SubtractCurrency(type, amount);
             return true;
         }
 
