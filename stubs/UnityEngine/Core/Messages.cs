@@ -10,13 +10,13 @@ namespace UnityEngine
 	internal static class Messages
 	{
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-		static readonly Dictionary<string, MethodInfo> s_Cache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<ValueTuple<Type, string, int, int>, MethodInfo> s_Cache = new Dictionary<ValueTuple<Type, string, int, int>, MethodInfo>();
 
 		/// <summary>The most-derived instance method of this name taking at most maxParams parameters, or exactly
 		/// exactParams when exactParams &gt;= 0.</summary>
 		internal static MethodInfo Find(Type type, string name, int exactParams, int maxParams)
 		{
-			string key = type.AssemblyQualifiedName + "|" + name + "|" + exactParams + "|" + maxParams;
+			ValueTuple<Type, string, int, int> key = ValueTuple.Create(type, name, exactParams, maxParams);
 			MethodInfo found;
 			if (s_Cache.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
@@ -46,10 +46,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>SendMessage: every MonoBehaviour of the object with a method of this name (no parameter, or one that takes value).</summary>
-		internal static bool SendMessage(GameObject go, string name, object value, bool unused)
+		/// <summary>SendMessage: every MonoBehaviour of the (active) object with a method of this name (no parameter, or one that takes value).</summary>
+		internal static bool SendMessage(GameObject go, string name, object value)
 		{
 			bool found = false;
+			if (go.m_IsTemplate || !go.activeInHierarchy) return false;   // not sent to inactive objects, as Unity
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
