@@ -288,6 +288,7 @@ public class CatPlayFabManager : KoPlayFabManager, IEventListener, ILoadable
             {
                 KoLogger.Log(LOG_CATEGORY, "[CatPlayFabManager] Downloading Data");
                 yield return StartCoroutine(DownloadSaveData());
+                yield return StartCoroutine(CoroutineDownloadTitleData());
                 KoLogger.Log(LOG_CATEGORY, "[CatPlayFabManager] Complete");
     
                 if (syncTimeFromServer)
@@ -382,7 +383,7 @@ public class CatPlayFabManager : KoPlayFabManager, IEventListener, ILoadable
             CatSerializationManager.Get.SaveLock.Unlock(saveLock);
         }
 
-        KoEvents.DispatchEvent("PlayFabLoggedIn", playfabID);
+        KoEvents.DispatchEvent("PlayFabLoggedIn", PlayFabID);
     }
  
     [ObsoleteAttribute("Sollevia SDK removed", true)]
@@ -425,6 +426,7 @@ public class CatPlayFabManager : KoPlayFabManager, IEventListener, ILoadable
 
     protected void OnLoginResult(string playFabID, PlayFabError error)
     {
+        IsBanned = ClientAPI.IsBanned;
         OnLoginResult(error == null);
     }
 

@@ -6,7 +6,7 @@ namespace Quavarel
     using UnityEngine;
     using Quavarel.Managers;
 
-    public abstract class KoPRManager<DerivedType> : KoLoadableManager<DerivedType>, ILoadable, ISavableSystem where DerivedType : KoBaseMonoBehaviour, ILoadable
+    public abstract class KoPRManager : KoLoadableManager<KoPRManager>, ILoadable, ISavableSystem
     {
         protected const string CLAIMED_COMPENSATIONS = "claimedCompensations";
         protected const string CLAIMED_REDEEM_CODES = "claimedRedeemCodes";
@@ -148,7 +148,9 @@ namespace Quavarel
             return (result);
         }
 
-        public virtual IEnumerator<KoCompensationData> GetCompensations()
+        public bool FinishedDownloadingCompensations { get { return this.IsLoaded; } }
+
+        public virtual IEnumerable<KoCompensationData> GetCompensations()
         {
             if (this.compensations != null)
             {
@@ -173,7 +175,7 @@ namespace Quavarel
 
         public virtual IEnumerator GiveCompensations()
         {
-            IEnumerator<KoCompensationData> it = this.GetCompensations();
+            IEnumerator<KoCompensationData> it = this.GetCompensations().GetEnumerator();
             while (it.MoveNext())
             {
                 KoCompensationData compensationData = it.Current;

@@ -66,11 +66,11 @@ namespace Quavarel.Store
             IList<ItemInstance> inventoryItems = null;
             List<string> newItemIDs = new List<string>();
 
-            yield return KoPlayFabManager.Get.StartCoroutine(KoPlayFabManager.Get.GetInventoryItems((successful) =>
+            yield return KoPlayFabManager.Get.StartCoroutine(KoPlayFabManager.Get.ClientAPI.GetInventoryItems((items, error) =>
             {
-                if (successful)
+                if (error == null)
                 {
-                    inventoryItems = KoPlayFabManager.Get.inventoryItems;
+                    inventoryItems = items;
                 }
             }));
 
@@ -100,9 +100,9 @@ namespace Quavarel.Store
 
                             for (int remainingUses = item.RemainingUses.Value; remainingUses > 0 && !didEncounterError; --remainingUses)
                             {
-                                yield return KoPlayFabManager.Get.StartCoroutine(KoPlayFabManager.Get.ConsumeInventoryItem(item.ItemInstanceId, 1, (successful) =>
+                                yield return KoPlayFabManager.Get.StartCoroutine(KoPlayFabManager.Get.ClientAPI.ConsumeInventoryItem(item.ItemInstanceId, 1, (usesRemaining, error) =>
                                 {
-                                    if (successful)
+                                    if (error == null)
                                     {
                                         newItemIDs.Add(item.ItemId);
                                     }

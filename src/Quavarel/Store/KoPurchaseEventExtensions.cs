@@ -11,7 +11,7 @@ namespace Quavarel.Store
 
             if(KoPlayFabManager.Exists && KoPlayFabManager.Get.catalogueItems != null)
             {
-                PlayFab.ClientModels.CatalogItem playFabItem = KoPlayFabManager.Get.FindCatalogueItem(purchaseEvent.productStoreID);
+                global::PlayFab.ClientModels.CatalogItem playFabItem = KoPlayFabManager.Get.FindCatalogueItem(purchaseEvent.productStoreID);
                 uint cost = 0;
 
                 KoLogger.Debug(string.Format("Looking for catalogue item `{0}`", purchaseEvent.productStoreID));

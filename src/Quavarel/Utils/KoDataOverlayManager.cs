@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using PlayFab;
-using PlayFab.Json;
 using Quavarel.Cryptography;
 using Newtonsoft.Json;
 

@@ -9,6 +9,7 @@ using Quavarel.Social;
 using PlayFab.Json;
 using Quavarel.Extensions;
 using Quavarel.Utils;
+using Quavarel.PlayFab;
 using System.Linq;
 
 namespace Quavarel.Utils
@@ -16,8 +17,7 @@ namespace Quavarel.Utils
     /// <summary>
     /// Manages logging in using PlayFab API. Also handles getting the catalogue's news items, user and title data, and running CloudScript functions.
     /// </summary>
-    public abstract class KoPlayFabManager<DerivedType> : KoLoadableManager<DerivedType>, ICloudSource, ITimeSource, IOverlaySource
-        where DerivedType : KoBaseMonoBehaviour, ILoadable               
+    public abstract class KoPlayFabManager : KoLoadableManager<KoPlayFabManager>, ILoadable, ICloudSource, ITimeSource, IOverlaySource
     {
         public const string CURRENCY_CODE_REAL_MONEY = "RM";
 
@@ -206,6 +206,54 @@ namespace Quavarel.Utils
         }
 
         /// <summary>
+        /// The PlayFab client the player logs in with; made by <see cref="Initialize"/>.
+        /// </summary>
+        public KoPlayFabClient ClientAPI { get; protected set; }
+
+        protected virtual void Initialize()
+        {
+            ClientAPI = new KoPlayFabClient(titleID);
+        }
+
+        /// <summary>
+        /// Whether the dashboard left the command (e.g. "Command:ClearSave") in the login report.
+        /// </summary>
+        public bool DoesLoginReportHaveCommand(string command)
+        {
+            return ClientAPI != null && ClientAPI.LoginReport != null && ClientAPI.LoginReport.dashboardCommands != null && ClientAPI.LoginReport.dashboardCommands.Contains(command);
+        }
+
+        #region ILoadable
+        private LoadResponse loadResponse;
+
+        public virtual IEnumerator BeginLoad()
+        {
+            Initialize();
+            SetLoadResponse();
+            yield break;
+        }
+
+        public virtual void ResetData()
+        {
+            userData.Clear();
+            readonlyUserData.Clear();
+            titleData.Clear();
+        }
+
+        public LoadResponse GetLoadResponse()
+        {
+            return loadResponse;
+        }
+
+        public void SetLoadResponse(bool loadComplete = true, bool success = true, string message = "")
+        {
+            loadResponse.loadComplete = loadComplete;
+            loadResponse.success = success;
+            loadResponse.message = message;
+        }
+        #endregion
+
+        /// <summary>
         /// Returns an item from readonly user data. It will return null if it does not exist.
         /// </summary>
         public string GetReadOnlyUserData(string key)
@@ -317,7 +365,7 @@ namespace Quavarel.Utils
             }
         }
 
-        public string GetSaveAtPath(string path)
+        public virtual string GetSaveAtPath(string path)
         {
             string value = null;
             userData.TryGetValue(path, out value);
@@ -337,7 +385,7 @@ namespace Quavarel.Utils
             }
         }
 
-        public void PushSaveData(Dictionary<string, string> data)
+        public virtual void PushSaveData(Dictionary<string, string> data)
         {
             if(IsLoggedIn)
             {
@@ -350,7 +398,7 @@ namespace Quavarel.Utils
             }
         }
 
-        public Dictionary<string, string> GetSaveData()
+        public virtual Dictionary<string, string> GetSaveData()
         {
             return userData;
         }
@@ -495,6 +543,24 @@ namespace Quavarel.Utils
         public void RunCloudScript(string scriptName, CloudScriptResultDelegate _callback, CloudScriptErrorDelegate _errorCallback = null)
         {
             RunCloudScript(scriptName, null, _callback, _errorCallback);
+        }
+
+        /// <summary>
+        /// Runs the cloud function through <see cref="ClientAPI"/>; the callbacks hear its result or the error.
+        /// </summary>
+        public void RunCloudScript(string functionName, object parameter, Action<ExecuteCloudScriptResult> resultCallback = null, Action<PlayFabError> errorCallback = null, bool generatePlayStreamEvent = false)
+        {
+            StartCoroutine(ClientAPI.ExecuteCloudScript(functionName, parameter, generatePlayStreamEvent, delegate(ExecuteCloudScriptResult result, PlayFabError error)
+            {
+                if (error != null)
+                {
+                    if (errorCallback != null) errorCallback(error);
+                }
+                else if (resultCallback != null)
+                {
+                    resultCallback(result);
+                }
+            }));
         }
 
         /// <summary>
@@ -875,7 +941,7 @@ namespace Quavarel.Utils
         /// <summary>
         /// Invoked when the PlayFab Server has successfully sent us the user's iventory.
         /// </summary>
-        protected void OnGetInventoryItemsSuccessful(PlayFab.ClientModels.GetUserInventoryResult result)
+        protected void OnGetInventoryItemsSuccessful(global::PlayFab.ClientModels.GetUserInventoryResult result)
         {
             KoLogger.Log(LOG_CATEGORY,string.Format("[KoPlayFabManager] Successfully downloaded inventory items"));
 
@@ -896,7 +962,7 @@ namespace Quavarel.Utils
         /// <summary>
         /// Invoked when the PlayFab Server successfully sent our request for consuming an inventory item
         /// </summary>
-        protected void OnConsumeInventoryItemSuccessful(PlayFab.ClientModels.ConsumeItemResult result)
+        protected void OnConsumeInventoryItemSuccessful(global::PlayFab.ClientModels.ConsumeItemResult result)
         {
             KoLogger.Log(LOG_CATEGORY,string.Format("[KoPlayFabManager] Successfully consumed item {0}, {1} uses remaining", result.ItemInstanceId, result.RemainingUses));
             InvokeCallback(RequestType.ConsumeInventoryItem, true);
@@ -972,6 +1038,11 @@ namespace Quavarel.Utils
             }
         }
 
+        public void InvalidateTime()
+        {
+            gotInternetTime = false;
+        }
+
         private const string TIME_SCRIPT_NAME = "getTime";
         private const string SERVER_TIME_KEY = "serverTime";
 
@@ -1033,7 +1104,7 @@ namespace Quavarel.Utils
         {
             get
             {
-                return playfabID ?? string.Empty;
+                return playfabID ?? (ClientAPI != null ? ClientAPI.PlayFabID : null) ?? string.Empty;
             }
         }
 
@@ -1044,7 +1115,7 @@ namespace Quavarel.Utils
         {
             get
             {
-                return !string.IsNullOrEmpty(playfabID);
+                return !string.IsNullOrEmpty(playfabID) || (ClientAPI != null && ClientAPI.IsLoggedIn);
             }
         }
 

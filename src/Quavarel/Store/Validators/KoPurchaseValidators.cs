@@ -78,7 +78,7 @@ namespace Quavarel.Store.Validators
 								{
 									StringBuilder scriptLog = new StringBuilder();
 									scriptLog.AppendLine("Script Log");
-									result.Logs.ForEach((PlayFab.ClientModels.LogStatement log) => 
+									result.Logs.ForEach((global::PlayFab.ClientModels.LogStatement log) => 
 									{
 										scriptLog.AppendLine(string.Format("    [{0}]: {1}", log.Level, log.Message));
 									});
