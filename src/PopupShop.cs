@@ -1,10 +1,7 @@
 using Catastrophe;
-using Catastrophe.API;
-using Game.Data;
 using Gacha;
 using Quavarel;
 using Quavarel.Extensions;
-using Quavarel.Audio;
 using Quavarel.Managers;
 using Quavarel.Store;
 using Quavarel.UI;

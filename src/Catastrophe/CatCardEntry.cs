@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
 using System.Collections;
-using Catastrophe.CatUI;
-using Localization;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Quavarel;
 using Quavarel.Managers;
-using Quavarel.Serialization.Custom;
 using UnityEngine;
 
 namespace Catastrophe

@@ -10,8 +10,6 @@ using Quavarel.Managers;
 using Quavarel.UI;
 using Quavarel.Extensions;
 using Quavarel.Utils;
-using Catastrophe.Tasks;
-using Catastrophe.Achievements;
 using Facebook.Unity;
 using Spine;
 
