@@ -125,9 +125,9 @@ public class SummonPagePopup : UIPopupBase, IEventListener
         });
 
         catCard.Entity.HideExtraPieces();
-        catCard.Entity.TurnOffArrows();
+        catCard.Entity.TurnOffArrows(false);
         catCard.Entity.blackground.SetActive(false);
-        catCard.Entity.HideEquipButton();
+        catCard.Entity.HideEquipButton(false);
         catCard.Entity.SetParent(cardArea);
     }
 
