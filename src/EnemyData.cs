@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Catastrophe;
 using Catastrophe.Consts;
-using LabyrinthReference;
 
 /// <summary>
 /// Authored data about enemies and stuff

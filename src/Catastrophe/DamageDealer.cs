@@ -21,7 +21,7 @@ namespace Catastrophe
         float mTime = 0;
         bool mHasReportedNoTimeTriggers = false;
 
-        internal DamageDealer(IDamager ticker, float multiWeight)
+        internal DamageDealer(IDamager ticker, float multiWeight = 0f)
         {
             mTicker = ticker;
             mActionDamage = new Dictionary<ActionID, double>();

@@ -264,7 +264,7 @@ namespace Catastrophe
 					LocationData.LocationReward reward = Location.rewards[i];
 					// Repeatablity is NEVER or it is REPETITIVE or it has not been awarded.
 					// The logic for reward visibility is slightly different
-					if((reward.Repeatability == LocationData.RewardRepeatability.NEVER) ||
+					if((reward.Repeatability == LocationData.LocationReward.RepeatType.Repeatable) ||
 					   !reward.HasBeenAwardedAlready())
 					{
 						return true;
@@ -288,7 +288,7 @@ namespace Catastrophe
 					LocationData.LocationReward reward = Location.rewards[i];
 					// Repeatablity is NEVER or it is REPETITIVE or it has not been awarded.
 					// The logic for reward visibility is slightly different
-					if((reward.Repeatability == LocationData.RewardRepeatability.NEVER) ||
+					if((reward.Repeatability == LocationData.LocationReward.RepeatType.Repeatable) ||
 					   !reward.HasBeenAwardedAlready())
 					{
 						count++;
@@ -328,7 +328,7 @@ namespace Catastrophe
 					LocationData.LocationReward reward = Location.rewards[i];
 					// Repeatablity is NEVER or it is REPETITIVE or it has not been awarded.
 					// The logic for reward visibility is slightly different
-					if((reward.Repeatability == LocationData.RewardRepeatability.NEVER) ||
+					if((reward.Repeatability == LocationData.LocationReward.RepeatType.Repeatable) ||
 					   !reward.HasBeenAwardedAlready())
 					{
 						outRewards.Add(reward);

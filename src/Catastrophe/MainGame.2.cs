@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
-using Quavarel.UI.Components;
 using Quavarel.Extensions;
 using Quavarel.Extensions.RichString;
 using UnityEngine;
-using Tapjoy;
 
 namespace Catastrophe
 {
@@ -212,6 +210,7 @@ namespace Catastrophe
 
             switch( gameMode )
             {
+                case GameMode.LoadFromCSV:
                 case GameMode.DataPipeline:
                     InitFromDataPipeline();
                     break;

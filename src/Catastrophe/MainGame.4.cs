@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
-using Quavarel.Tools;
-using Quavarel.Email;
 
 namespace Catastrophe
 {
