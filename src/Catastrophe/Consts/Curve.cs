@@ -13,11 +13,16 @@ namespace Catastrophe.Consts
 			public double b = 1;
 			public double c;
 			public double d;
+		}
 
-			public double Evaluate(double x)
+		/// <summary>The value of the curve at x.</summary>
+		public static double Evaluate(VariableSet variables, double x)
+		{
+			if (variables == null)
 			{
-				return a * Math.Pow(b, x) + c * x + d;
+				return 0d;
 			}
+			return variables.a * Math.Pow(variables.b, x) + variables.c * x + variables.d;
 		}
 	}
 }
