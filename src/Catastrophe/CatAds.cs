@@ -138,13 +138,24 @@ namespace Catastrophe
 		}
 
 		/// <summary>
-		/// Gives the ad's reward and starts its duration and cooldown.
+		/// Gives the ad's reward and starts its duration and cooldown: an ability reward starts the ability for
+		/// everyone (<see cref="PlayerInfo.adAbilities"/>), any other reward goes to the reward manager.
 		/// </summary>
 		public void AwardAd(AdRewardData data)
 		{
 			mActivationTimes[data.ID] = KoTimeManager.CachedNow;
 
-			if (!CatRewardManager.Get.Award(data))
+			AbilityData ability = ModifierManager.Get.GetBuffData(data.Item) as AbilityData;
+			if (ability != null)
+			{
+				AbilityInstance instance = GetAbilityInstance(data);
+				if (!PlayerInfo.Get.adAbilities.Contains(instance))
+					PlayerInfo.Get.adAbilities.Add(instance);
+
+				instance.lastTriggeredTime = MainGame.GameNow;
+				CatInventoryManager.Get.ReconstructBuffsAndAbilities();
+			}
+			else if (!CatRewardManager.Get.Award(data))
 			{
 				KoLogger.LogError(LOG_CATEGORY, string.Format("[CatAds] AwardAd: could not give the reward \"{0}\"", data.ID));
 			}
@@ -156,12 +167,16 @@ namespace Catastrophe
 		}
 
 		/// <summary>
-		/// The ability the ad reward gives, or null if it gives none.
+		/// The ability the ad reward gives (the running one if the ad was watched), or null if it gives none.
 		/// </summary>
 		public AbilityInstance GetAbilityInstance(AdRewardData data)
 		{
 			AbilityData ability = ModifierManager.Get.GetBuffData(data.Item) as AbilityData;
-			return ability != null ? new AbilityInstance(ability, 0) : null;
+			if (ability == null)
+				return null;
+
+			AbilityInstance running = PlayerInfo.Get.adAbilities.Find(delegate(AbilityInstance instance) { return instance.data == ability && instance.guid == 0; });
+			return running ?? new AbilityInstance(ability, 0);
 		}
 
 		/// <summary>
