@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.Store;
+using Quavarel.UI;
 using UnityEngine;
 
 namespace Catastrophe
