@@ -43,7 +43,7 @@ public class PopupRevive : UIPopupBase, IEventListener
 
 	public override void OnInitialize(object[] args)
 	{
-		KoEvents.RegisterEventListener("questEnded", this, delegate
+		KoEvents.RegisterEventListener("questEnded", this, delegate(EventParamsInfo epi)
 		{
 			AnimateAndClose();
 		});

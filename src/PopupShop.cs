@@ -424,7 +424,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
     }
 
     protected KoPurchaseManager.PurchaseCompleteCallback OnPurchaseComplete(ShopItemData shopItem) {
-        return delegate(KoPurchaseItem item, KoPurchaseResult result, double scalar) {
+        return delegate(KoPurchaseItem item, string purchaseLocation, KoPurchaseResult result, double scalar) {
 
             if (waitHandle != null) {
                 waitHandle.Entity.Close();

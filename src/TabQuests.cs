@@ -154,11 +154,11 @@ public class TabQuests : UIPopupBase, IEventListener
         if (args.Length > 0 && args[0] is QuestData.QuestType)
             questTypeToShowcase = (QuestData.QuestType)args[0];
 
-        KoEvents.RegisterEventListener("questStarted", this, delegate
+        KoEvents.RegisterEventListener("questStarted", this, delegate(EventParamsInfo epi)
         {
             AnimateAndClose();
         });
-        KoEvents.RegisterEventListener("questEnded", this, delegate
+        KoEvents.RegisterEventListener("questEnded", this, delegate(EventParamsInfo epi)
         {
             Refresh();
         });

@@ -90,6 +90,7 @@ namespace Catastrophe
         public string dpsLowLocKey;
         public string backgroundAtlas;
         public string fullBackgroundSprite;
+        public string locationHeaderSprite;
         public string shortBgAtlas;
         public string shortBackgroundSprite;
         public List<string> requirementSprites = new List<string>();

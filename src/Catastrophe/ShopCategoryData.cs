@@ -10,6 +10,6 @@ namespace Catastrophe
     {
         public ShopCategory category;
         public string titleLoc;
-        public int maximumVisibleItems;
+        public int? maximumVisibleItems;
     }
 }

@@ -153,7 +153,7 @@ namespace Catastrophe
                 gachaBoxData = GetGatchaBoxRewards(firstItem);
                 StartCoroutine(UpdateBoxInfoPanel(firstItem));
             }
-            foreach (var itemData in CatPurchaseManager.Get.SummonItems)
+            foreach (var itemData in CatPurchaseManager.Get.summonItems)
             {
                 if (itemData.CalculateAvailability())
                 {
@@ -255,7 +255,7 @@ namespace Catastrophe
         {
             //Choose which box to open.
             ShopItemData firstItem = null;
-            foreach (var itemData in CatPurchaseManager.Get.SummonItems)
+            foreach (var itemData in CatPurchaseManager.Get.summonItems)
             {
                 var freeCount = PlayerInfo.Get.TotalFreeGachasAvailable(itemData.id);
                 var timeWindow = CatPurchaseManager.Get.GetTimeWindow(itemData.windowID);
