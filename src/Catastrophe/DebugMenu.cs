@@ -1,5 +1,6 @@
 using System;
 using Quavarel;
+using Quavarel.Debugging;
 
 namespace Catastrophe
 {
@@ -11,7 +12,7 @@ namespace Catastrophe
 	{
 		public static void AddButton(string label, Func<string> action)
 		{
-			KoDebugger.AddGeneralButton(label, () => action());
+			KoDebugger.AddGeneralButton(label, new KoDebugButton.KoDebugButtonActionReplaceText(action));
 		}
 	}
 }
