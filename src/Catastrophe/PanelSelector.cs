@@ -1,6 +1,5 @@
 using System;
 using Quavarel.Managers;
-using Stores.Catastrophe;
 using UnityEngine;
 using UnityEngine.UI;
 

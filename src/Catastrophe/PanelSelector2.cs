@@ -1,8 +1,6 @@
 using System;
 using Quavarel;
 using Quavarel.Managers;
-using Stores;
-using Stores.Catastrophe;
 using UnityEngine;
 using UnityEngine.UI;
 using Quavarel.UI;

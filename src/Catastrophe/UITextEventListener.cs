@@ -3,7 +3,6 @@ using Quavarel;
 namespace Catastrophe
 {
 	using System.Collections.Generic;
-	using UI;
 	using UnityEngine.UI;
 	public class UITextEventListener : KoBaseMonoBehaviour, IEventListener
 	{
