@@ -193,7 +193,7 @@ namespace Quavarel.Managers
 
 
 
-		public void IncrementStat(string statName, double statDelta)
+		public void IncrementStat(string statName, double statDelta = 1)
 		{
 			if (statDelta != 0)
 			{
