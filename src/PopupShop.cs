@@ -1,10 +1,7 @@
 using Catastrophe;
-using Catastrophe.API;
-using Game.Data;
 using Gacha;
 using Quavarel;
 using Quavarel.Extensions;
-using Quavarel.Audio;
 using Quavarel.Managers;
 using Quavarel.Store;
 using Quavarel.UI;
@@ -427,7 +424,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
     }
 
     protected KoPurchaseManager.PurchaseCompleteCallback OnPurchaseComplete(ShopItemData shopItem) {
-        return delegate(KoPurchaseItem item, KoPurchaseResult result, double scalar) {
+        return delegate(KoPurchaseItem item, string purchaseLocation, KoPurchaseResult result, double scalar) {
 
             if (waitHandle != null) {
                 waitHandle.Entity.Close();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Quavarel.Extensions;
 
 namespace Quavarel.Managers
 {
@@ -192,7 +193,7 @@ namespace Quavarel.Managers
 
 
 
-		public void IncrementStat(string statName, double statDelta)
+		public void IncrementStat(string statName, double statDelta = 1)
 		{
 			if (statDelta != 0)
 			{
