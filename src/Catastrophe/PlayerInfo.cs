@@ -21,7 +21,6 @@ namespace Catastrophe
         const string UUID_KEY = "playerUUID";
         const string SAVE_KEY = "playerInfo";
         const string TICKER_SAVES_KEY = "playerInfoTickerSaves";
-        const string ENEMY_GROUP_KEY = "playerInfoEnemyGroup";
 
         public class GameSettings
         {
@@ -677,7 +676,6 @@ namespace Catastrophe
                 save.catInstance = cat;
             }
             context.SaveObject(TICKER_SAVES_KEY, entries);
-            context.SaveString(ENEMY_GROUP_KEY, currentEnemyGroup != null ? JsonConvert.SerializeObject(currentEnemyGroup) : null);
         }
 
         public void Load(KoLoadingContext context)
@@ -699,9 +697,6 @@ namespace Catastrophe
                     tickerSaves.Add(save);
                 }
             }
-
-            string enemyGroup = context.LoadString(ENEMY_GROUP_KEY, null);
-            currentEnemyGroup = string.IsNullOrEmpty(enemyGroup) ? null : JsonConvert.DeserializeObject<EnemyGroup>(enemyGroup);
 
             if (firstTimePlayed == default(DateTime))
                 firstTimePlayed = DateTime.Now;
