@@ -95,6 +95,7 @@ namespace Catastrophe
         DateTime mTimesPIRAwardedDay;
         Dictionary<string, BoostData> mBoostData;
         HashSet<string> mPauseSources = new HashSet<string>();
+        Dictionary<uint, AbilityInstance> mCatAbilities = new Dictionary<uint, AbilityInstance>();
         Dictionary<PopupStats.RosterStats, double> mBestRosterStats = new Dictionary<PopupStats.RosterStats, double>();
 
         #region Access
@@ -450,18 +451,20 @@ namespace Catastrophe
             return unique;
         }
 
-        /// <summary>The ability that a fighting cat's buff runs, while it runs.</summary>
+        /// <summary>The ability that a cat's active buff runs (one per cat, made when first asked); null for a cat without one.</summary>
         public AbilityInstance GetAbilityInstanceForCat(CatInstance cat)
         {
-            if (cat == null)
+            AbilityData ability = cat != null && cat.data != null ? cat.ActiveBuff as AbilityData : null;
+            if (ability == null)
                 return null;
 
-            for (int i = 0; i < adAbilities.Count; i++)
+            AbilityInstance instance;
+            if (!mCatAbilities.TryGetValue(cat.guid, out instance) || instance.data != ability)
             {
-                if (adAbilities[i].guid == cat.guid)
-                    return adAbilities[i];
+                instance = new AbilityInstance(ability, cat.guid);
+                mCatAbilities[cat.guid] = instance;
             }
-            return null;
+            return instance;
         }
 
         /// <summary>The boost row (StaticData/Boosts) that a cat or slot bonus names.</summary>
@@ -716,6 +719,7 @@ namespace Catastrophe
             DamageCurrency = 0;
             adAbilities.Clear();
             nonrenewingAbilities.Clear();
+            mCatAbilities.Clear();
             mPauseSources.Clear();
         }
 
