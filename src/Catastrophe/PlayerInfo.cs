@@ -707,22 +707,6 @@ namespace Catastrophe
             IsLoaded = true;
         }
 
-        public void ResetData()
-        {
-            FromSaveData(new SaveData());
-            tickerSaves.Clear();
-            currentEnemyGroup = null;
-            lastEnemyGroup = null;
-            lastCompletedWave = null;
-            waveCache.Clear();
-            duelTimeline = null;
-            DamageCurrency = 0;
-            adAbilities.Clear();
-            nonrenewingAbilities.Clear();
-            mCatAbilities.Clear();
-            mPauseSources.Clear();
-        }
-
         SaveData ToSaveData()
         {
             SaveData data = new SaveData();
