@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
 using UnityEngine.UI;

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Quavarel;
+using Quavarel.Managers;
 using Quavarel.UI;
 using UnityEngine;
 using UnityEngine.UI;
