@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Catastrophe
 {
 	/// <summary>The view of an enemy in the arena (DogController and the health bar and timer views beside it).</summary>
-	public interface IDogUI
+	public interface IDogUI : IWidgetUI
 	{
 		ActorID ActorID { get; }
 		ActorPosition ActorPos { get; set; }

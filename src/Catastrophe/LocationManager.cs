@@ -520,7 +520,7 @@ namespace Catastrophe
 				PlayerInfo.Get.location ++;
 				PlayerInfo.Get.bossFightAttemptsAtThisLevel = 0;
 				PlayerInfo.Get.waveCache.RemoveFirst();
-				KoStatManager.Get.IncrementStat("LOCATIONS_VISITED");
+				KoStatManager.Get.IncrementStat("LOCATIONS_VISITED", 1);
 				KoStatManager.Get.SetStatIf(KoStatManager.Operators.GreaterThan, "MAX_LOCATION_VISITED", Convert.ToDouble(LocationManager.Get.LocationNumber));
 				if (PlayerInfo.Get.currentQuestInstance)
 				{

@@ -82,7 +82,7 @@ namespace Catastrophe
             List<CatBonus> bonuses = tickerSave.catInstance.data.bonuses;
             for (int j = 0; j < bonuses.Count; j++)
             {
-                if (tickerSave.catInstance.GetBonusIndexOwnedState(bonuses[j].index) == CatBonusOwnedState.Owned && bonuses[j].level <= minCatLevel)
+                if (tickerSave.catInstance.GetBonusIndexOwnedState(bonuses[j].index) == CatInstance.CatBonusOwnedState.Owned && bonuses[j].level <= minCatLevel)
                 {
                     ticker.PurchaseUpgrade(bonuses[j], false);
                     KoEvents.DispatchEvent("slot_upgraded");

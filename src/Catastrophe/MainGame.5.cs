@@ -401,8 +401,8 @@ namespace Catastrophe
             }
 
             RefreshSlotUI();
-            UpdateCurrencies(null);
-            UpdateDPS(null);
+            UpdateCurrencies(default(EventParamsInfo));
+            UpdateDPS(default(EventParamsInfo));
         }
 
         /// <summary>Shows the next slot to buy, lets only the first be bought, and counts the slots the player can afford.</summary>
@@ -876,7 +876,7 @@ namespace Catastrophe
 
         void StartBossBattle()
         {
-            ChangeBossTimer(null);
+            ChangeBossTimer(default(EventParamsInfo));
             mInBossBattle = true;
             BossTimeRemaining = mBossTime;
             mBossTimerFrozenTimeRemaining = 0f;
@@ -1238,7 +1238,7 @@ namespace Catastrophe
         /// <summary>A tutorial dialogue gives currency: the amount it names, or else the tuning value named after its event.</summary>
         void GiveDialogueCurrency(EventParamsInfo epi, CurrencyType currencyType, string eventName)
         {
-            double amount = epi != null ? epi.GetParameter(0, mStaticVars.GetDouble(eventName)) : mStaticVars.GetDouble(eventName);
+            double amount = epi.GetParameter(0, mStaticVars.GetDouble(eventName));
             if (amount > 0d)
             {
                 AddCurrency(currencyType, amount);
@@ -1248,7 +1248,7 @@ namespace Catastrophe
         /// <summary>A dialogue rigs the next gacha roll to a cat: the one it names, or else the tuning value "rigGachaCatID".</summary>
         void RigGacha(EventParamsInfo epi)
         {
-            string catName = epi != null ? epi.GetParameter<string>(0, null) : null;
+            string catName = epi.GetParameter<string>(0, null);
             if (string.IsNullOrEmpty(catName))
             {
                 catName = KoSingletonManager<StaticVariables>.Get.GetString("rigGachaCatID");
@@ -1431,7 +1431,7 @@ namespace Catastrophe
 
         private string ReviveCats()
         {
-            ReviveAllCats(null);
+            ReviveAllCats(default(EventParamsInfo));
             return null;
         }
 
