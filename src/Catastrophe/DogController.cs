@@ -24,6 +24,7 @@ namespace Catastrophe
 			Quiver = 1,
 			HalfCrit = 2,
 			Crit = 3,
+			Normal = HalfCrit,
 		}
 
 		private ActorPosition mCurrPos;
