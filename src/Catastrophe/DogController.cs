@@ -181,7 +181,7 @@ namespace Catastrophe
 					}
 					mAttackAnimTimer = SpineTools.CalcAnimDuration(mSkeletonAnim, animName);
 				}
-				SpineTools.TriggerAnim(mSkeletonAnim, animName, false, cIdleAnimName, null, true, 0f);
+				SpineTools.TriggerAnim(mSkeletonAnim.gameObject, animName, false, cIdleAnimName, null, 0f);
 			}
 			else if (mAnimator != null)
 			{
@@ -390,7 +390,7 @@ namespace Catastrophe
 			if (skeletonAnims.Length > 0)
 			{
 				mSkeletonAnim = skeletonAnims[0];
-				SpineTools.TriggerAnim(mSkeletonAnim, cIdleAnimName, true, null, null, true, 0f);
+				SpineTools.TriggerAnim(mSkeletonAnim.gameObject, cIdleAnimName, true, null, null, 0f);
 				mCritAnimDuration = SpineTools.CalcAnimDuration(mSkeletonAnim, cRecoil);
 
 				mNormalAttackTriggerTimes = SpineTools.ExtractTriggerTimesFromAnim(mSkeletonAnim, cNormalAttack, cStrikeTrigger);
