@@ -249,7 +249,7 @@ namespace Catastrophe
 					{	//We chose to use the cloud data and restart the scene
 						Debug.Log("Player chose to use cloud");
 						AnalyticsManager.Get.FacebookSaveContext($"player_chose_cloud");
-						CatSerializationManager.Get.Reset(cloud: true, resetLocation:false);
+						CatSerializationManager.Get.Reset(localSave: true, cloudSave: false);
 						this.RestartGame(false);
 					}
 				}
