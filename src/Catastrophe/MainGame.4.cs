@@ -151,7 +151,7 @@ namespace Catastrophe
             KoEvents.DispatchEvent("INCREMENT_STAT", "SLOTS_PURCHASED", 1.0d);
             KoEvents.DispatchEvent("SlotUnlocked", catSlotIndex, catInstance);
 
-            CatInventoryManager.Get.ReconstructBuffsAndAbilities(catInstance);
+            CatInventoryManager.Get.ReconstructBuffsAndAbilities(ModifierChangedEvent.FromCatInstance(catInstance));
 
             ticker.RunDeploymentBuffs();
 
@@ -364,7 +364,7 @@ namespace Catastrophe
                 Logger.Error("Could not eject cat from " + catSlotID);
             }
 
-            CatInventoryManager.Get.ReconstructBuffsAndAbilities(ejectedCatInstance);
+            CatInventoryManager.Get.ReconstructBuffsAndAbilities(ModifierChangedEvent.FromCatInstance(ejectedCatInstance));
 
             KoEvents.DispatchEvent(UPDATE_GLOBAL_DAMAGE_INFO);
         }
