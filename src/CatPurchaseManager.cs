@@ -26,6 +26,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     public const string SHOWCASE_DATA_ASSET_PATH = "StaticData/ShopShowcases";
     public const string IAP_ASSET_PATH = "StaticData/IAPs";
     public const string LANDING_SHOWCASE_ASSET_PATH = "StaticData/LandingShowcases";
+    public const string LANDING_ASSET_PATH = "StaticData/Landing";
 
     public const string DISCOUNT_OP_PERCENT_COMPOUND = "PercentCompound";
     public const string DISCOUNT_OP_PERCENT_INCREMENTAL = "PercentIncremental";
@@ -38,6 +39,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
     public List<ShopItemData> summonItems = new List<ShopItemData>();
     public List<ShopCategoryData> shopCategories = new List<ShopCategoryData>();
     public List<LandingScreenShowcaseData> landingShowcaseData = new List<LandingScreenShowcaseData>();
+    public List<LandingData> landingData = new List<LandingData>();
     public Dictionary<string, int> purchasedIAPs = new Dictionary<string, int>();
     public Dictionary<uint, KoTimeWindow> timeWindows = new Dictionary<uint, KoTimeWindow>();
     public MultiLock refreshIAPLock = new MultiLock();
@@ -249,6 +251,8 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 
         landingShowcaseData = KoAssetLoader.LoadJSONList<LandingScreenShowcaseData>(LANDING_SHOWCASE_ASSET_PATH,
             allowOverlay: true);
+
+        landingData = KoAssetLoader.LoadJSONList<LandingData>(LANDING_ASSET_PATH);
 
     }
     #region Getters
