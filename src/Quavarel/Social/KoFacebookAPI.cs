@@ -10,10 +10,23 @@ namespace Quavarel.Social
     {
         public const string LOG_CATEGORY = "Facebook";
 
+        private static bool initRequested;
+
         #region Properties
+        /// <summary>
+        /// Whether the SDK is initialized; the first ask starts its initialization.
+        /// </summary>
         public static bool IsInitialized
         {
-            get { return FB.IsInitialized; }
+            get
+            {
+                if (!FB.IsInitialized && !initRequested)
+                {
+                    initRequested = true;
+                    FB.Init();
+                }
+                return FB.IsInitialized;
+            }
         }
 
         public static bool IsLoggedIn

@@ -23,14 +23,9 @@ namespace Quavarel.Social
         #region ILoadable
         public IEnumerator BeginLoad()
         {
-            if (!FB.IsInitialized)
+            while (!KoFacebookAPI.IsInitialized)
             {
-                FB.Init(delegate() { InitCompleted = true; });
-
-                while (!InitCompleted)
-                {
-                    yield return null;
-                }
+                yield return null;
             }
 
             InitCompleted = true;
