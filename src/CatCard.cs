@@ -172,7 +172,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener {
         set {
             catabase = value;
             bottomRoot.SetActive(true);
-            ChangeOwnedBannerState(catabase.LastViewedSorting != (int)CatabasePanel.SortStates.Favorites && !(catabase.LastViewedSorting == (int)CatabasePanel.SortStates.Owned));
+            ChangeOwnedBannerState(catabase.LastViewedSorting != (int)CatabasePanel.ListSortType.inBattle);
         }
     }
     public bool IsEjectCostAds { get { return KoSingletonManager<CatAds>.Get.IsAdReady && Application.internetReachability != NetworkReachability.NotReachable; } }
@@ -190,7 +190,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener {
             return canEject;
         }
     }
-    public void Initialize(CatInstance catI, ICatUI catU, int state, CatSlotID slot = CatSlotID.Null) {
+    public void Initialize(CatInstance catI, ICatUI catU, int state = 0, CatSlotID slot = CatSlotID.Null) {
         KoEvents.RegisterEventListener(close_buff_popup, this, TurnOnCat);
         KoEvents.RegisterEventListener("uiEntitySpawned", this, PopupCat);
         KoEvents.RegisterEventListener("uiEntityTerminated", this, PopupCat);
@@ -249,7 +249,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener {
 
     }
 
-    public void RebuildCard(CatInstance catI, ICatUI catU) {
+    public void RebuildCard(CatInstance catI, ICatUI catU = null) {
         catInstance = catI;
         catUI = catU;
         DestroyCat();
@@ -1046,7 +1046,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener {
     public void ChangeButtonState() {
         if(Catabase) {
             var isPromote = false;
-            isPromote = Catabase.LastViewedSorting == (int)CatabasePanel.SortStates.Promote;
+            isPromote = Catabase.LastViewedSorting == (int)CatabasePanel.ListSortType.Merge;
             hireButton.gameObject.SetActive(catUI == null && !isPromote);
             ejectButton.gameObject.SetActive(catUI != null && !isPromote);
             promoteButton.gameObject.SetActive(isPromote);

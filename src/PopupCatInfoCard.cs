@@ -762,7 +762,7 @@ public class PopupCatInfoCard : UIPopupBase
 
         CatController controller = catGO.AddComponent<CatController>();
 		controller.catScale *= data.catCardScale;
-        controller.SetCatInstance(catGO, "DialogLayer3");
+        controller.SetCatInstance(catGO, "DialogLayer3", 0);
     }
 
     public void ToggleInfo()

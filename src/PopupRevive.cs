@@ -56,7 +56,7 @@ public class PopupRevive : UIPopupBase, IEventListener
 		ButtonHandler = (ITickerButtonHandler)args[2];
 		cat = ButtonHandler.GetTicker().Cat;
 		CatabasePanel.ChangeBorder(cat.Rarity, catBG);
-		CatabasePanel.ChangeBorder(cat.Rarity, catBorder, bordersOnly: true);
+		CatabasePanel.ChangeBorder(cat.Rarity, catBorder, catCardBorders: true);
 		CatabasePanel.ChangeIcon(cat.data.FindTypeTrait(), cat.Rarity, typeIcon);
 		Sprite sprite = KoAssetLoader.LoadSpriteFromAtlas(cat.data.catPortraitAtlas, cat.data.portraitSpriteID);
 		catFace.sprite = sprite;

@@ -10,6 +10,7 @@ namespace Catastrophe
 		public AbilityData data;
 		public uint guid;
 		public DateTime lastTriggeredTime;
+		private bool mWasActive;
 
 		public AbilityInstance(AbilityData data, uint guid)
 		{
@@ -35,6 +36,17 @@ namespace Catastrophe
 		public double SecondsCooldownRemaining
 		{
 			get { return lastTriggeredTime == default(DateTime) ? 0 : Math.Max(0, data.cooldown - SecondsSinceTriggered); }
+		}
+
+		/// <summary>Follows the ability's time: when it runs out, the buffs are rebuilt without it.</summary>
+		public void Update(float deltaTime)
+		{
+			bool active = IsActive;
+			if (mWasActive && !active)
+			{
+				CatInventoryManager.Get.ReconstructBuffsAndAbilities();
+			}
+			mWasActive = active;
 		}
 
 		public StatBonus ToStatBonus()

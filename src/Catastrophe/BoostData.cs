@@ -2,7 +2,7 @@ using System;
 
 namespace Catastrophe
 {
-	/// <summary>What a bonus changes: the stat (effect), how (op: Flat, PercentIncremental, PercentCompound) and its description.</summary>
+	/// <summary>What a bonus changes: the stat (effect), how (op: Flat, PercentIncrementing or PercentCompounding, the part of the modifier it changes) and its description.</summary>
 	[Serializable]
 	public class BoostData
 	{

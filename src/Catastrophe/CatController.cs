@@ -586,7 +586,7 @@ namespace Catastrophe {
 						break;
 				}
 				GOTweaker.ClearAllTweaksWithID(mSkeletonAnim.gameObject, 83, true);
-				SpineTools.TriggerAnim(mSkeletonAnim, animName);
+				SpineTools.TriggerAnim(mSkeletonAnim.gameObject, animName);
 				GOTweaker.TriggerAnimInSeconds(mSkeletonAnim.gameObject, animDuration + 0.05f, cIdleAnimName, true, null, null, 0.0f, false, 83);
 
 				if(mOverlayLookup != null)

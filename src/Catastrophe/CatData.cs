@@ -184,7 +184,7 @@ namespace Catastrophe
 			return (float)(InitialNormalDamage(stars) * critMultiplier);
 		}
 
-		public double InitialNormalDPS(int stars)
+		public double InitialNormalDPS(int stars = 1)
 		{
 			return attackDelay > 0 ? InitialNormalDamage(stars) / attackDelay : 0;
 		}

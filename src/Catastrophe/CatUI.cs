@@ -154,10 +154,10 @@ namespace Catastrophe
 		private IWidgetContainerUI mWidgetContainer;
 		public Material GreyscaleAbilitiesMaterial;
 
-		private FriendlyNum mNextDPSText = new FriendlyNum();
-		private FriendlyNum upgradeCostText = new FriendlyNum();
-		private FriendlyNum mOutputText = new FriendlyNum();
-		private FriendlyNum mHealthText = new FriendlyNum();
+		private FriendlyNum mNextDPSText = new FriendlyNum(false);
+		private FriendlyNum upgradeCostText = new FriendlyNum(false);
+		private FriendlyNum mOutputText = new FriendlyNum(false);
+		private FriendlyNum mHealthText = new FriendlyNum(false);
 
 		private List<CatBonus> catBonuses = new List<CatBonus>();
 		private int mPowerSecondsRemaining = -1;
@@ -2302,7 +2302,7 @@ namespace Catastrophe
             buttonRefs.dpsDiffText = buttonRefs.dpsReadout.transform.Find("Readout").GetComponent<Text>();
             buttonRefs.dpsHeaderText = dpsReadoutRoot.Find("Header").GetComponent<Text>();
             buttonRefs.dpsSword = dpsReadoutRoot.Find("Panel").Find("DPSSword").GetComponent<Image>();
-            buttonRefs.upgradeCostText = new FriendlyNum();
+            buttonRefs.upgradeCostText = new FriendlyNum(false);
 			buttonRefs.starsNeeded = costRoot.Find("StarsNeeded").GetComponent<Text>();
 			buttonRefs.swordArt = null;
 			buttonRefs.upgradeButton = buttonContentRoot.GetComponent<Button>();

@@ -674,6 +674,31 @@ namespace Catastrophe
 			return Find(go).ChangeLayerInSeconds(delay, sortingLayerName, sortingOrder, id);
 		}
 
+		/// <summary>Moves only the renderers of one kind (the canvases: their sorting) to a sorting layer after a delay.</summary>
+		public static GOTweaker ChangeLayerInSeconds(GameObject go, float delay, string sortingLayerName, RenderedComponentType componentType, uint id = 0)
+		{
+			return Find(go).Add(new GOTweakerAction(go, delay, id, target =>
+			{
+				if (componentType == RenderedComponentType.CANVAS || componentType == RenderedComponentType.ALL)
+				{
+					foreach (Canvas canvas in target.GetComponentsInChildren<Canvas>(true))
+					{
+						canvas.overrideSorting = true;
+						canvas.sortingLayerName = sortingLayerName;
+					}
+				}
+				foreach (Renderer renderer in target.GetComponentsInChildren<Renderer>(true))
+				{
+					if (componentType == RenderedComponentType.ALL
+						|| (componentType == RenderedComponentType.MESH_RENDERER && renderer is MeshRenderer)
+						|| (componentType == RenderedComponentType.SPRITE_RENDERER && !(renderer is MeshRenderer)))
+					{
+						renderer.sortingLayerName = sortingLayerName;
+					}
+				}
+			}));
+		}
+
 		public static GOTweaker TriggerAnimInSeconds(GameObject go, float delay, string anim, bool loop, string followup = null, Spine.AnimationState.StartEndDelegate callback = null, float blendTime = 0f, bool waitForEnd = false, uint id = 0)
 		{
 			return Find(go).TriggerAnimInSeconds(delay, anim, loop, followup, callback, blendTime, waitForEnd, id);
@@ -689,12 +714,12 @@ namespace Catastrophe
 			SpineTools.TriggerAnim(go, skelAnimIndex, anim, loop, followup, callback);
 		}
 
-		/// <summary>Sets the speed of the object's Spine animations.</summary>
+		/// <summary>Sets the speed of the object's animators.</summary>
 		public static void SetAnimSpeed(GameObject go, float speed)
 		{
-			foreach (SkeletonAnimation skelAnim in go.GetComponentsInChildren<SkeletonAnimation>(true))
+			foreach (Animator animator in go.GetComponentsInChildren<Animator>(true))
 			{
-				skelAnim.timeScale = speed;
+				animator.speed = speed;
 			}
 		}
 

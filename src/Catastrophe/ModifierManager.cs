@@ -17,8 +17,8 @@ namespace Catastrophe
 	{
 		public const string GLOBAL = "Global";
 		public const string OP_FLAT = "Flat";
-		public const string OP_PERCENT_INCREMENTAL = "PercentIncremental";
-		public const string OP_PERCENT_COMPOUND = "PercentCompound";
+		public const string OP_PERCENT_INCREMENTING = "PercentIncrementing";
+		public const string OP_PERCENT_COMPOUNDING = "PercentCompounding";
 
 		protected const string BUFFS_PATH = "StaticData/Buffs";
 		protected const string ABILITIES_PATH = "StaticData/Abilities";
@@ -109,6 +109,7 @@ namespace Catastrophe
 				return mBonuses;
 			}
 
+			LoadTables();
 			mCollecting = true;
 			List<StatBonus> bonuses = new List<StatBonus>();
 			try
@@ -129,6 +130,11 @@ namespace Catastrophe
 							}
 						}
 					}
+				}
+
+				if (PlayerInfo.Exists)
+				{
+					AddPlayerBonuses(bonuses, PlayerInfo.Get);
 				}
 
 				if (CatInventoryManager.Exists)
@@ -166,6 +172,61 @@ namespace Catastrophe
 			mBonuses = bonuses;
 			mBonusesFrame = Time.frameCount;
 			return mBonuses;
+		}
+
+		/// <summary>The running ad and blimp abilities, the permanent buffs won and the prestige items.</summary>
+		void AddPlayerBonuses(List<StatBonus> bonuses, PlayerInfo player)
+		{
+			for (int i = 0; i < player.adAbilities.Count; i++)
+			{
+				if (player.adAbilities[i].IsActive)
+				{
+					bonuses.Add(player.adAbilities[i].ToStatBonus());
+				}
+			}
+
+			for (int i = 0; i < player.nonrenewingAbilities.Count; i++)
+			{
+				PIRAbilityInstance ability = player.nonrenewingAbilities[i];
+				if (ability.IsActive && ability.data != null && ability.data.boostData != null)
+				{
+					bonuses.Add(new StatBonus()
+					{
+						id = ability.data.id,
+						effect = ability.data.boostData.effect,
+						op = ability.data.boostData.op,
+						value = ability.value,
+						targetHashes = new List<uint>() { ability.guid != 0 ? ability.guid : HashedString.StringToUInt(ability.data.target) },
+						targetTrait = ability.data.targetTrait,
+						source = ModifierSource.Abilities
+					});
+				}
+			}
+
+			foreach (PermanentBuffData buff in mPermanentBuffs.Values)
+			{
+				if (buff.boostData != null && player.activatedPowerups.Contains(HashedString.StringToUInt(buff.id)))
+				{
+					bonuses.Add(buff.ToStatBonus());
+				}
+			}
+
+			for (int i = 0; i < player.prestigeItems.Count; i++)
+			{
+				PrestigeItem item = player.prestigeItems[i];
+				if (item != null && item.data != null && !string.IsNullOrEmpty(item.data.effect))
+				{
+					bonuses.Add(new StatBonus()
+					{
+						id = item.data.id,
+						effect = item.data.effect,
+						op = OP_PERCENT_INCREMENTING,
+						value = item.data.valuePerLevel * item.CurrentLevel,
+						targetHashes = new List<uint>() { HashedString.StringToUInt(GLOBAL) },
+						source = ModifierSource.Other
+					});
+				}
+			}
 		}
 
 		static void AddCatBuffs(List<StatBonus> bonuses, CatInstance cat, BuffFlags where)
@@ -224,10 +285,10 @@ namespace Catastrophe
 				case OP_FLAT:
 					modifier.Flat += bonus.value;
 					break;
-				case OP_PERCENT_INCREMENTAL:
+				case OP_PERCENT_INCREMENTING:
 					modifier.PercentIncrementing += bonus.value;
 					break;
-				case OP_PERCENT_COMPOUND:
+				case OP_PERCENT_COMPOUNDING:
 					modifier.PercentCompounding *= bonus.value;
 					break;
 				default:

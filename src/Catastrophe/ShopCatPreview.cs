@@ -26,6 +26,17 @@ namespace Catastrophe
 			Show(catInstance != null ? catInstance.data : null, catInstance != null ? catInstance.NumberOfBoostedStars : 0);
 		}
 
+		/// <summary>Shows an unknown cat of the rarity: no portrait, the rarity's name in its colour.</summary>
+		public void Refresh(CatRarity rarity)
+		{
+			Show(null, 0);
+			if (nameLabel != null)
+			{
+				nameLabel.text = CatLocalizationManager.Get.Translate("rarity_" + rarity.ToString().ToLower());
+				nameLabel.color = CharacterManager.Get.GetCatRarityData(rarity).rarityColor;
+			}
+		}
+
 		void Show(CatData data, int starCount)
 		{
 			if (portrait != null)

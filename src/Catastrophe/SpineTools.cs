@@ -214,6 +214,15 @@ namespace Catastrophe
             }
         }
 
+        //show a skeleton in its own colours (saturate) or greyed out, through the saturation of its material
+        public static void SaturateSkeletonMaterial(this MeshRenderer meshRenderer, bool saturate)
+        {
+            if (meshRenderer != null)
+            {
+                meshRenderer.material.SetFloat("_Saturation", saturate ? 1f : 0f);
+            }
+        }
+
         //find the first skeletonAnimation component on our gameObject or children.  assume that there's just one
         public static SkeletonAnimation FindSkelAnim(this GameObject go, int index = -1)
         {

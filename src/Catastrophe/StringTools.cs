@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Quavarel;
 
 namespace Catastrophe
 {
@@ -25,11 +24,6 @@ namespace Catastrophe
 			string value;
 			sheetData.TryGetValue(key, out value);
 			return ParseEnum<T>(value);
-		}
-
-		public static uint StringToUInt(this string value)
-		{
-			return HashedString.StringToUInt(value);
 		}
 	}
 }

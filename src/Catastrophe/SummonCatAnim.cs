@@ -2,6 +2,7 @@ using UnityEngine;
 using Spine;
 using Quavarel;
 using Quavarel.Managers;
+using Quavarel.Extensions;
 using System;
 using System.Collections.Generic;
 
