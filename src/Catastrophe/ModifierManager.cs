@@ -9,8 +9,9 @@ namespace Catastrophe
 {
 	/// <summary>
 	/// Aggregates the stat bonuses in play into modifiers: the buffs of the cats in slots (and, where their buffs allow it,
-	/// of the cats in the inventory), the level bonuses the cats have bought, their running abilities and the bonuses of the
-	/// slots' levels. A bonus targets names (hashed, e.g. "Global", "Boss") or cats (their guids), and may ask for a trait.
+	/// of the cats in the inventory), the level bonuses the cats have bought, the running abilities, the permanent buffs, the prestige items and the
+	/// bonuses of the slots (by the level of the cat in the slot). A bonus targets names (hashed: "Global", "Boss", a slot
+	/// name) or cats (their guids), and may ask for a trait.
 	/// Also holds the buff tables and the tuning curves.
 	/// </summary>
 	public class ModifierManager : KoSingletonManager<ModifierManager>
@@ -137,9 +138,10 @@ namespace Catastrophe
 					AddPlayerBonuses(bonuses, PlayerInfo.Get);
 				}
 
-				if (CatInventoryManager.Exists)
+				CatInventoryManager inventory = CatInventoryManager.Exists ? CatInventoryManager.Get : null;
+				if (inventory != null)
 				{
-					foreach (CatInstance cat in CatInventoryManager.Get.GetItemsOfType<CatInstance>())
+					foreach (CatInstance cat in inventory.GetItemsOfType<CatInstance>())
 					{
 						AddCatBuffs(bonuses, cat, BuffFlags.ActiveInInventory);
 					}
@@ -150,9 +152,10 @@ namespace Catastrophe
 					for (CatSlotID slotID = CatSlotID.CatSlot01; slotID <= CatSlotID.CatSlot24; slotID++)
 					{
 						CatSlotInit slot = MainGameBehaviour.Get.mMainGame.FindCatSlot(slotID);
-						if (slot != null && slot.Bonuses != null)
+						TickerSave save = PlayerInfo.Get.FindTickerSave(slotID);
+						if (slot != null && slot.Bonuses != null && save != null && PlayerInfo.Get.GetCatSlotLevel(slotID) > 0)
 						{
-							int slotLevel = PlayerInfo.Get.GetCatSlotLevel(slotID);
+							int slotLevel = save.level + save.extraLevels;
 							for (int i = 0; i < slot.Bonuses.Count; i++)
 							{
 								if (slot.Bonuses[i].boostData != null && slotLevel >= slot.Bonuses[i].level)
@@ -329,12 +332,13 @@ namespace Catastrophe
 		{
 			Modifier result = Modifier.Identity();
 			uint globalHash = HashedString.StringToUInt(GLOBAL);
+			uint slotHash = cat.tickerSave != null ? HashedString.StringToUInt(cat.tickerSave.catSlot.ToString()) : globalHash;
 			List<ActorTrait> traits = cat.GetTraits();
 			List<StatBonus> bonuses = Get.GetBonuses();
 			for (int i = 0; i < bonuses.Count; i++)
 			{
 				StatBonus bonus = bonuses[i];
-				if ((Get.Matches(bonus, effect, source, globalHash) || Get.Matches(bonus, effect, source, cat.guid))
+				if ((Get.Matches(bonus, effect, source, globalHash) || Get.Matches(bonus, effect, source, cat.guid) || Get.Matches(bonus, effect, source, slotHash))
 					&& (IsUntargetedTrait(bonus.targetTrait) || (traits != null && traits.Contains(bonus.targetTrait))))
 				{
 					ApplyBonus(bonus, ref result);
