@@ -5,7 +5,7 @@ namespace Catastrophe
 {
 	/// <summary>
 	/// The saved state of a cat standing in a slot: its level, position, timers and death.
-	/// The cat itself is saved through its own SaveToString, so that the pair serializes without a loop.
+	/// The cat is saved apart (CatInstance.SaveToString), so that the pair serializes without a loop.
 	/// </summary>
 	public class TickerSave
 	{
@@ -40,18 +40,6 @@ namespace Catastrophe
 			this.level = Math.Max(level, 1);
 			purchasedTime = MainGame.GameNow;
 			catInstance.tickerSave = this;
-		}
-
-		[JsonProperty]
-		private string catInstanceData
-		{
-			get { return catInstance != null ? catInstance.SaveToString() : null; }
-			set
-			{
-				catInstance = new CatInstance();
-				catInstance.LoadFromString(value);
-				catInstance.tickerSave = this;
-			}
 		}
 
 		public ActorID CatID
