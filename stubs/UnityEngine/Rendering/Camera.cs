@@ -19,16 +19,20 @@ namespace UnityEngine
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 		public float aspect { get { return (float)pixelWidth / pixelHeight; } set { } }
 
+		static Camera s_Main;
+
 		public static Camera main
 		{
 			get
 			{
+				// the last answer while it still qualifies (the game asks every frame)
+				if (s_Main != null && s_Main.enabled && s_Main.gameObject.activeInHierarchy && s_Main.gameObject.tag == "MainCamera") return s_Main;
 				Camera named = null;
 				foreach (Object o in Runtime.FindObjects(typeof(Camera)))
 				{
 					Camera c = (Camera)o;
 					if (!c.enabled) continue;
-					if (c.gameObject.tag == "MainCamera") return c;
+					if (c.gameObject.tag == "MainCamera") return s_Main = c;
 					if (named == null && c.gameObject.name == "Main Camera") named = c;
 				}
 				return named;
