@@ -1,6 +1,6 @@
 // Stand-in for Unity's native object registry and player loop: live objects, component creation, the
-// Awake/OnEnable/Start/OnDisable/OnDestroy lifecycle, frames (Start, coroutines, Invoke, Update, LateUpdate,
-// end of frame, destroy), deferred destruction and quitting. Driven by UnityEngine.Headless.Engine.
+// Awake/OnEnable/Start/OnDisable/OnDestroy lifecycle, frames (Start, FixedUpdate steps, coroutines, Invoke, Update,
+// LateUpdate, end of frame, destroy), deferred destruction and quitting. Driven by UnityEngine.Headless.Engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -610,6 +610,7 @@ namespace UnityEngine
 				Input.BeginFrame();
 				UnityEngine.SceneManagement.SceneManager.ProcessPending();
 				RunStarts();
+				Time.RunFixedSteps(() => RunMessage("FixedUpdate"));
 				RunCoroutines(false);
 				RunInvokes();
 				RunStarts();

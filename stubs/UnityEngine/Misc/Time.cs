@@ -1,5 +1,6 @@
 // Stand-in for Unity's Time: frame time from the real clock (deltaTime is the real time since the last frame, capped
-// at maximumDeltaTime as Unity caps it), scaled by timeScale; frameCount; realtimeSinceStartup.
+// at maximumDeltaTime as Unity caps it), scaled by timeScale; fixed steps of fixedDeltaTime; frameCount;
+// realtimeSinceStartup.
 using System.Diagnostics;
 
 namespace UnityEngine
@@ -15,8 +16,11 @@ namespace UnityEngine
 
 		internal static double Clock { get { return s_Clock.Elapsed.TotalSeconds - s_ClockOffset; } }
 
-		public static float time { get { return s_Time; } }
-		public static float deltaTime { get { return s_DeltaTime; } }
+		static float s_FixedTime;
+		static bool s_InFixedStep;
+
+		public static float time { get { return s_InFixedStep ? s_FixedTime : s_Time; } }
+		public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
 		public static float realtimeSinceStartup { get { return (float)Clock; } }
@@ -44,13 +48,28 @@ namespace UnityEngine
 			s_FrameCount++;
 		}
 
+		/// <summary>Runs the fixed steps (FixedUpdate) that bring fixed time up to the frame's time, as Unity does
+		/// before Update: fixedDeltaTime apart, each with Time.time and deltaTime of the step.</summary>
+		internal static void RunFixedSteps(System.Action step)
+		{
+			if (fixedDeltaTime <= 0f) return;
+			for (int guard = 0; guard < 1000 && s_FixedTime + fixedDeltaTime <= s_Time; guard++)
+			{
+				s_FixedTime += fixedDeltaTime;
+				s_InFixedStep = true;
+				try { step(); }
+				finally { s_InFixedStep = false; }
+			}
+		}
+
 		internal static void LevelLoaded() { s_LevelLoadTime = s_Time; }
 
 		internal static void Reset()
 		{
 			s_ClockOffset = s_Clock.Elapsed.TotalSeconds;
 			s_LastFrame = -1;
-			s_Time = s_UnscaledTime = s_DeltaTime = s_UnscaledDeltaTime = s_LevelLoadTime = 0f;
+			s_Time = s_UnscaledTime = s_DeltaTime = s_UnscaledDeltaTime = s_LevelLoadTime = s_FixedTime = 0f;
+			s_InFixedStep = false;
 			s_FrameCount = 0;
 			s_TimeScale = 1f;
 			fixedDeltaTime = 0.02f;
