@@ -28,6 +28,7 @@ namespace Quavarel.Managers
         #region Variables
         protected List<Entry> pending = new List<Entry>();
         protected List<ILoadable> known = new List<ILoadable>();
+        protected bool hasCompleted;
         #endregion
 
         #region Properties
@@ -54,7 +55,8 @@ namespace Quavarel.Managers
 
         #region Public Methods
         /// <summary>
-        /// Adds a system to load with the given priority. One already known is ignored.
+        /// Adds a system to load with the given priority. One already known is ignored; one registered after
+        /// the boot has completed is loaded at once.
         /// </summary>
         public void Register(ILoadable loadable, int priority)
         {
@@ -63,6 +65,12 @@ namespace Quavarel.Managers
                 known.Add(loadable);
                 pending.Add(new Entry { loadable = loadable, priority = priority, order = known.Count });
                 TotalManagers++;
+
+                if (hasCompleted && !IsLoading)
+                {
+                    IsLoading = true;
+                    StartCoroutine(LoadPending());
+                }
             }
         }
         #endregion
@@ -85,6 +93,18 @@ namespace Quavarel.Managers
 
             KoLogger.Log(LOG_CATEGORY, string.Format("[KoLoader] Loading {0} managers", TotalManagers));
 
+            yield return StartCoroutine(LoadPending());
+
+            hasCompleted = true;
+            KoLogger.Log(LOG_CATEGORY, string.Format("[KoLoader] Loading complete: {0} loaded, {1} failed", LoadedManagers, FailedManagers));
+            KoEvents.DispatchEvent(LOADING_COMPLETE);
+        }
+
+        /// <summary>
+        /// Loads the registered systems not loaded yet, lowest priority first, then the first registered.
+        /// </summary>
+        protected IEnumerator LoadPending()
+        {
             while (pending.Count > 0)
             {
                 Entry next = pending[0];
@@ -102,8 +122,6 @@ namespace Quavarel.Managers
             }
 
             IsLoading = false;
-            KoLogger.Log(LOG_CATEGORY, string.Format("[KoLoader] Loading complete: {0} loaded, {1} failed", LoadedManagers, FailedManagers));
-            KoEvents.DispatchEvent(LOADING_COMPLETE);
         }
 
         protected IEnumerator Load(Entry entry)
