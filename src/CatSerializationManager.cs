@@ -17,6 +17,16 @@ public class CatSerializationManager : KoSerializationManager
     /// </summary>
     public string previousUUID;
 
+    /// <summary>
+    /// The game saves when it quits, when it loses focus, and checks each local save it writes.
+    /// </summary>
+    public CatSerializationManager()
+    {
+        saveOnDestroy = true;
+        saveOnFocus = true;
+        validateLocalSaves = true;
+    }
+
     public static new CatSerializationManager Get
     {
         get { return KoSingletonManager<KoSerializationManager>.Get as CatSerializationManager; }
