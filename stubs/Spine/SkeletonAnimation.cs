@@ -1,9 +1,11 @@
-// Stand-in for spine-unity's SkeletonAnimation (the old global-namespace component): it keeps a Spine.AnimationState over the stand-in's skeleton data and advances it by Time.deltaTime each frame; it draws nothing.
+// Stand-in for spine-unity's SkeletonAnimation (the old global-namespace component): it keeps a Spine.AnimationState over the stand-in's skeleton data and advances it by Time.deltaTime (times its timeScale) each frame; it draws nothing.
 using Spine;
 using UnityEngine;
 
 public class SkeletonAnimation : MonoBehaviour
 {
+    public float timeScale = 1;
+
     private Spine.AnimationState animationState;
 
     public Spine.AnimationState state
@@ -32,6 +34,6 @@ public class SkeletonAnimation : MonoBehaviour
 
     protected virtual void Update()
     {
-        state.Update(Time.deltaTime);
+        state.Update(Time.deltaTime * timeScale);
     }
 }
