@@ -3,6 +3,7 @@ using System.Collections.Generic;
 namespace Catastrophe
 {
 	using Quavarel;
+	using Quavarel.Managers;
 	using UnityEngine;
 	using System.Collections;
 
