@@ -112,8 +112,7 @@ namespace Catastrophe
             {
                 if (KoSingletonManager<CatAds>.Get.IsAdReady && KoSingletonManager<CatQuestManager>.Get.CurrentQuest != null)
                 {
-                    if (KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.eventType == CatQuestEvent.KillEnemy && KoSingletonManager<CatAds>.Get.AreRewardsReadyExcludingHeal ||
-                        KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.eventType != CatQuestEvent.KillEnemy && KoSingletonManager<CatAds>.Get.AreRewardsReady)
+                    if (KoSingletonManager<CatAds>.Get.AreRewardsReady)
                     {
                         adFlash.alpha += Time.deltaTime * multiplier;
                         if(adFlash.alpha >= 1 || adFlash.alpha <=0)
