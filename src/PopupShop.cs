@@ -492,7 +492,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
             }
 
             if (purchaseCallback != null) {
-                purchaseCallback(item, result, scalar);
+                purchaseCallback(item, purchaseLocation, result, scalar);
             }
 
             if (item != null) {

@@ -2302,7 +2302,7 @@ namespace Catastrophe
             RebuildCatabase();
             if (catCard)
             {
-                catCard.RebuildCard(newInstance);
+                catCard.RebuildCard(newInstance, null);
             }
             yield return new WaitForSeconds(0.5f);
             GlobalUI.Get.FullscreenUI.Spawn("ui_popup_new_cat_in_inventory", newInstance);

@@ -408,7 +408,7 @@ namespace Catastrophe
                 GameObject newCard = Instantiate(catCardPrefab, Vector3.zero, Quaternion.identity, catCardContainer.transform);
                 catCard = newCard.GetComponent<CatCard>();
                 newCard.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
-                catCard.Initialize(summonedCats[mCatIndex - 1],null);
+                catCard.Initialize(summonedCats[mCatIndex - 1],null, 0);
             }
 
             if (PlayerInfo.Get.currentQuestInstance == null)
