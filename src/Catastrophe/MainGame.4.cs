@@ -82,7 +82,7 @@ namespace Catastrophe
             List<CatBonus> bonuses = tickerSave.catInstance.data.bonuses;
             for (int j = 0; j < bonuses.Count; j++)
             {
-                if (tickerSave.catInstance.GetBonusIndexOwnedState(bonuses[j].index) == CatBonusOwnedState.Owned && bonuses[j].level <= minCatLevel)
+                if (tickerSave.catInstance.GetBonusIndexOwnedState(bonuses[j].index) == CatInstance.CatBonusOwnedState.Owned && bonuses[j].level <= minCatLevel)
                 {
                     ticker.PurchaseUpgrade(bonuses[j], false);
                     KoEvents.DispatchEvent("slot_upgraded");
@@ -151,7 +151,7 @@ namespace Catastrophe
             KoEvents.DispatchEvent("INCREMENT_STAT", "SLOTS_PURCHASED", 1.0d);
             KoEvents.DispatchEvent("SlotUnlocked", catSlotIndex, catInstance);
 
-            CatInventoryManager.Get.ReconstructBuffsAndAbilities(catInstance);
+            CatInventoryManager.Get.ReconstructBuffsAndAbilities(ModifierChangedEvent.FromCatInstance(catInstance));
 
             ticker.RunDeploymentBuffs();
 
@@ -364,7 +364,7 @@ namespace Catastrophe
                 Logger.Error("Could not eject cat from " + catSlotID);
             }
 
-            CatInventoryManager.Get.ReconstructBuffsAndAbilities(ejectedCatInstance);
+            CatInventoryManager.Get.ReconstructBuffsAndAbilities(ModifierChangedEvent.FromCatInstance(ejectedCatInstance));
 
             KoEvents.DispatchEvent(UPDATE_GLOBAL_DAMAGE_INFO);
         }
