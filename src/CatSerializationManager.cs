@@ -1,5 +1,4 @@
 using System;
-using Catastrophe;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.Utils;
@@ -13,7 +12,7 @@ public class CatSerializationManager : KoSerializationManager
     public const string SAVE_UUID_DIFFERENT = "saveUUIDDifferent";
 
     /// <summary>
-    /// The player the last save or load belonged to; null when nothing is to be compared.
+    /// The PlayFab account the last save or load went to; null when nothing is to be compared.
     /// </summary>
     public string previousUUID;
 
@@ -67,15 +66,19 @@ public class CatSerializationManager : KoSerializationManager
     }
 
     /// <summary>
-    /// Tells the game (<see cref="SAVE_UUID_DIFFERENT"/>, previous and new id) when the player the save belongs to has changed.
+    /// Tells the game (<see cref="SAVE_UUID_DIFFERENT"/>, previous and new id) when the PlayFab account the save
+    /// goes to has changed, as when the player signs in to another account.
     /// </summary>
     protected void CheckSaveDestination()
     {
-        string uuid = PlayerInfo.UUID;
-        if (!string.IsNullOrEmpty(previousUUID) && !string.IsNullOrEmpty(uuid) && previousUUID != uuid)
+        string uuid = (KoPlayFabManager.Exists && KoPlayFabManager.Get.ClientAPI != null) ? KoPlayFabManager.Get.ClientAPI.PlayFabID : null;
+        if (!string.IsNullOrEmpty(uuid))
         {
-            KoEvents.DispatchEvent(SAVE_UUID_DIFFERENT, previousUUID, uuid);
+            if (!string.IsNullOrEmpty(previousUUID) && previousUUID != uuid)
+            {
+                KoEvents.DispatchEvent(SAVE_UUID_DIFFERENT, previousUUID, uuid);
+            }
+            previousUUID = uuid;
         }
-        previousUUID = uuid;
     }
 }
