@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using Catastrophe;
 
 namespace Quavarel.Managers
 {
