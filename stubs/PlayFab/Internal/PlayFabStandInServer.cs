@@ -46,6 +46,7 @@ namespace PlayFab.Internal
         }
 
         private static string loadedPath;
+        private static DateTime loadedWriteTime;
         private static PlayerRecord player;
 
         private static string SavePath
@@ -57,20 +58,29 @@ namespace PlayFab.Internal
         {
             get
             {
+                // Read again when the file is another one or was changed or deleted since (e.g. a test's fresh data folder).
                 string path = SavePath;
-                if (player == null || path != loadedPath)
+                if (player == null || path != loadedPath || LastWriteTime(path) != loadedWriteTime)
                 {
                     player = File.Exists(path) ? JsonConvert.DeserializeObject<PlayerRecord>(File.ReadAllText(path)) : new PlayerRecord();
                     loadedPath = path;
+                    loadedWriteTime = LastWriteTime(path);
                 }
                 return player;
             }
         }
 
+        private static DateTime LastWriteTime(string path)
+        {
+            return File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
+        }
+
         public static void Save()
         {
+            PlayerRecord record = Player;
             Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
-            File.WriteAllText(SavePath, JsonConvert.SerializeObject(Player, Formatting.Indented));
+            File.WriteAllText(SavePath, JsonConvert.SerializeObject(record, Formatting.Indented));
+            loadedWriteTime = LastWriteTime(SavePath);
         }
 
         /// <summary>
