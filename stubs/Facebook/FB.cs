@@ -43,7 +43,7 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             Debug.Log("[Facebook stand-in] LogInWithReadPermissions: the player does not sign in");
-            Answer(callback, new StandInResult { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+            Answer(callback, new StandInResult { Cancelled = true });
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)

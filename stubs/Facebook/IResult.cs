@@ -6,8 +6,6 @@ namespace Facebook.Unity
         string Error { get; }
 
         bool Cancelled { get; }
-
-        string RawResult { get; }
     }
 
     public interface ILoginResult : IResult
@@ -29,8 +27,6 @@ namespace Facebook.Unity
         public string Error { get; set; }
 
         public bool Cancelled { get; set; }
-
-        public string RawResult { get; set; }
 
         public AccessToken AccessToken { get; set; }
     }

@@ -24,11 +24,6 @@ namespace Tapjoy
             return new TJPlacement(name);
         }
 
-        public string GetName()
-        {
-            return name;
-        }
-
         public bool IsContentReady()
         {
             return contentReady;
