@@ -233,11 +233,11 @@ namespace Quavarel.Utils
             yield break;
         }
 
+        /// <summary>
+        /// The manager holds no game data of its own: what it downloaded is the server's, kept while logged in.
+        /// </summary>
         public virtual void ResetData()
         {
-            userData.Clear();
-            readonlyUserData.Clear();
-            titleData.Clear();
         }
 
         public LoadResponse GetLoadResponse()
