@@ -39,6 +39,7 @@ namespace Catastrophe
 		protected TJPlacement mOfferwallPlacement;
 		protected Action<bool> mAdCallback;
 		protected bool mVideoCompleted;
+		bool mStarted;
 		LoadResponse mLoadResponse;
 		#endregion
 
@@ -69,12 +70,7 @@ namespace Catastrophe
 		#region ILoadable
 		public IEnumerator BeginLoad()
 		{
-			adRewards = KoAssetLoader.LoadJSONList<AdRewardData>(AD_REWARD_ASSET_PATH) ?? new List<AdRewardData>();
-
-			TJPlacement.OnVideoComplete += OnVideoComplete;
-			TJPlacement.OnContentDismiss += OnContentDismiss;
-			TapjoyConnect.OnConnectSuccess += OnConnectSuccess;
-			TapjoyConnect.Connect();
+			StartAds();
 
 			mLoadResponse.loadComplete = true;
 			mLoadResponse.success = true;
@@ -203,6 +199,32 @@ namespace Catastrophe
 				}
 			}
 			return false;
+		}
+		#endregion
+
+		#region Startup
+		/// <summary>
+		/// Loads the ad rewards and connects to the ad network, once (at load, or on the first frame if the
+		/// manager was made later).
+		/// </summary>
+		void StartAds()
+		{
+			if (mStarted)
+				return;
+			mStarted = true;
+
+			adRewards = KoAssetLoader.LoadJSONList<AdRewardData>(AD_REWARD_ASSET_PATH) ?? new List<AdRewardData>();
+
+			TJPlacement.OnVideoComplete += OnVideoComplete;
+			TJPlacement.OnContentDismiss += OnContentDismiss;
+			TapjoyConnect.OnConnectSuccess += OnConnectSuccess;
+			TapjoyConnect.Connect();
+		}
+
+		protected override void Start()
+		{
+			base.Start();
+			StartAds();
 		}
 		#endregion
 
