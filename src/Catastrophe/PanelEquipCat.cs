@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Quavarel;
+using Quavarel.Managers;
 using Quavarel.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -459,7 +461,7 @@ namespace Catastrophe
 			List<CatInstance> itemsSorted = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
 
             List<CatInstance> itemsTicker = new List<CatInstance>();
-            foreach(TickerSaveData saveData in PlayerInfo.Get.tickerSaves)
+            foreach(TickerSave saveData in PlayerInfo.Get.tickerSaves)
             {
                 itemsTicker.Add(saveData.catInstance);
             }

@@ -21,7 +21,6 @@ namespace Catastrophe
         const string UUID_KEY = "playerUUID";
         const string SAVE_KEY = "playerInfo";
         const string TICKER_SAVES_KEY = "playerInfoTickerSaves";
-        const string ENEMY_GROUP_KEY = "playerInfoEnemyGroup";
 
         public class GameSettings
         {
@@ -96,6 +95,7 @@ namespace Catastrophe
         DateTime mTimesPIRAwardedDay;
         Dictionary<string, BoostData> mBoostData;
         HashSet<string> mPauseSources = new HashSet<string>();
+        Dictionary<uint, AbilityInstance> mCatAbilities = new Dictionary<uint, AbilityInstance>();
         Dictionary<PopupStats.RosterStats, double> mBestRosterStats = new Dictionary<PopupStats.RosterStats, double>();
 
         #region Access
@@ -451,18 +451,20 @@ namespace Catastrophe
             return unique;
         }
 
-        /// <summary>The ability that a fighting cat's buff runs, while it runs.</summary>
+        /// <summary>The ability that a cat's active buff runs (one per cat, made when first asked); null for a cat without one.</summary>
         public AbilityInstance GetAbilityInstanceForCat(CatInstance cat)
         {
-            if (cat == null)
+            AbilityData ability = cat != null && cat.data != null ? cat.ActiveBuff as AbilityData : null;
+            if (ability == null)
                 return null;
 
-            for (int i = 0; i < adAbilities.Count; i++)
+            AbilityInstance instance;
+            if (!mCatAbilities.TryGetValue(cat.guid, out instance) || instance.data != ability)
             {
-                if (adAbilities[i].guid == cat.guid)
-                    return adAbilities[i];
+                instance = new AbilityInstance(ability, cat.guid);
+                mCatAbilities[cat.guid] = instance;
             }
-            return null;
+            return instance;
         }
 
         /// <summary>The boost row (StaticData/Boosts) that a cat or slot bonus names.</summary>
@@ -677,7 +679,6 @@ namespace Catastrophe
                 save.catInstance = cat;
             }
             context.SaveObject(TICKER_SAVES_KEY, entries);
-            context.SaveString(ENEMY_GROUP_KEY, currentEnemyGroup != null ? JsonConvert.SerializeObject(currentEnemyGroup) : null);
         }
 
         public void Load(KoLoadingContext context)
@@ -700,28 +701,10 @@ namespace Catastrophe
                 }
             }
 
-            string enemyGroup = context.LoadString(ENEMY_GROUP_KEY, null);
-            currentEnemyGroup = string.IsNullOrEmpty(enemyGroup) ? null : JsonConvert.DeserializeObject<EnemyGroup>(enemyGroup);
-
             if (firstTimePlayed == default(DateTime))
                 firstTimePlayed = DateTime.Now;
 
             IsLoaded = true;
-        }
-
-        public void ResetData()
-        {
-            FromSaveData(new SaveData());
-            tickerSaves.Clear();
-            currentEnemyGroup = null;
-            lastEnemyGroup = null;
-            lastCompletedWave = null;
-            waveCache.Clear();
-            duelTimeline = null;
-            DamageCurrency = 0;
-            adAbilities.Clear();
-            nonrenewingAbilities.Clear();
-            mPauseSources.Clear();
         }
 
         SaveData ToSaveData()
