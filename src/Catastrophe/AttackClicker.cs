@@ -7,8 +7,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Logger = DebugLog.Logger;
-using UnityLogger = DebugLog.UnityLogger;
 using Random = UnityEngine.Random;
 
 namespace Catastrophe
