@@ -297,7 +297,7 @@ namespace Catastrophe
         /// Each target takes the amount (or its share when split), scaled by the attacker's faction scaler.
         /// </summary>
         /// <returns>The enemies that took damage.</returns>
-        public HashSet<EnemyInstance> DealDamage(double amount, PreferredTarget target, bool splitDamage, Dictionary<EnemyFaction, double> factionScaler, HashSet<EnemyInstance> targets)
+        public HashSet<EnemyInstance> DealDamage(double amount, PreferredTarget target, bool splitDamage, Dictionary<EnemyFaction, double> factionScaler, ICollection<EnemyInstance> targets)
         {
             HashSet<EnemyInstance> damaged = new HashSet<EnemyInstance>();
             if (currentEnemyGroup == null || amount <= 0 || double.IsNaN(amount))
@@ -509,7 +509,7 @@ namespace Catastrophe
             {
                 CatInstance cat = tickerSaves[i].catInstance;
                 if (cat != null && cat.data != null && cat.IsAlive)
-                    unbuffedDPS += cat.data.InitialNormalDPS();
+                    unbuffedDPS += cat.data.InitialNormalDPS(cat.NumberOfBoostedStars);
             }
             current[PopupStats.RosterStats.UnbuffedDPS] = unbuffedDPS;
             current[PopupStats.RosterStats.BuffedDPS] = AverageDPS;
@@ -669,14 +669,11 @@ namespace Catastrophe
             for (int i = 0; i < tickerSaves.Count; i++)
             {
                 TickerSave save = tickerSaves[i];
-                CatInstance cat = save.catInstance;
-                save.catInstance = null;
                 entries.Add(new TickerSaveEntry
                 {
-                    catInstance = cat != null ? cat.SaveToString() : null,
+                    catInstance = save.catInstance != null ? save.catInstance.SaveToString() : null,
                     tickerSave = JsonConvert.SerializeObject(save, sTickerJsonSettings)
                 });
-                save.catInstance = cat;
             }
             context.SaveObject(TICKER_SAVES_KEY, entries);
         }
