@@ -68,7 +68,7 @@ public class PopupEvents : UIPopupBase, IEventListener {
 				obj.transform.SetParent( eventEntryContainer, false );
 				
 				EventEntry entry = obj.GetComponent<EventEntry>();
-				entry.Initialize( eventData );
+				entry.Initialize( eventData, null );
 
 				if( KoSingletonManager< PlayerInfo >.Get.currentQuestInstance && KoSingletonManager< PlayerInfo >.Get.currentQuestInstance.Data == eventData ) {
 					obj.transform.SetAsFirstSibling();

@@ -24,7 +24,7 @@ public class SettingsMenuButton : MonoBehaviour
     void InitAdButtonToggle ()
 	{
         string nameOfAdButtonContents = "AdButtonContents";
-        adButtonContents = Quavarel.SpineTools.FindBone(transform, nameOfAdButtonContents);
+        adButtonContents = SpineTools.FindBone(transform, nameOfAdButtonContents);
        
         if (adButtonContents != null)
         {

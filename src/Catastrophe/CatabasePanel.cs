@@ -2090,7 +2090,7 @@ namespace Catastrophe
 
                     if (mergeList == null)
                     {
-                        Quavarel.KoLogger.LogError("Failed to calculate the amount cats needed for merge");
+                        KoLogger.LogError("Failed to calculate the amount cats needed for merge");
                     }
 
                     replacements["currentValue"] = totalCats;

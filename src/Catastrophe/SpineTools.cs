@@ -104,9 +104,22 @@ namespace Catastrophe
 		}
 
 		//add event to a particular anim
-		public static void AddEventHandlerToAnim(SkeletonAnimation skelAnim, Spine.AnimationState.EventDelegate eventHandler)
+		public static void AddEventHandlerToAnim(this SkeletonAnimation skelAnim, Spine.AnimationState.EventDelegate eventHandler)
 		{
 			skelAnim.state.Event += eventHandler;		
+		}
+
+		//set the event handler of a particular anim: it replaces the handler set before
+		static Dictionary<SkeletonAnimation, Spine.AnimationState.EventDelegate> sSetEventHandlers = new Dictionary<SkeletonAnimation, Spine.AnimationState.EventDelegate>();
+		public static void SetEventHandlerToAnim(this SkeletonAnimation skelAnim, Spine.AnimationState.EventDelegate eventHandler)
+		{
+			Spine.AnimationState.EventDelegate previous;
+			if (sSetEventHandlers.TryGetValue(skelAnim, out previous))
+			{
+				skelAnim.state.Event -= previous;
+			}
+			skelAnim.state.Event += eventHandler;
+			sSetEventHandlers[skelAnim] = eventHandler;
 		}
 
 		//find bone in a skeletonAnim

@@ -82,7 +82,7 @@ namespace Catastrophe
 
 			if (quickAnim)
 			{
-				QuickCatPortIn(Quavarel.QuickTuner.Get<float>("quickPortTime", 0.2f));
+				QuickCatPortIn(QuickTuner.Get<float>("quickPortTime", 0.2f));
 			}
 			else
 			{
@@ -150,7 +150,7 @@ namespace Catastrophe
 
 		void Update()
 		{
-			mTeleportCatScale = Quavarel.QuickTuner.Get<float> ("teleportCatScale", 0.25f);
+			mTeleportCatScale = QuickTuner.Get<float> ("teleportCatScale", 0.25f);
 
 			if (mCatGO != null)
 			{
@@ -160,11 +160,11 @@ namespace Catastrophe
 					{
                         Vector3 fromPos = mCatGO.transform.position;
                         Vector3 toPos = fromPos;
-                        toPos.y = Quavarel.QuickTuner.Get<float>("yPos", -2f) * mImageScale;
-                        float fallDur = Quavarel.QuickTuner.Get<float>("fallDuration", 0.2f);
+                        toPos.y = QuickTuner.Get<float>("yPos", -2f) * mImageScale;
+                        float fallDur = QuickTuner.Get<float>("fallDuration", 0.2f);
 
-                        float squashTime = Quavarel.QuickTuner.Get<float>("squashTime", 0.1f);
-                        float squashValue = Quavarel.QuickTuner.Get<float>("squashValue", -0.1f);
+                        float squashTime = QuickTuner.Get<float>("squashTime", 0.1f);
+                        float squashValue = QuickTuner.Get<float>("squashValue", -0.1f);
 
 						mStateTimer = fallDur;
 						mTeleportState = TeleportState.Falling;
@@ -344,15 +344,15 @@ namespace Catastrophe
 				return;
 			}
 
-			float squashTime = Quavarel.QuickTuner.Get<float>("squashTime", 0.1f);
-			float squashValue = Quavarel.QuickTuner.Get<float>("squashValue", -0.05f);
-			GOTweaker.MoveStyle scaleMoveStyle = Quavarel.QuickTuner.Get<GOTweaker.MoveStyle>("catScaleStyle", GOTweaker.MoveStyle.Acceleration2);
-			GOTweaker.MoveStyle fallMoveStyle = Quavarel.QuickTuner.Get<GOTweaker.MoveStyle>("catFallStyle", GOTweaker.MoveStyle.Acceleration);
+			float squashTime = QuickTuner.Get<float>("squashTime", 0.1f);
+			float squashValue = QuickTuner.Get<float>("squashValue", -0.05f);
+			GOTweaker.MoveStyle scaleMoveStyle = QuickTuner.Get<GOTweaker.MoveStyle>("catScaleStyle", GOTweaker.MoveStyle.Acceleration2);
+			GOTweaker.MoveStyle fallMoveStyle = QuickTuner.Get<GOTweaker.MoveStyle>("catFallStyle", GOTweaker.MoveStyle.Acceleration);
 
 			Vector3 fromPos = Vector3.zero;
 			fromPos.z = 150;
 			Vector3 toPos = fromPos;
-            toPos.y = Quavarel.QuickTuner.Get<float>("yPos", -2f) * mImageScale;
+            toPos.y = QuickTuner.Get<float>("yPos", -2f) * mImageScale;
 
 			mCatGO.transform.localScale = Vector3.one * 0.01f;
 			mCatGO.SetActive (true);
@@ -379,14 +379,14 @@ namespace Catastrophe
 
             if (e.Data.name == CAT_APPEAR_EVENT && mCatGO != null)
 			{
-				QuickCatPortIn(Quavarel.QuickTuner.Get<float>("portTime", 0.3f));
+				QuickCatPortIn(QuickTuner.Get<float>("portTime", 0.3f));
 			}
 		}
 
 
 		public void StartStages1(GameObject summonPrefabStage1, string animStage1)
 		{
-			float finalCleanupDelay = Quavarel.QuickTuner.Get<float>( "cleanUpDelay", 0.01f);
+			float finalCleanupDelay = QuickTuner.Get<float>( "cleanUpDelay", 0.01f);
 
 			// create summon bits & pieces
 			SkeletonAnimation skelAnim;
@@ -411,7 +411,7 @@ namespace Catastrophe
 			SkeletonAnimation skelAnimTween;
 			GameObject goTween = SpawnSummonGO(mSummonHookUpPrefab, out skelAnimTween);
 
-            float finalCleanupDelay = Quavarel.QuickTuner.Get<float>("cleanUpDelay", 0.01f);
+            float finalCleanupDelay = QuickTuner.Get<float>("cleanUpDelay", 0.01f);
 
 			mCatGO.SetActive(false);
 
@@ -448,7 +448,7 @@ namespace Catastrophe
 			SkeletonAnimation skelAnimTween;
 			GameObject goTween = SpawnSummonGO(mSummonHookUpPrefab, out skelAnimTween);
 
-            float finalCleanupDelay = Quavarel.QuickTuner.Get<float>("cleanUpDelay", 0.01f);
+            float finalCleanupDelay = QuickTuner.Get<float>("cleanUpDelay", 0.01f);
 
 			// create summon bits & pieces
 			SkeletonAnimation skelAnim1;
@@ -493,7 +493,7 @@ namespace Catastrophe
 			SkeletonAnimation skelAnimTween;
 			GameObject goTween = SpawnSummonGO(mSummonHookUpPrefab, out skelAnimTween);
 			
-            float finalCleanupDelay = Quavarel.QuickTuner.Get<float>("cleanUpDelay", 0.01f);
+            float finalCleanupDelay = QuickTuner.Get<float>("cleanUpDelay", 0.01f);
 
             // create summon bits & pieces
 			SkeletonAnimation skelAnim1;
