@@ -116,7 +116,7 @@ namespace Catastrophe
                 {
                     try
                     {
-                        SpineTools.TriggerAnim( skelAnims[i], animStr );
+                        SpineTools.TriggerAnim( skelAnims[i].gameObject, animStr );
                         GOTweaker.ClearAllTweaksWithID( skelAnims[i].gameObject, UICallbackID.GenericSpineAnim );
                         float duration = SpineTools.CalcAnimDuration( skelAnims[i], animStr );
                         GOTweaker.TriggerAnimInSeconds( skelAnims[i].gameObject, duration, "Idle", true, null, null, 0f, false, UICallbackID.GenericSpineAnim );

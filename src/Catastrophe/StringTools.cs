@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Quavarel;
 
 namespace Catastrophe
 {
@@ -24,6 +25,12 @@ namespace Catastrophe
 			string value;
 			sheetData.TryGetValue(key, out value);
 			return ParseEnum<T>(value);
+		}
+
+		/// <summary>The hash of the string (HashedString's).</summary>
+		public static uint StringToUInt(this string value)
+		{
+			return HashedString.StringToUInt(value);
 		}
 	}
 }

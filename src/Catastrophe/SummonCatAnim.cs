@@ -2,7 +2,6 @@ using UnityEngine;
 using Spine;
 using Quavarel;
 using Quavarel.Managers;
-using Quavarel.Extensions;
 using System;
 using System.Collections.Generic;
 
