@@ -141,13 +141,13 @@ namespace Catastrophe
 		}
 
 		/// <summary>How much a star level multiplies a cat: a cat of N stars is worth 2^(N-1) cats of one star.</summary>
-		public static double StarScale(int stars)
+		static double StarScale(int stars)
 		{
 			return Math.Pow(2, Math.Max(stars, 1) - 1);
 		}
 
 		/// <summary>Each rarity tier above common adds the base value once more.</summary>
-		public static double RarityScale(CatRarity rarity)
+		static double RarityScale(CatRarity rarity)
 		{
 			return rarity == CatRarity.Invalid ? 1 : 1 + (int)rarity;
 		}

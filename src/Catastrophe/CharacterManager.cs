@@ -13,10 +13,10 @@ namespace Catastrophe
 	/// </summary>
 	public class CharacterManager : KoLoadableManager<CharacterManager>, ILoadable
 	{
-		public const string CATS_PATH = "StaticData/Cats";
-		public const string RARITIES_PATH = "StaticData/CatRarities";
-		public const string ENEMIES_PATH = "StaticData/Enemies";
-		public const string WAVES_PATH = "StaticData/EnemyWaves";
+		protected const string CATS_PATH = "StaticData/Cats";
+		protected const string RARITIES_PATH = "StaticData/CatRarities";
+		protected const string ENEMIES_PATH = "StaticData/Enemies";
+		protected const string WAVES_PATH = "StaticData/EnemyWaves";
 
 		private List<CatData> mCats;
 		private Dictionary<ActorID, CatData> mCatsByID;
