@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Player;
+using Quavarel;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Catastrophe.Tests
+{
+	/// <summary>One run of the game from the start, as `dotnet run --project player` plays it, with its own data
+	/// folder (a second run on the same folder sees what the first saved) and the log it wrote.</summary>
+	public sealed class Session : IDisposable
+	{
+		public readonly Game Game = new Game();
+		public readonly List<string> Log = new List<string>();
+		public readonly string DataPath;
+
+		public Session(string dataPath = null)
+		{
+			DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "catastrophe-tests", Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("CATASTROPHE_DATA", DataPath);
+			KoEvents.Shutdown();
+			Game.Start();
+			Application.logMessageReceived += (condition, stackTrace, type) => Log.Add(condition);
+		}
+
+		/// <summary>Runs the loop until the condition holds, at most the given seconds; false if it never held.</summary>
+		public bool WaitFor(Func<bool> condition, double seconds)
+		{
+			for (double waited = 0; waited < seconds; waited += 0.2)
+			{
+				if (condition()) return true;
+				Game.Wait(0.2);
+			}
+			return condition();
+		}
+
+		public void Dispose()
+		{
+			Game.Quit();
+		}
+	}
+}
