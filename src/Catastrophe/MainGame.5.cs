@@ -61,6 +61,7 @@ namespace Catastrophe
             UpdateSave(deltaTime, now);
             UpdatePendingDespawns(deltaTime);
             UpdateNoInternetDebug(deltaTime);
+            CoinDropper2.Update(deltaTime);
 
             if (critInput >= 0)
             {
