@@ -57,6 +57,7 @@ namespace Catastrophe
 		IGame mGame;
 		HPBarMode mHPMode = HPBarMode.Normal;
 		float mDuelTimePercentage;
+		float mBossTimeRemaining;
 		bool mShowNoInternet;
 		bool mShowOfflineEarningsButton;
 		GameObject mNotificationLens;
@@ -240,6 +241,20 @@ namespace Catastrophe
 				if (groupTimerBar)
 				{
 					groupTimerBar.HPMode = value;
+				}
+			}
+		}
+
+		/// <summary>The time left to beat the boss, shown on the group's timer bar.</summary>
+		public float BossTimeRemaining
+		{
+			get { return mBossTimeRemaining; }
+			set
+			{
+				mBossTimeRemaining = value;
+				if (groupTimerBar)
+				{
+					groupTimerBar.BossTimeRemaining = value;
 				}
 			}
 		}

@@ -21,6 +21,7 @@ namespace Catastrophe
 		bool IsUIDisabledOrTimeStopped { get; }
 		HPBarMode HPMode { get; set; }
 		float DuelTimePercentage { get; set; }
+		float BossTimeRemaining { get; set; }
 
 		void SetGame(IGame game);
 		void SetGroupHP(double current, double max, HPAnimStyle animStyle);

@@ -880,6 +880,7 @@ namespace Catastrophe
             ChangeBossTimer(default(EventParamsInfo));
             mInBossBattle = true;
             BossTimeRemaining = mBossTime;
+            mGlobalUI.BossTimeRemaining = BossTimeRemaining;
             mBossTimerFrozenTimeRemaining = 0f;
             mLoggedBossHealthPercent = 1d;
             KoSingletonManager<PlayerInfo>.Get.bossFightAttemptsAtThisLevel++;
@@ -915,6 +916,7 @@ namespace Catastrophe
             {
                 group.ui[i].BossTimeRemaining = BossTimeRemaining;
             }
+            mGlobalUI.BossTimeRemaining = BossTimeRemaining;
 
             PanelLocationHUD hud = UnityEngine.Object.FindObjectOfType<PanelLocationHUD>();
             if (hud != null && mBossTime > 0f)
