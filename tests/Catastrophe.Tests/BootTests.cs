@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Quavarel;
 using Quavarel.Managers;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Catastrophe.Tests
@@ -29,6 +30,24 @@ namespace Catastrophe.Tests
 				Assert.Equal(priorities.OrderBy(p => p), priorities);
 				Assert.Equal(KoLoader.Get.TotalManagers, KoLoader.Get.LoadedManagers);
 				Assert.Equal(0, KoLoader.Get.FailedManagers);
+			}
+		}
+
+		[Fact]
+		public void AFirstRunPlaysTheComicBeforeMainAndTheNextRunGoesStraightToMain()
+		{
+			string dataPath;
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => SceneManager.GetActiveScene().name == "main", 15));
+				Assert.Contains("Loading scene ComicScene", first.Log);
+				Assert.True(PlayerInfo.Get.WatchedIntro);
+				dataPath = first.DataPath;
+			}
+			using (Session second = new Session(dataPath))
+			{
+				Assert.True(second.WaitFor(() => SceneManager.GetActiveScene().name == "main", 12));
+				Assert.DoesNotContain("Loading scene ComicScene", second.Log);
 			}
 		}
 	}
