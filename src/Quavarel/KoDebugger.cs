@@ -110,12 +110,12 @@ namespace Quavarel {
         }
 
         /// <summary>
-        /// Applies the default category and removes the debugger object from the scene.
+        /// Applies the default category and becomes the debugger that the game adds its buttons to.
         /// </summary>
         protected override void Awake() {
             base.Awake();
             Category = (int)defaultCategory;
-            Destroy(gameObject);
+            Instance = this;
         }
 
         protected override void OnDestroy() {

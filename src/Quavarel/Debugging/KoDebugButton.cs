@@ -46,9 +46,10 @@ namespace Quavarel.Debugging
             Initialize(title);
             button.onClick.AddListener(() =>
             {
-                if (action != null)
+                string text = action != null ? action() : null;
+                if (text != null)
                 {
-                    label.text = action();
+                    label.text = text;
                 }
             });
         }
@@ -58,6 +59,7 @@ namespace Quavarel.Debugging
         protected void Initialize(string title)
         {
             initialTitle = title;
+            gameObject.name = title;
             label.text = title;
             button.onClick.RemoveAllListeners();
         }
