@@ -33,6 +33,8 @@ public class ShopItemData
     public double? maximumHoursPlayed;
     public bool requiresNotification;
     public bool isVisibleAfterPurchase;
+    public int row;
+    public bool hasPurchaseResultPopup;
 
     /// <summary>The purchase item this row sells.</summary>
     [JsonIgnore]

@@ -1,9 +1,10 @@
 using System;
+using System.Collections.Generic;
 
 namespace Catastrophe
 {
     /// <summary>
-    /// A row of StaticData/ShopCategories: a category's title and how many items it shows.
+    /// A row of StaticData/ShopCategories: a category's title, how many items it shows, and for the older shop screen (TabShop) its prefab and items.
     /// </summary>
     [Serializable]
     public class ShopCategoryData
@@ -11,5 +12,10 @@ namespace Catastrophe
         public ShopCategory category;
         public string titleLoc;
         public int? maximumVisibleItems;
+        public string prefabID;
+        public List<string> shopItemIDs = new List<string>();
+
+        /// <summary>The title's localization key under the name the older shop screen reads.</summary>
+        public string titleLocalizationID { get { return titleLoc; } }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Catastrophe.DataTables;
-using Catastrophe.Extensions;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
