@@ -90,11 +90,12 @@ namespace Catastrophe
 		#endregion
 
 		#region Player
-		/// <summary>Logs which device the game runs on and records it in the analytics profile.</summary>
+		/// <summary>Logs which device the game runs on and reports it as an event (the profile's custom attributes are
+		/// numbers: the PlayFab destination posts them as statistics).</summary>
 		public static void LogDevName()
 		{
 			KoLogger.Log(LOG_CATEGORY, string.Format("[AnalyticsManager] Device {0} ({1})", SystemInfo.deviceUniqueIdentifier, SystemInfo.operatingSystem));
-			KoAnalytics.SetCustomProfileAttribute("device", SystemInfo.operatingSystem);
+			KoAnalytics.CustomEvent("device", new Dictionary<string, object>() { { "os", SystemInfo.operatingSystem } });
 		}
 
 		/// <summary>The player has played long enough to count as loyal; reported once.</summary>
