@@ -124,7 +124,7 @@ namespace UnityEngine
 
 		/// <summary>Gives the component's serialized fields the values Unity's deserializer would, and a blank child
 		/// object for each GameObject/component reference left null (level: how many blank levels are above it).</summary>
-		internal static void FillNulls(Component c, int level)
+		internal static void FillNulls(Component c, int level, HashSet<string> keptEmpty = null)
 		{
 			if (c == null || c.m_Destroyed) return;
 			Assembly engine = typeof(Object).Assembly;
@@ -136,7 +136,7 @@ namespace UnityEngine
 				Type ft = f.FieldType;
 				if (typeof(Object).IsAssignableFrom(ft))
 				{
-					if ((object)v == null && level < MaxBlankLevel)
+					if ((object)v == null && level < MaxBlankLevel && (keptEmpty == null || !keptEmpty.Contains(f.Name)))
 					{
 						Object blank = MakeBlank(c, f.Name, ft, level);
 						if (blank != null) f.SetValue(c, blank);

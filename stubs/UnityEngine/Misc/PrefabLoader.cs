@@ -24,7 +24,7 @@
 //   "onClick": { "m_Calls": [ { "m_Target": ":PopupShop", "m_MethodName": "OnClickClose", "m_Argument": null } ] }
 // (m_Argument, if set, is converted to the method's one parameter; else the event's own argument is passed). A "Transform"/"RectTransform" entry sets the object's own transform (RectTransform
 // replaces a plain one). Fields the file leaves empty get Unity's deserializer defaults and blank children
-// (see Serialization.FillNulls). The prefab is a template: not in the scene, never awake, until instantiated.
+// (see Serialization.FillNulls); a reference set to null ("highlight": null) stays empty, as Unity's "None". The prefab is a template: not in the scene, never awake, until instantiated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,7 +60,7 @@ namespace UnityEngine
 				List<Component> listed = new List<Component>();
 				foreach (GameObject g in Runtime.Hierarchy(go)) listed.AddRange(g.m_Components);
 				foreach (KeyValuePair<Component, JObject> kv in pending) ApplyFields(kv.Key, kv.Value, go, file);
-				foreach (Component c in listed) Serialization.FillNulls(c, 0);
+				foreach (Component c in listed) Serialization.FillNulls(c, 0, KeptEmpty(c, pending));
 				return go;
 			}
 			finally
@@ -103,6 +103,17 @@ namespace UnityEngine
 				foreach (JToken child in children)
 					if (child is JObject) Build((JObject)child, go.transform, "GameObject", pending, file);
 			return go;
+		}
+
+		/// <summary>The fields that the file sets to null on this component.</summary>
+		static HashSet<string> KeptEmpty(Component c, List<KeyValuePair<Component, JObject>> pending)
+		{
+			HashSet<string> names = new HashSet<string>();
+			foreach (KeyValuePair<Component, JObject> kv in pending)
+				if (kv.Key == (object)c)
+					foreach (JProperty p in kv.Value.Properties())
+						if (p.Value.Type == JTokenType.Null) names.Add(p.Name);
+			return names;
 		}
 
 		static void ApplyFields(Component c, JObject fields, GameObject root, string file)
