@@ -1,5 +1,5 @@
 // The main scene's UI shell, as its scene file holds it: the bottom navigation menu, the main panel selector, the
-// settings menu, the ticker list's scroller and the shifter of the ticker side bar (CatDragBlockersWide).
+// settings menu, the tooltip, the ticker list's scroller and the shifter of the ticker side bar (CatDragBlockersWide).
 using System.Collections.Generic;
 using System.Reflection;
 using Catastrophe;
@@ -57,6 +57,19 @@ namespace Player
 			achievements.AddComponent<Button>().onClick.AddListener(menuButton.achievementsButton.Achievements);
 			Child(Child(settings, "AdButton"), "AdButtonContents");
 			settings.SetActive(true);
+
+			// the tooltip that a pressed Tooltip shows beside itself (it finds the one in the scene); the gold's tooltip
+			GameObject tooltip = Child(gui, "Tooltip");
+			PopupTooltip popupTooltip = tooltip.AddComponent<PopupTooltip>();
+			foreach (string field in new[] { "title", "desc" })
+			{
+				GameObject text = Child(tooltip, field);
+				text.SetActive(false);
+				Set(popupTooltip, field, text.AddComponent<Text>());
+			}
+			Set(popupTooltip, "image", Child(tooltip, "image").AddComponent<Image>());
+			Transform gold = gui.transform.Find("Wallet/Soft");
+			if (gold != null) gold.gameObject.AddComponent<Tooltip>().ToolTipID = "tooltip_shop_gold";
 
 			// the ticker list scrolls to the ticker the game brings into view
 			if (tickers != null && tickers.GetComponent<ScrollRect>() != null) tickers.AddComponent<TickerList>().ScrollListGO = tickers;
