@@ -127,6 +127,7 @@ public class PanelRerollCat : UIPanelBase, IEventListener
             if (KoSingletonManager<PlayerInfo>.Get.HardCurrency >= hardCost)
             {
                 KoSingletonManager<PlayerInfo>.Get.SubtractCurrency(CurrencyType.Hard, -hardCost, name);
+                KoEvents.DispatchEvent(REROLL_RESULT);
             }
             else
             {

@@ -185,7 +185,7 @@ namespace Catastrophe
             }
         }
 
-        /// <summary>Rolls the cats of the boxes and shows them in the summon screen.</summary>
+        /// <summary>Rolls the cats of the boxes and reveals them in the summon tab, or else in the summon page.</summary>
         protected void OpenBoxes(int amount)
         {
             GachaBoxData box = GetGachaBoxData();
@@ -193,6 +193,13 @@ namespace Catastrophe
                 return;
 
             MainGame game = MainGameBehaviour.Get.mMainGame;
+            TabSummon tab = manager as TabSummon;
+            if (tab != null)
+            {
+                tab.SummonCat(game.GachaRoll(box, amount), box);
+                return;
+            }
+
             SummonPagePopup page = GetComponentInParent<SummonPagePopup>();
             if (page == null)
             {
