@@ -12,13 +12,15 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 
 	/// <summary>A call wired in the scene or prefab: a method (by name) of a target object, with no argument, the
-	/// event's argument, or the fixed argument m_Argument (converted to the method's parameter type).</summary>
+	/// event's argument, the fixed argument m_Argument (converted to the method's parameter type), or the fixed
+	/// object m_ObjectArgument.</summary>
 	[Serializable]
 	public sealed class PersistentCall
 	{
 		[SerializeField] internal Object m_Target;
 		[SerializeField] internal string m_MethodName;
 		[SerializeField] internal string m_Argument;
+		[SerializeField] internal Object m_ObjectArgument;
 
 		public PersistentCall() { }
 
@@ -45,7 +47,8 @@ namespace UnityEngine.Events
 			object[] args = new object[0];
 			if (ps.Length == 1)
 			{
-				if (m_Argument != null) args = new[] { System.Convert.ChangeType(m_Argument, ps[0].ParameterType, CultureInfo.InvariantCulture) };
+				if (m_ObjectArgument != null) args = new object[] { m_ObjectArgument };
+				else if (m_Argument != null) args = new[] { System.Convert.ChangeType(m_Argument, ps[0].ParameterType, CultureInfo.InvariantCulture) };
 				else if (eventArgs.Length == 1) args = eventArgs;
 				else args = new object[] { null };
 			}

@@ -19,10 +19,12 @@
 // JsonUtility writes them (numbers, strings, arrays, objects of fields). A GameObject or component value is a
 // path of child names from the prefab's root ("" the root itself, "Frame/Close"), optionally ":Type" for a
 // component of that type on it (else the field's type); "res:Some/Path" loads another prefab from Resources. Any
-// other Object value (Sprite, Material, TextAsset, ...) is a Resources path. Arrays and lists of references are
+// other Object value (Sprite, Material, TextAsset, ...) is a Resources path, or a JSON object of the fields of an
+// asset made in place (an Animator's "runtimeAnimatorController": { "m_DefaultState": ..., "m_Clips": [...] }). Arrays and lists of references are
 // JSON arrays of such strings. A Button's onClick (any UnityEvent) is wired with persistent calls:
 //   "onClick": { "m_Calls": [ { "m_Target": ":PopupShop", "m_MethodName": "OnClickClose", "m_Argument": null } ] }
-// (m_Argument, if set, is converted to the method's one parameter; else the event's own argument is passed). A "Transform"/"RectTransform" entry sets the object's own transform (RectTransform
+// (m_Argument, if set, is converted to the method's one parameter; m_ObjectArgument, a reference as above, is passed as
+// it is; else the event's own argument is passed). A "Transform"/"RectTransform" entry sets the object's own transform (RectTransform
 // replaces a plain one). Fields the file leaves empty get Unity's deserializer defaults and blank children
 // (see Serialization.FillNulls). The prefab is a template: not in the scene, never awake, until instantiated.
 using System;
@@ -151,12 +153,12 @@ namespace UnityEngine
 		static object Convert(JToken token, Type type, GameObject root)
 		{
 			if (token == null || token.Type == JTokenType.Null) return null;
-			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)token, type, root);
+			if (typeof(Object).IsAssignableFrom(type)) return Reference(token, type, root);
 			Type element = Serialization.ElementType(type);
 			if (element != null && typeof(Object).IsAssignableFrom(element))
 			{
 				List<object> items = new List<object>();
-				foreach (JToken t in (JArray)token) items.Add(Reference((string)t, element, root));
+				foreach (JToken t in (JArray)token) items.Add(Reference(t, element, root));
 				if (type.IsArray)
 				{
 					Array array = Array.CreateInstance(element, items.Count);
@@ -187,6 +189,18 @@ namespace UnityEngine
 				return list;
 			}
 			return token.ToObject(type, JsonSerializer.Create(JsonUtility.Settings));
+		}
+
+		/// <summary>A reference (a string, as below), or an asset made in place: a JSON object of the fields of a new
+		/// asset of the field's type (an animator's controller with its clips and states, say).</summary>
+		static Object Reference(JToken token, Type type, GameObject root)
+		{
+			JObject fields = token as JObject;
+			if (fields == null) return Reference((string)token, type, root);
+			Object asset = Resources.Blank(type, type.Name);
+			foreach (JProperty p in fields.Properties())
+				if (!SetMember(asset, p, root)) Debug.LogError("Prefab: " + type.Name + " has no field '" + p.Name + "'");
+			return asset;
 		}
 
 		static Object Reference(string s, Type type, GameObject root)

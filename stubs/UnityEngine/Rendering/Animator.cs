@@ -1,6 +1,7 @@
-// Stand-in for Unity's Animator: no state machine runs; parameters (triggers, bools, ints, floats) are kept, Play
-// and SetTrigger record the current state name that GetCurrentAnimatorStateInfo(...).IsName answers; the controller
-// has no clips unless one is set.
+// Stand-in for Unity's Animator: parameters (triggers, bools, ints, floats) are kept, Play and SetTrigger record the
+// current state name that GetCurrentAnimatorStateInfo(...).IsName answers; the controller has no clips, states or
+// transitions unless a prefab gives them (its default state, and transitions on a bool or at the end of a state, run
+// when the state is asked for).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -47,6 +48,15 @@ namespace UnityEngine
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
+			RuntimeAnimatorController controller = runtimeAnimatorController;
+			if (m_State.Length == 0 && !string.IsNullOrEmpty(controller.m_DefaultState)) Enter(controller.m_DefaultState);
+			for (int hops = 0; hops < 8; hops++)
+			{
+				AnimatorTransition next = System.Array.Find(controller.m_Transitions, t => (t.from == m_State || t.from == "Any") && t.to != m_State
+					&& (string.IsNullOrEmpty(t.parameter) ? Time.time - m_StateTime >= controller.Length(m_State) : GetBool(t.parameter) == t.value));
+				if (next == null) break;
+				Enter(next.to);
+			}
 			return new AnimatorStateInfo(m_State, Time.time - m_StateTime);
 		}
 	}
@@ -78,8 +88,28 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : Object
 	{
 		[SerializeField] AnimationClip[] m_Clips = new AnimationClip[0];
+		[SerializeField] internal string m_DefaultState;
+		[SerializeField] internal AnimatorTransition[] m_Transitions = new AnimatorTransition[0];
 
 		public AnimationClip[] animationClips { get { return m_Clips; } }
+
+		/// <summary>The length of the clip named as the state; one second if there is none.</summary>
+		internal float Length(string state)
+		{
+			AnimationClip clip = System.Array.Find(m_Clips, c => c != null && c.name == state);
+			return clip != null ? clip.length : 1f;
+		}
+	}
+
+	/// <summary>A transition of the stand-in's controller: from a state ("Any" for every state) to another when the bool
+	/// parameter has the value, or, with no parameter, when the state's clip has played.</summary>
+	[System.Serializable]
+	internal sealed class AnimatorTransition
+	{
+		public string from;
+		public string to;
+		public string parameter;
+		public bool value;
 	}
 
 	public sealed class AnimationClip : Object
