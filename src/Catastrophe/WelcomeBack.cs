@@ -9,7 +9,8 @@ namespace Catastrophe
 {
     /// <summary>
     /// The welcome-back screen: what the cats earned while the player was away (kept aside in the offline currencies
-    /// until collected here) and the welcome offer of the shop (StaticData/WelcomeShop).
+    /// until collected here), the day's login reward (given as the screen opens) and the welcome offer of the shop
+    /// (StaticData/WelcomeShop).
     /// </summary>
     public class WelcomeBack : UIPopupBase
     {
@@ -17,8 +18,9 @@ namespace Catastrophe
         [SerializeField] protected Text hardEarnedLabel;
         [SerializeField] protected Text timeAwayLabel;
         [SerializeField] protected WelcomePanelShop shopPanel;
+        [SerializeField] protected WelcomePanelDailyLogin dailyLoginPanel;
 
-        public WelcomeShopData shopData;
+        [System.NonSerialized] public WelcomeShopData shopData;
 
         public override void OnInitialize(object[] args)
         {
@@ -37,6 +39,12 @@ namespace Catastrophe
                 shopPanel.gameObject.SetActive(shopData != null);
                 shopPanel.Initialize(this);
                 shopPanel.Refresh();
+            }
+
+            if (dailyLoginPanel != null)
+            {
+                dailyLoginPanel.Initialize();
+                dailyLoginPanel.Refresh();
             }
 
             if (softEarnedLabel != null)
