@@ -1,0 +1,69 @@
+using System.Linq;
+using Quavarel.Managers;
+using Quavarel.UI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Catastrophe.Tests
+{
+	public class RetentionTests
+	{
+		static string FirstRun()
+		{
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				first.Game.Wait(1);
+				return first.DataPath;
+			}
+		}
+
+		static bool WelcomeBackOpen()
+		{
+			return GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned(GlobalUI.WELCOME_BACK_PROTOTYPE);
+		}
+
+		[Fact]
+		public void BackFromAwayTheWelcomeBackScreenShowsTheOfflineEarningsAndCollectPaysThemOnce()
+		{
+			using (Session back = new Session(FirstRun()))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				PlayerInfo info = PlayerInfo.Get;
+				double offline = info.GetCurrency(CurrencyType.OfflineSoft);
+				double soft = info.SoftCurrency;
+				Assert.True(offline > 0);
+				Assert.Contains(back.Game.Show(), line => line.Contains("WelcomeBack(Clone)/timeAwayLabel\tYou were away for 00:00:"));
+
+				back.Game.Click("CollectButton");
+				back.Game.Click("CollectButton");
+
+				Assert.Equal(0, info.GetCurrency(CurrencyType.OfflineSoft));
+				Assert.InRange(info.SoftCurrency - soft, offline, offline + 5);
+			}
+		}
+
+		[Fact]
+		public void TheFirstReturnOfTheDayGivesTheLoginRewardAndALaterOneThatDayGivesNone()
+		{
+			string data = FirstRun();
+			double soft;
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				Assert.True(DailyLoginManager.Get.IsTodaysRewardClaimed);
+				Assert.Contains(back.Game.Show(), line => line.EndsWith("DailyLogin/Day1/Collected\tcollected"));
+				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
+				soft = PlayerInfo.Get.SoftCurrency;
+				Assert.True(soft >= 500);
+			}
+			using (Session again = new Session(data))
+			{
+				Assert.True(again.WaitFor(WelcomeBackOpen, 15));
+				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
+				Assert.DoesNotContain(again.Game.Show(), line => line.EndsWith("DailyLogin/Day2/Collected\tcollected"));
+				Assert.InRange(PlayerInfo.Get.SoftCurrency, soft, soft + 50);
+			}
+		}
+	}
+}
