@@ -591,7 +591,7 @@ namespace Catastrophe
                 bool slotOwned = existingSave != null;
                 if (!slotOwned)
                 {
-                    if (KoSingletonManager<PlayerInfo>.Get.CanAfford(CurrencyType.Soft, slot.PurchaseCost))
+                    if (!KoSingletonManager<PlayerInfo>.Get.CanAfford(CurrencyType.Soft, slot.PurchaseCost))
                     {
                         slotToConsider = slot;
                         break;
