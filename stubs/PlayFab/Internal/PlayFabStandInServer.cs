@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab server (the game's title on PlayFab), in process: one local player whose id, user data, read-only data, statistics and inventory live in playfab-standin.json under Application.persistentDataPath; title data, title news and the catalogue come from the data files beside the stand-in (PlayFabData/*.json in the output); CloudScript answers the functions the game calls.
+// Stand-in for the PlayFab server (the game's title on PlayFab), in process: one local player whose id, user data, read-only data, statistics and inventory live in playfab-standin.json under Application.persistentDataPath; title data, title news and the catalogue come from the data files beside the stand-in (PlayFabData/*.json in the output); CloudScript answers the functions the game calls; the record also holds what the dashboard set for the player (login-report commands, a ban).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +43,9 @@ namespace PlayFab.Internal
             public Dictionary<string, int> Statistics = new Dictionary<string, int>();
             public List<ItemInstance> Inventory = new List<ItemInstance>();
             public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
+            /// <summary>What the studio's dashboard set for this player: commands for the next login report (e.g. "Command:ClearSave"), and a ban.</summary>
+            public List<string> DashboardCommands = new List<string>();
+            public bool Banned;
         }
 
         private static string loadedPath;
@@ -88,6 +91,10 @@ namespace PlayFab.Internal
         /// </summary>
         public static LoginResult Login()
         {
+            if (Player.Banned)
+            {
+                throw new Failure(PlayFabErrorCode.AccountBanned, "The account making this request is currently banned");
+            }
             bool newlyCreated = string.IsNullOrEmpty(Player.PlayFabId);
             if (newlyCreated)
             {
@@ -210,9 +217,17 @@ namespace PlayFab.Internal
                     return new JObject { { "successful", false } };
 
                 case "GetLoginReport":
-                    return new JObject { { "dashboardCommands", new JArray() } };
+                    return new JObject { { "dashboardCommands", new JArray(Player.DashboardCommands.ToArray()) } };
 
                 case "AcknowledgeDashboardCommands":
+                    if (args["commands"] is JArray acknowledged)
+                    {
+                        foreach (JToken command in acknowledged)
+                        {
+                            Player.DashboardCommands.Remove((string)command);
+                        }
+                        Save();
+                    }
                     return new JObject();
 
                 case "GetCompensations":
