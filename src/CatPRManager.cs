@@ -1,11 +1,17 @@
+using System.Collections;
 using System.Collections.Generic;
 using Catastrophe;
 using Quavarel;
+using Quavarel.Dashboard;
 using Quavarel.Managers;
+using Quavarel.PlayFab;
+using Quavarel.Utils;
 
 /// <summary>
 /// The game's compensations and redeem codes: read from StaticData/Compensations and StaticData/RedeemCodes
 /// (which the server's title data can overlay), timed by the shop's time windows and awarded by the reward manager.
+/// The compensations the dashboard granted the player are downloaded from the server after the login, and claimed
+/// there as they are given.
 /// </summary>
 public class CatPRManager : KoPRManager, ILoadable, ISavableSystem
 {
@@ -20,6 +26,25 @@ public class CatPRManager : KoPRManager, ILoadable, ISavableSystem
     public override IAwarder Awarder
     {
         get { return CatRewardManager.Get; }
+    }
+
+    /// <summary>After the server's manager (1): its login, and its title data that overlays the tables.</summary>
+    public override int LoadPrority
+    {
+        get { return 2; }
+    }
+
+    public override IEnumerator BeginLoad()
+    {
+        Initialize();
+
+        KoPlayFabClient client = KoPlayFabManager.Exists ? CatPlayFabManager.Get.ClientAPI : null;
+        if (client != null && client.IsLoggedIn)
+        {
+            yield return StartCoroutine(client.GetCompensations(OnCompensationsDownloaded));
+        }
+
+        SetLoadResponse(true, true);
     }
 
     protected override void Initialize()
@@ -37,5 +62,27 @@ public class CatPRManager : KoPRManager, ILoadable, ISavableSystem
     protected override KoTimeWindow GetTimeWindow(string windowID)
     {
         return CatPurchaseManager.Exists ? CatPurchaseManager.Get.GetTimeWindow(windowID) : null;
+    }
+
+    /// <summary>A compensation of the dashboard is claimed on the server before it is given.</summary>
+    protected override IEnumerator PresentCompensation(KoCompensationData compensationData)
+    {
+        if (compensationData.guid != 0 && KoPlayFabManager.Exists)
+        {
+            yield return StartCoroutine(CatPlayFabManager.Get.ClientAPI.ClaimCompensation(compensationData, null));
+        }
+    }
+
+    void OnCompensationsDownloaded(KoCompensation[] downloaded)
+    {
+        for (int i = 0; downloaded != null && i < downloaded.Length; ++i)
+        {
+            compensations.Add(new KoCompensationData
+            {
+                id = "dashboard_" + downloaded[i].guid,
+                guid = downloaded[i].guid,
+                rewards = downloaded[i].rewards
+            });
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab server (the game's title on PlayFab), in process: one local player whose id, user data, read-only data, statistics and inventory live in playfab-standin.json under Application.persistentDataPath; title data, title news and the catalogue come from the data files beside the stand-in (PlayFabData/*.json in the output); CloudScript answers the functions the game calls; the record also holds what the dashboard set for the player (login-report commands, a ban).
+// Stand-in for the PlayFab server (the game's title on PlayFab), in process: one local player whose id, user data, read-only data, statistics and inventory live in playfab-standin.json under Application.persistentDataPath; title data, title news and the catalogue come from the data files beside the stand-in (PlayFabData/*.json in the output); CloudScript answers the functions the game calls; the record also holds what the dashboard set for the player (login-report commands, a ban, compensations to claim).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,6 +46,8 @@ namespace PlayFab.Internal
             /// <summary>What the studio's dashboard set for this player: commands for the next login report (e.g. "Command:ClearSave"), and a ban.</summary>
             public List<string> DashboardCommands = new List<string>();
             public bool Banned;
+            /// <summary>Compensations the dashboard granted the player and the game has not claimed yet: { "guid": 1, "rewards": [ KoReward rows ] }.</summary>
+            public List<JObject> Compensations = new List<JObject>();
         }
 
         private static string loadedPath;
@@ -231,11 +233,18 @@ namespace PlayFab.Internal
                     return new JObject();
 
                 case "GetCompensations":
-                    return new JObject { { "data", new JArray() } };
+                    return new JObject { { "data", new JArray(Player.Compensations.ToArray()) } };
 
                 case "ClaimCompensation":
-                    logs.Add(new LogStatement { Level = "Info", Message = "No compensation " + args["guid"] + " is pending" });
-                    return new JObject { { "successful", false } };
+                    JObject pending = Player.Compensations.Find(c => JToken.DeepEquals(c["guid"], args["guid"]));
+                    if (pending == null)
+                    {
+                        logs.Add(new LogStatement { Level = "Info", Message = "No compensation " + args["guid"] + " is pending" });
+                        return new JObject { { "successful", false } };
+                    }
+                    Player.Compensations.Remove(pending);
+                    Save();
+                    return new JObject { { "successful", true } };
 
                 case "GetUserTitleData":
                 case "AddCompensation":
