@@ -9,11 +9,14 @@ namespace Catastrophe
 {
     /// <summary>
     /// The welcome-back screen: what the cats earned while the player was away (kept aside in the offline currencies
-    /// until collected here), the day's login reward (given as the screen opens) and the welcome offer of the shop
-    /// (StaticData/WelcomeShop).
+    /// until collected here), the day's login reward and the day's payout of the memberships (given as the screen
+    /// opens), and the welcome offer of the shop (StaticData/WelcomeShop).
     /// </summary>
     public class WelcomeBack : UIPopupBase
     {
+        public const string DIAMOND_CLUB_PAYOUT_PROTOTYPE = "ui_popup_diamond_club_payout";
+        public const float cPayoutSeconds = 5f;
+
         [SerializeField] protected Text softEarnedLabel;
         [SerializeField] protected Text hardEarnedLabel;
         [SerializeField] protected Text timeAwayLabel;
@@ -47,6 +50,8 @@ namespace Catastrophe
                 dailyLoginPanel.Refresh();
             }
 
+            ClaimMemberships();
+
             if (softEarnedLabel != null)
                 softEarnedLabel.text = MathTools.CreateFriendlyNumString(PlayerInfo.Get.GetCurrency(CurrencyType.OfflineSoft));
             if (hardEarnedLabel != null)
@@ -59,6 +64,23 @@ namespace Catastrophe
                 {
                     { "time", string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, seconds) }
                 });
+            }
+        }
+
+        /// <summary>
+        /// The day's rewards of the memberships bought (the Diamond Club's diamonds): each membership that can be claimed
+        /// today is claimed, and its payout shown for a few seconds after this screen.
+        /// </summary>
+        void ClaimMemberships()
+        {
+            List<RepeatableRewardByDate> memberships = CatInventoryManager.Get.GetItemsOfType<RepeatableRewardByDate>(new RepeatableRewardClaimableRestriction());
+            for (int i = 0; i < memberships.Count; i++)
+            {
+                foreach (IAwardable reward in memberships[i].Claim())
+                {
+                    CatRewardManager.Get.Award(reward);
+                }
+                GlobalUI.Get.FullscreenUI.SpawnWhenReady(DIAMOND_CLUB_PAYOUT_PROTOTYPE, SpawnCriteria.OnlyPopupEntity, memberships[i], cPayoutSeconds);
             }
         }
 

@@ -1,4 +1,7 @@
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
+using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
 using UnityEngine.SceneManagement;
@@ -63,6 +66,39 @@ namespace Catastrophe.Tests
 				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
 				Assert.DoesNotContain(again.Game.Show(), line => line.EndsWith("DailyLogin/Day2/Collected\tcollected"));
 				Assert.InRange(PlayerInfo.Get.SoftCurrency, soft, soft + 50);
+			}
+		}
+
+		[Fact]
+		public void ACompensationFromTheDashboardIsGivenOnceWithANoticeAndClaimedOnTheServer()
+		{
+			string data = FirstRun();
+			string server = Path.Combine(data, "playfab-standin.json");
+			JObject record = JObject.Parse(File.ReadAllText(server));
+			record["Compensations"] = JArray.Parse("[ { 'guid': 7, 'rewards': [ { 'ID': 'comp_outage', 'Category': 'HardCurrency', 'Item': 'Hard', 'Value': '25' } ] } ]");
+			File.WriteAllText(server, record.ToString());
+
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(() => GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_simple_okay"), 15));
+				Assert.Contains(back.Game.Show(), line => line.EndsWith("PopupSimpleOkay(Clone)/Title\tCompensation"));
+				Assert.True(back.WaitFor(() => PlayerInfo.Get.HardCurrency == 25, 2));
+				Assert.Empty(JObject.Parse(File.ReadAllText(server))["Compensations"]);
+			}
+		}
+
+		[Fact]
+		public void ARedeemCodeGivesItsRewardOnceAndAnUnknownCodeNothing()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => KoPRManager.Exists && KoPRManager.Get.FinishedDownloadingCompensations && PlayerInfo.Get.IsLoaded, 15));
+				double hard = PlayerInfo.Get.HardCurrency;
+
+				Assert.Equal(KoRedeemCodeResult.Successful, KoPRManager.Get.ClaimRewardCode(" welcome back "));
+				Assert.Equal(KoRedeemCodeResult.AlreadyClaimed, KoPRManager.Get.ClaimRewardCode("WELCOMEBACK"));
+				Assert.Equal(KoRedeemCodeResult.CouldNotFind, KoPRManager.Get.ClaimRewardCode("NOSUCHCODE"));
+				Assert.Equal(hard + 10, PlayerInfo.Get.HardCurrency);
 			}
 		}
 	}
