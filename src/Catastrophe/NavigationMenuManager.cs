@@ -141,7 +141,7 @@ namespace Catastrophe
         IEnumerator CheckBossNotification()
         {
             bossNotification.SetActive(true);
-            while (!KoSingletonManager<GlobalUI>.Get.IsCombatScreenInFocus && KoSingletonManager<LocationManager>.Get.LocationNumber == KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.endLocation)
+            while (!KoSingletonManager<GlobalUI>.Get.IsCombatScreenInFocus && KoSingletonManager<CatQuestManager>.Get.CurrentQuest && KoSingletonManager<LocationManager>.Get.LocationNumber == KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.endLocation)
             {
                 yield return null;
             }

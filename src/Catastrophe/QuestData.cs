@@ -191,8 +191,14 @@ namespace Catastrophe
             numbers["timesCompleted"] = instance.timesCompleted;
             numbers["minCatLevel"] = minCatLevel;
             numbers["maxCatLevel"] = maxCatLevel;
+            numbers["maxCompletionCount"] = limit;
             if (limit != int.MaxValue)
                 numbers["rounds"] = limit;
+
+            // The team's damage per second against what beating the boss of the end location within the boss timer takes.
+            double bossTime = StaticVariables.Get.GetDouble("bossTime");
+            numbers["currentDPS"] = PlayerInfo.Get.RosterStats(PopupStats.Rosters.Current)[PopupStats.RosterStats.BuffedDPS];
+            numbers["neededDPS"] = bossTime > 0 ? ModifierManager.Get.GetCurveValue("WaveHealth", endLocation) * StaticVariables.Get.GetDouble("bossHealthModifier") / bossTime : 0;
             if (worldOverride != null && worldOverride.slotLimit.HasValue)
                 numbers["slotLimit"] = worldOverride.slotLimit.Value;
 
