@@ -1,0 +1,144 @@
+using System;
+using Quavarel.Managers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Catastrophe.Tests
+{
+	public class ProgressionTests
+	{
+		const string Challenge = "quest_challenge_small_team";
+
+		static void OpenMain(Session session)
+		{
+			Assert.True(session.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && PlayerInfo.Get.GetTickerCount > 0, 25));
+		}
+
+		static bool InBossFight()
+		{
+			EnemyGroup group = PlayerInfo.Get.currentEnemyGroup;
+			return group != null && group.TotalBossHealth > 0 && group.FirstAliveEnemy != null;
+		}
+
+		/// <summary>Kills the enemies with the game's debugger ("Kill current enemy") until the condition holds.</summary>
+		static void KillUntil(Session session, Func<bool> done)
+		{
+			session.Game.Key(KeyCode.Space);
+			for (int kills = 0; kills < 20 && !done(); kills++)
+			{
+				session.Game.Click("Kill current enemy");
+				session.WaitFor(done, 1);
+			}
+			session.Game.Key(KeyCode.Space);
+			Assert.True(done());
+		}
+
+		static void StartChallenge(Session session)
+		{
+			session.Game.Click("QuestsTab");
+			Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_tab_quests"), 2));
+			session.Game.Wait(0.2);
+			session.Game.Click("Categories/Challenge");
+			session.Game.Click("ChallengeEntry(Clone)/Button");
+			Assert.Contains(session.Game.Show(), line => line.EndsWith("TabQuests(Clone)/Info/Title\tSmall Team"));
+			session.Game.Click("StartButton");
+			Assert.Equal(Challenge, PlayerInfo.Get.currentQuestInstance.questID);
+		}
+
+		[Fact]
+		public void PassingALocationsGoalMovesToTheNextLocationAndGivesItsReward()
+		{
+			using (Session session = new Session())
+			{
+				OpenMain(session);
+				KillUntil(session, () => PlayerInfo.Get.location == 3);
+
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PanelLocationHUD(Clone)/locLabel\t3"));
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupPurchaseResult(Clone)/Title\tYOU EARNED 5 DIAMONDS!"));
+				Assert.Equal(5, PlayerInfo.Get.HardCurrency);
+				Assert.Equal(3, LocationManager.Get.HighestLocationReached);
+			}
+		}
+
+		[Fact]
+		public void ALostBossFightFallsBackALocationUntilThePlayerFightsAgain()
+		{
+			using (Session session = new Session())
+			{
+				OpenMain(session);
+				StartChallenge(session);
+				KillUntil(session, InBossFight);
+				Assert.Equal(3, PlayerInfo.Get.location);
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("GroupTimerBar/hpText\t1.22 K HP"));
+
+				// the boss outlasts the timer: back to location 2, where the cleared waves no longer move the player on
+				Assert.True(session.WaitFor(() => PlayerInfo.Get.location == 2, 32));
+				Assert.True(LocationManager.Get.RequiresUserManualLocationAdvance);
+				session.Game.Wait(4);
+				Assert.Equal(2, PlayerInfo.Get.location);
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PanelLocationHUD(Clone)/FightButton/Label\tFight!"));
+
+				// the quest's end location: the boss is announced and the game waits for the player
+				session.Game.Click("FightButton");
+				Assert.Equal(3, PlayerInfo.Get.location);
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("BossBattlePopup(Clone)/BossName\tBig Dog"));
+				Assert.True(PlayerInfo.Get.IsGamePaused);
+				session.Game.Click("BossBattlePopup(Clone)/FightButton");
+				Assert.False(PlayerInfo.Get.IsGamePaused);
+				Assert.True(session.WaitFor(InBossFight, 10));
+				Assert.Single(CatInventoryManager.Get.GetItemsOfType<CatInstance>(new CatActorIDRestriction(ActorID.Cat0002)));
+			}
+		}
+
+		[Fact]
+		public void AChallengeStartsAtItsFirstLocationWithItsRulesAndAskedToForfeitThePlayerCanStay()
+		{
+			using (Session session = new Session())
+			{
+				OpenMain(session);
+				StartChallenge(session);
+
+				Assert.Equal(1, PlayerInfo.Get.location);
+				Assert.Equal(5, PlayerInfo.Get.tickerSaves[0].level);
+
+				// the in-progress quest's button would forfeit it: the player says no and stays
+				session.Game.Wait(1);
+				session.Game.Click("QuestsTab");
+				Assert.True(session.WaitFor(() => session.Game.Show().Exists(line => line.EndsWith("TabQuests(Clone)/StartButton/Label\tIn progress")), 2));
+				session.Game.Click("StartButton");
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupSimpleYesNo(Clone)/Title\tForfeit Quest?"));
+				session.Game.Click("NoButton");
+				session.Game.Wait(0.5);
+				Assert.Equal(Challenge, PlayerInfo.Get.currentQuestInstance.questID);
+			}
+		}
+
+		[Fact]
+		public void BeatingTheLastBossWinsTheChallengeItsRewardsAndItCannotBeReplayedPastItsLimit()
+		{
+			using (Session session = new Session())
+			{
+				OpenMain(session);
+				StartChallenge(session);
+				double soft = PlayerInfo.Get.SoftCurrency;
+				KillUntil(session, () => PlayerInfo.Get.currentQuestInstance == null);
+
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupEventResult(Clone)/Header\tVictory!"));
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupEventResult(Clone)/NextRoundReward/Reward\t1 Basic Box"));
+				Assert.Equal(1, PlayerInfo.Get.GetQuestInstance(CatQuestManager.Get.GetQuestData(Challenge)).timesCompleted);
+				Assert.Contains("shop_box_basic", PlayerInfo.Get.gachaboxes);
+				Assert.True(PlayerInfo.Get.SoftCurrency >= soft + 500);
+
+				// won once, its limit: the challenge's entry no longer opens it
+				session.Game.Click("ClaimButton");
+				session.Game.Wait(1);
+				session.Game.Click("QuestsTab");
+				session.Game.Wait(0.5);
+				session.Game.Click("ChallengeEntry(Clone)/Button");
+				Assert.Equal(QuestData.State.Awarded, CatQuestManager.Get.GetQuestData(Challenge).GetState());
+				Assert.DoesNotContain(session.Game.Show(), line => line.EndsWith("TabQuests(Clone)/Info/Title\tSmall Team"));
+			}
+		}
+	}
+}
