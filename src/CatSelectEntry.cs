@@ -80,7 +80,7 @@ public class CatSelectEntry : KoBaseMonoBehaviour, ICatIterator {
 
     public IEnumerator ShowCatCard() {
         var catCardPrototype = KoSingletonManager<GlobalUI>.Get.FullscreenUI.GetPrototype("ui_popup_cat_card_panel_no_blur");
-        var card = KoSingletonManager<GlobalUI>.Get.FullscreenUI.SpawnEntityType<CatCardEntry>(catCardPrototype, Instance, this, true);
+        var card = KoSingletonManager<GlobalUI>.Get.FullscreenUI.SpawnEntityType<CatCardEntry>(catCardPrototype, this, true);
         card.Entity.HideExtraPieces();
         card.Entity.TurnOffArrows(false);
 
@@ -88,9 +88,6 @@ public class CatSelectEntry : KoBaseMonoBehaviour, ICatIterator {
             yield return new WaitForEndOfFrame();
         }
 
-        if (card.Entity.GetReturnValue<bool>(0)) {
-            var inst = card.Entity.GetReturnValue<CatInstance>(1);
-            owner.ToggleCatEntry(inst);
-        }
+        owner.ToggleCatEntry(Instance);
     }
 }

@@ -106,6 +106,8 @@ namespace Catastrophe
             damage = slotData.damageModifier;
             purchaseCurrency = CurrencyType.Soft;
             PurchaseCost = KoSingletonManager<LocationManager>.Get.LocationNumber >= slotData.discountLocation ? slotData.earlyUnlockCost : slotData.purchaseCost;
+            NoralPurchaseCost = slotData.purchaseCost;
+            CheapPurchaseCost = slotData.earlyUnlockCost;
             upgradeCostScaler = slotData.upgradeCostModifier;
             DiscountLocation = slotData.discountLocation;
             primaryDamageCurve = slotData.primaryDamageCurve;

@@ -1478,6 +1478,7 @@ namespace Catastrophe
                 else
                 {
                     gObject = KoSingletonManager<GlobalUI>.Get.catabaseEntryCacheRoot.GetChild(0).gameObject;
+                    theEntry = gObject.GetComponent<CatabaseEntry>();
                 }
                 gObject.transform.SetParent(parent, false);
                 gObject.SetActive(true);
@@ -2057,7 +2058,7 @@ namespace Catastrophe
             else
             {
                 RebuildCatabase();
-                catCard.RebuildCard();
+                if (catCard) catCard.RebuildCard();
             }
         }
 

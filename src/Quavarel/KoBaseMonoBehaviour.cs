@@ -16,8 +16,14 @@ namespace Quavarel
         {
         }
 
+        /// <summary>A destroyed component hears no more events.</summary>
         protected virtual void OnDestroy()
         {
+            IEventListener listener = this as IEventListener;
+            if (listener != null)
+            {
+                KoEvents.RemoveListener(listener);
+            }
         }
         #endregion
     }
