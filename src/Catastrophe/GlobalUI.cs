@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Quavarel;
 using Quavarel.Managers;
+using Quavarel.Store;
 using Quavarel.UI;
 
 namespace Catastrophe
@@ -67,6 +68,7 @@ namespace Catastrophe
 		protected override void Awake()
 		{
 			base.Awake();
+			KoEvents.RegisterEventListener(CatPurchaseManager.NOT_ENOUGH_CURRENCY_EVENT, this, OnNotEnoughCurrency);
 
 			if (slotPopout)
 			{
@@ -355,6 +357,27 @@ namespace Catastrophe
 			}
 
 			KoEvents.DispatchEvent("scroll_shop", category);
+		}
+
+		/// <summary>A purchase failed for want of currency (CatPurchaseManager): says which and how much is missing.</summary>
+		void OnNotEnoughCurrency(EventParamsInfo epi)
+		{
+			KoPurchaseItem item = epi.GetParameter<KoPurchaseItem>(0, null);
+			if (item == null)
+			{
+				return;
+			}
+
+			Cost cost = CatPurchaseManager.Get.GetCostAfterModifiers(item, epi.GetParameter<double>(2, 1d));
+			foreach (KeyValuePair<string, double> pair in cost.Currencies)
+			{
+				double missing = pair.Value - CatPurchaseManager.Get.GetCurrencyAmount(pair.Key);
+				if (missing > 0d)
+				{
+					StartCoroutine(NotEnoughCurrency(pair.Key, missing));
+					return;
+				}
+			}
 		}
 
 		/// <summary>Tells the player a currency is short by the given amount, and offers the shop where it is sold.</summary>

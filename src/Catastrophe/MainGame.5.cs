@@ -24,7 +24,6 @@ namespace Catastrophe
         public const string BOSSES_KILLED_STAT = "BOSSES_KILLED";
         public const string WAVES_COMPLETED_STAT = "WAVES_COMPLETED";
         const string cBossBattlePauseSource = "bossBattle";
-        const int cMaxGachaRollAttempts = 50;
         const int cFirstUpperFloorCatPos = (int)ActorPosition.CatPos17;
 
         class PendingDespawn
@@ -1015,6 +1014,10 @@ namespace Catastrophe
             return cats;
         }
 
+        /// <summary>
+        /// One cat out of the box, drawn by the box's odds among the entries that fit: of the rarity (or better) and
+        /// not the excluded cat, and not a one-of-a-kind cat already owned; if none fits, any entry the box can still give.
+        /// </summary>
         CatInstance RollCat(GachaBoxData gachaBoxData, CatRarity minRarity, ActorID excludedCat)
         {
             int stars;
@@ -1025,41 +1028,46 @@ namespace Catastrophe
                 return MakeRolledCat(actorID, mDebugOverrideGachaStar != 0 ? mDebugOverrideGachaStar : 1);
             }
 
-            CatInstance fallback = null;
-            for (int attempt = 0; attempt < cMaxGachaRollAttempts; ++attempt)
+            KoReward? reward = GachaponManager.Get.GetRandomReward(gachaBoxData.id, new GachaRollRestriction(minRarity, excludedCat, DebugOverrideGachaRarity, DebugOverrideGachaMinRarity));
+            if (!reward.HasValue)
             {
-                KoReward? reward = GachaponManager.Get.GetRandomReward(gachaBoxData.id);
-                if (!reward.HasValue)
-                {
-                    break;
-                }
-
-                CatRewardManager.ExtractCatFromReward(reward, out stars, out actorID);
-                CatData catData = KoSingletonManager<CharacterManager>.Get.GetCatData(actorID);
-                if (catData == null)
-                {
-                    continue;
-                }
-
-                CatInstance cat = MakeRolledCat(actorID, mDebugOverrideGachaStar != 0 ? mDebugOverrideGachaStar : stars);
-                fallback = fallback ?? cat;
-
-                bool fitsRarity = minRarity == CatRarity.Invalid || catData.defaultRarity >= minRarity;
-                if (DebugOverrideGachaRarity != CatRarity.Invalid)
-                {
-                    fitsRarity &= catData.defaultRarity == DebugOverrideGachaRarity;
-                }
-                if (DebugOverrideGachaMinRarity != CatRarity.Invalid)
-                {
-                    fitsRarity &= catData.defaultRarity >= DebugOverrideGachaMinRarity;
-                }
-
-                if (fitsRarity && actorID != excludedCat)
-                {
-                    return cat;
-                }
+                reward = GachaponManager.Get.GetRandomReward(gachaBoxData.id, new Gacha.CatOwnedRestriction());
             }
-            return fallback;
+            if (!reward.HasValue)
+            {
+                return null;
+            }
+
+            CatRewardManager.ExtractCatFromReward(reward, out stars, out actorID);
+            return MakeRolledCat(actorID, mDebugOverrideGachaStar != 0 ? mDebugOverrideGachaStar : stars);
+        }
+
+        /// <summary>The entries a roll may give: see <see cref="RollCat"/>; the debug overrides narrow the rarity.</summary>
+        class GachaRollRestriction : IRestriction<GachaEntryData>
+        {
+            readonly CatRarity mMinRarity;
+            readonly ActorID mExcludedCat;
+            readonly CatRarity mOnlyRarity;
+            readonly CatRarity mDebugMinRarity;
+            readonly Gacha.CatOwnedRestriction mOwned = new Gacha.CatOwnedRestriction();
+
+            public GachaRollRestriction(CatRarity minRarity, ActorID excludedCat, CatRarity onlyRarity, CatRarity debugMinRarity)
+            {
+                mMinRarity = minRarity;
+                mExcludedCat = excludedCat;
+                mOnlyRarity = onlyRarity;
+                mDebugMinRarity = debugMinRarity;
+            }
+
+            public bool CanUseItem(GachaEntryData entry)
+            {
+                ActorID actorID = entry.value.ParseEnum<ActorID>(ActorID.Null);
+                CatData catData = KoSingletonManager<CharacterManager>.Get.GetCatData(actorID);
+                return catData != null && actorID != mExcludedCat && mOwned.CanUseItem(entry)
+                    && (mMinRarity == CatRarity.Invalid || catData.defaultRarity >= mMinRarity)
+                    && (mOnlyRarity == CatRarity.Invalid || catData.defaultRarity == mOnlyRarity)
+                    && (mDebugMinRarity == CatRarity.Invalid || catData.defaultRarity >= mDebugMinRarity);
+            }
         }
 
         CatInstance MakeRolledCat(ActorID actorID, int stars)

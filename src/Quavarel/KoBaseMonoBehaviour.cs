@@ -16,8 +16,14 @@ namespace Quavarel
         {
         }
 
+        /// <summary>A destroyed component that listens to events stops listening.</summary>
         protected virtual void OnDestroy()
         {
+            IEventListener listener = this as IEventListener;
+            if (listener != null)
+            {
+                KoEvents.RemoveListener(listener);
+            }
         }
         #endregion
     }
