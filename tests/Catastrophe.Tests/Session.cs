@@ -38,6 +38,24 @@ namespace Catastrophe.Tests
 			return condition();
 		}
 
+		/// <summary>The text shown last on screen by the object whose path ends so, or null.</summary>
+		public string Shown(string pathEnding)
+		{
+			string shown = null;
+			foreach (string line in Game.Show())
+			{
+				string[] pathAndText = line.Split('\t');
+				if (pathAndText[0].EndsWith(pathEnding)) shown = pathAndText[1];
+			}
+			return shown;
+		}
+
+		/// <summary>Clicks the navigation menu's tab of that index (NavigationTabs: 3 the summon tab, 4 the store).</summary>
+		public string ClickTab(int index)
+		{
+			return Game.Click(UnityEngine.Headless.Engine.PathOf(Catastrophe.NavigationMenuManager.Get.GetComponentsInChildren<UnityEngine.UI.Button>()[index].gameObject));
+		}
+
 		public void Dispose()
 		{
 			Game.Quit();

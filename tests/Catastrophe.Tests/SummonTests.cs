@@ -14,10 +14,6 @@ namespace Catastrophe.Tests
 			return session;
 		}
 
-		static string Shown(Session session, string ending)
-		{
-			return session.Game.Show().Where(line => line.Split('\t')[0].EndsWith(ending)).Select(line => line.Split('\t')[1]).LastOrDefault();
-		}
 
 		static int Cats()
 		{
@@ -31,18 +27,18 @@ namespace Catastrophe.Tests
 			{
 				int cats = Cats();
 				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 260);
-				session.Game.Click("SummonTab");
+				session.ClickTab((int)NavigationTabs.Summon);
 				session.Game.Wait(1);
 				session.Game.Click("MoreButton");
-				Assert.Equal("250", Shown(session, "Info/BuyButton/Cost/Label"));
+				Assert.Equal("250", session.Shown("Info/BuyButton/Cost/Label"));
 
 				session.Game.Click("BuyButton");
-				Assert.True(session.WaitFor(() => Shown(session, "CatCard(Clone)/Name") != null, 5));
+				Assert.True(session.WaitFor(() => session.Shown("CatCard(Clone)/Name") != null, 5));
 
 				Assert.Equal(10, PlayerInfo.Get.HardCurrency);
 				Assert.Equal(cats + 10, Cats());
-				Assert.Equal("Demon", Shown(session, "CatCard(Clone)/Name"));
-				Assert.Equal("9 of 10 cats left to reveal", Shown(session, "Summon/SummonsLeft"));
+				Assert.Equal("Demon", session.Shown("CatCard(Clone)/Name"));
+				Assert.Equal("9 of 10 cats left to reveal", session.Shown("Summon/SummonsLeft"));
 			}
 		}
 
@@ -53,10 +49,10 @@ namespace Catastrophe.Tests
 			{
 				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 25);
 				var owned = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
-				session.Game.Click("SummonTab");
+				session.ClickTab((int)NavigationTabs.Summon);
 				session.Game.Wait(1);
 				session.Game.Click("BuyButton");
-				Assert.True(session.WaitFor(() => Shown(session, "CatCard(Clone)/Name") != null, 5));
+				Assert.True(session.WaitFor(() => session.Shown("CatCard(Clone)/Name") != null, 5));
 				var before = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
 				CatInstance summoned = before.Except(owned).Single();
 				int cats = Cats();
@@ -69,7 +65,7 @@ namespace Catastrophe.Tests
 				CatInstance rerolled = CatInventoryManager.Get.GetItemsOfType<CatInstance>().Except(before).Single();
 				Assert.Equal(cats, Cats());
 				Assert.NotEqual(summoned.data.actorID, rerolled.data.actorID);
-				Assert.Equal(CatLocalizationManager.Get.Translate(rerolled.data.name), Shown(session, "CatCard(Clone)/Name"));
+				Assert.Equal(CatLocalizationManager.Get.Translate(rerolled.data.name), session.Shown("CatCard(Clone)/Name"));
 				Assert.Equal("error: no active object named RerollButton", session.Game.Click("RerollButton"));
 			}
 		}
@@ -81,34 +77,40 @@ namespace Catastrophe.Tests
 			{
 				int cats = Cats();
 				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 20);
-				session.Game.Click("SummonTab");
+				session.ClickTab((int)NavigationTabs.Summon);
 				session.Game.Wait(1);
 				session.Game.Click("BuyButton");
 				session.Game.Wait(1);
 
 				Assert.Equal(20, PlayerInfo.Get.HardCurrency);
 				Assert.Equal(cats, Cats());
-				Assert.Equal("You do not have enough diamonds.", Shown(session, "PopupSimpleYesNo(Clone)/Description"));
+				Assert.Equal("You do not have enough diamonds.", session.Shown("PopupSimpleYesNo(Clone)/Description"));
 			}
 		}
 
 		[Fact]
-		public void TheCaturdayShopSellsItsCatForDiamondsAndShowsTheNewCat()
+		public void TheCaturdayShopSellsItsCatOnlyForEnoughDiamondsAndShowsTheNewCat()
 		{
 			using (Session session = StartInMain())
 			{
-				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 250);
 				GlobalUI.Get.FullscreenUI.Spawn("ui_popup_caturdays");
 				session.Game.Wait(1);
-				Assert.Equal("Demon", Shown(session, "Details/Title"));
-				Assert.Equal("200", Shown(session, "Details/BuyButton/Cost/Label"));
+				Assert.Equal("Demon", session.Shown("Details/Title"));
+				Assert.Equal("200", session.Shown("Details/BuyButton/Cost/Label"));
+				session.Game.Click("Details/BuyButton");
+				session.Game.Wait(1);
+				Assert.Equal("You do not have enough currency for this.", session.Shown("PopupSimpleOkay(Clone)/Description"));
+				Assert.Equal(0, PlayerInfo.Get.GetCatCount(ActorID.Cat0013));
 
+				session.Game.Click("PopupSimpleOkay(Clone)/OkayButton");
+				session.Game.Click("PopupSimpleYesNo(Clone)/NoButton");
+				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 250);
 				session.Game.Click("Details/BuyButton");
 				session.Game.Wait(1);
 
 				Assert.Equal(50, PlayerInfo.Get.HardCurrency);
 				Assert.Equal(1, PlayerInfo.Get.GetCatCount(ActorID.Cat0013));
-				Assert.Equal("Demon", Shown(session, "NewCatPopup(Clone)/Title"));
+				Assert.Equal("Demon", session.Shown("NewCatPopup(Clone)/Title"));
 			}
 		}
 	}
