@@ -71,7 +71,7 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
-		public void ABoxBoughtWithoutEnoughDiamondsChargesNothingAndSaysWhatIsMissing()
+		public void ABoxWithoutEnoughDiamondsChargesNothingAndSaysWhatIsMissingButAFreeBoxOpens()
 		{
 			using (Session session = StartInMain())
 			{
@@ -85,6 +85,16 @@ namespace Catastrophe.Tests
 				Assert.Equal(20, PlayerInfo.Get.HardCurrency);
 				Assert.Equal(cats, Cats());
 				Assert.Equal("You do not have enough diamonds.", session.Shown("PopupSimpleYesNo(Clone)/Description"));
+
+				session.Game.Click("PopupSimpleYesNo(Clone)/NoButton");
+				Quavarel.CatRewardManager.Get.Award(new Quavarel.KoReward { ID = "quest_reward", Category = "Gachapon", Item = "gacha_box_basic", Value = "1" });
+				session.Game.Wait(1);
+				Assert.Equal(1, PlayerInfo.Get.TotalFreeGachasAvailable());
+				session.Game.Click("BuyButton");
+				Assert.True(session.WaitFor(() => session.Shown("CatCard(Clone)/Name") != null, 5));
+				Assert.Equal(20, PlayerInfo.Get.HardCurrency);
+				Assert.Equal(cats + 1, Cats());
+				Assert.Equal(0, PlayerInfo.Get.TotalFreeGachasAvailable());
 			}
 		}
 
