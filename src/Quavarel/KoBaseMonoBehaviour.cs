@@ -16,7 +16,7 @@ namespace Quavarel
         {
         }
 
-        /// <summary>A destroyed component hears no more events.</summary>
+        /// <summary>A destroyed component that listens to events stops listening.</summary>
         protected virtual void OnDestroy()
         {
             IEventListener listener = this as IEventListener;
