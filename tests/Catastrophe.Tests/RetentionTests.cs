@@ -1,0 +1,105 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Quavarel;
+using Quavarel.Managers;
+using Quavarel.UI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Catastrophe.Tests
+{
+	public class RetentionTests
+	{
+		static string FirstRun()
+		{
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				first.Game.Wait(1);
+				return first.DataPath;
+			}
+		}
+
+		static bool WelcomeBackOpen()
+		{
+			return GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned(GlobalUI.WELCOME_BACK_PROTOTYPE);
+		}
+
+		[Fact]
+		public void BackFromAwayTheWelcomeBackScreenShowsTheOfflineEarningsAndCollectPaysThemOnce()
+		{
+			using (Session back = new Session(FirstRun()))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				PlayerInfo info = PlayerInfo.Get;
+				double offline = info.GetCurrency(CurrencyType.OfflineSoft);
+				double soft = info.SoftCurrency;
+				Assert.True(offline > 0);
+				Assert.Contains(back.Game.Show(), line => line.Contains("WelcomeBack(Clone)/timeAwayLabel\tYou were away for 00:00:"));
+
+				back.Game.Click("CollectButton");
+				back.Game.Click("CollectButton");
+
+				Assert.Equal(0, info.GetCurrency(CurrencyType.OfflineSoft));
+				Assert.InRange(info.SoftCurrency - soft, offline, offline + 5);
+			}
+		}
+
+		[Fact]
+		public void TheFirstReturnOfTheDayGivesTheLoginRewardAndALaterOneThatDayGivesNone()
+		{
+			string data = FirstRun();
+			double soft;
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				Assert.True(DailyLoginManager.Get.IsTodaysRewardClaimed);
+				Assert.Contains(back.Game.Show(), line => line.EndsWith("DailyLogin/Day1/Collected\tcollected"));
+				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
+				soft = PlayerInfo.Get.SoftCurrency;
+				Assert.True(soft >= 500);
+			}
+			using (Session again = new Session(data))
+			{
+				Assert.True(again.WaitFor(WelcomeBackOpen, 15));
+				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
+				Assert.DoesNotContain(again.Game.Show(), line => line.EndsWith("DailyLogin/Day2/Collected\tcollected"));
+				Assert.InRange(PlayerInfo.Get.SoftCurrency, soft, soft + 50);
+			}
+		}
+
+		[Fact]
+		public void ACompensationFromTheDashboardIsGivenOnceWithANoticeAndClaimedOnTheServer()
+		{
+			string data = FirstRun();
+			string server = Path.Combine(data, "playfab-standin.json");
+			JObject record = JObject.Parse(File.ReadAllText(server));
+			record["Compensations"] = JArray.Parse("[ { 'guid': 7, 'rewards': [ { 'ID': 'comp_outage', 'Category': 'HardCurrency', 'Item': 'Hard', 'Value': '25' } ] } ]");
+			File.WriteAllText(server, record.ToString());
+
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(() => GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_simple_okay"), 15));
+				Assert.Contains(back.Game.Show(), line => line.EndsWith("PopupSimpleOkay(Clone)/Title\tCompensation"));
+				Assert.True(back.WaitFor(() => PlayerInfo.Get.HardCurrency == 25, 2));
+				Assert.Empty(JObject.Parse(File.ReadAllText(server))["Compensations"]);
+			}
+		}
+
+		[Fact]
+		public void ARedeemCodeGivesItsRewardOnceAndAnUnknownCodeNothing()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => KoPRManager.Exists && KoPRManager.Get.FinishedDownloadingCompensations && PlayerInfo.Get.IsLoaded, 15));
+				double hard = PlayerInfo.Get.HardCurrency;
+
+				Assert.Equal(KoRedeemCodeResult.Successful, KoPRManager.Get.ClaimRewardCode(" welcome back "));
+				Assert.Equal(KoRedeemCodeResult.AlreadyClaimed, KoPRManager.Get.ClaimRewardCode("WELCOMEBACK"));
+				Assert.Equal(KoRedeemCodeResult.CouldNotFind, KoPRManager.Get.ClaimRewardCode("NOSUCHCODE"));
+				Assert.Equal(hard + 10, PlayerInfo.Get.HardCurrency);
+			}
+		}
+	}
+}
