@@ -87,7 +87,7 @@ namespace Quavarel.Analytics
         {
             get
             {
-                if (_analyticDestinations == null)
+                if (_analyticDestinations == null || _analyticDestinations.Exists(destination => destination is UnityEngine.Object && (UnityEngine.Object)destination == null))
                 {
                     _analyticDestinations = new List<IAnalyticDestination>();
                     // The internal controlled destinations are added by default.
