@@ -28,6 +28,15 @@ namespace Player
 				Button button = tab.AddComponent<Button>();
 				button.onClick.AddListener(() => navigation.ChangeTabs(index));
 				if (i == 0) navigation.DefaultButton = button;
+				else
+				{
+					// the tabs stay locked while the core tutorial plays
+					TutorialLock tutorialLock = tab.AddComponent<TutorialLock>();
+					tutorialLock.criteria = new string[0];
+					Set(tutorialLock, "button", button);
+					Set(tutorialLock, "lockImage", Child(tab, "Lock"));
+					Set(tutorialLock, "buttonIcon", Child(tab, "Icon"));
+				}
 			}
 			Set(navigation, "prototypes", new[] { "ui_tab_catabase", "ui_tab_quests", "ui_tab_summon", GlobalUI.SHOP_PROTOTYPE });
 			GameObject tickers = GameObject.Find("TickerScroll");
