@@ -24,7 +24,7 @@
 //   "onClick": { "m_Calls": [ { "m_Target": ":PopupShop", "m_MethodName": "OnClickClose", "m_Argument": null } ] }
 // (m_Argument, if set, is converted to the method's one parameter; else the event's own argument is passed). A "Transform"/"RectTransform" entry sets the object's own transform (RectTransform
 // replaces a plain one). Fields the file leaves empty get Unity's deserializer defaults and blank children
-// (see Serialization.FillNulls); a reference set to null ("highlight": null) stays empty, as Unity's "None". The prefab is a template: not in the scene, never awake, until instantiated.
+// (see Serialization.FillNulls). The prefab is a template: not in the scene, never awake, until instantiated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -105,7 +105,8 @@ namespace UnityEngine
 			return go;
 		}
 
-		/// <summary>The fields that the file sets to null on this component.</summary>
+		/// <summary>The fields that the file sets to null on this component ("highlight": null): they stay empty, as a
+		/// reference set to "None" in Unity, rather than getting a blank child.</summary>
 		static HashSet<string> KeptEmpty(Component c, List<KeyValuePair<Component, JObject>> pending)
 		{
 			HashSet<string> names = new HashSet<string>();
