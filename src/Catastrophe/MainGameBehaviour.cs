@@ -347,7 +347,7 @@ namespace Catastrophe
 				if(KoPlayFabManager.Exists && CatPlayFabManager.Get.userData.TryGetValue("HighestVersion", out ceiling))
 				{
 					Quavarel.Version cloudVersion = new Quavarel.Version(ceiling);
-                    inferiorClientVersion = BuildConstants.buildVersion >= cloudVersion;
+                    inferiorClientVersion = cloudVersion >= BuildConstants.buildVersion;
 				}
 				else
 				{
