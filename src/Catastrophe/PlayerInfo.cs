@@ -665,6 +665,13 @@ namespace Catastrophe
         {
             context.SaveObject(SAVE_KEY, ToSaveData());
 
+            // what the cloud conflict shows of a save, under the keys it reads (PopupCloudConflict, MainGameBehaviour)
+            context.SaveDouble("soft currency", SoftCurrency);
+            context.SaveDouble("hard currency", HardCurrency);
+            context.SaveDouble("prestige currency", PrestigeCurrency);
+            context.SaveInt("location", location);
+            context.SaveDateTime("lastTimePlayed", lastTimePlayed);
+
             List<TickerSaveEntry> entries = new List<TickerSaveEntry>();
             for (int i = 0; i < tickerSaves.Count; i++)
             {
