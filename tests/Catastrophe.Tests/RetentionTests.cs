@@ -101,5 +101,34 @@ namespace Catastrophe.Tests
 				Assert.Equal(hard + 10, PlayerInfo.Get.HardCurrency);
 			}
 		}
+
+		[Fact]
+		public void TheBlimpCatCaughtWithEnoughTapsGivesItsRewardDoubledByAVideo()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				Assert.True(session.WaitFor(() => LocationManager.Get.LocationNumber >= StaticVariables.Get.GetInt("pirMinimumLocation"), 120));
+				KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
+				session.Game.Wait(0.5);
+				double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
+
+				session.Game.Click("BlimpCat");
+				session.Game.Click("BlimpCat");
+				session.Game.Wait(2);
+				Assert.False(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video"));
+
+				for (int i = 0; i < 8; i++) session.Game.Click("BlimpCat");
+				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video") || GlobalUI.Get.MainUI.IsIDSpawned("ui_popup_notification"), 5));
+				if (GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video"))
+				{
+					Assert.Contains(session.Game.Show(), line => line.Contains("PopupBlimpCatVideo(Clone)/Reward0/Doubled\t"));
+					session.Game.Click("Reward0/WatchButton");
+					Assert.Contains(session.Log, line => line.Contains("Ad closed. Watched to the end: True"));
+				}
+				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
+			}
+		}
 	}
 }
