@@ -130,5 +130,57 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
 			}
 		}
+
+		[Fact]
+		public void TheRateReminderSendsALowRatingToFeedbackAndAHighOneToTheStoreThenAsksNoMore()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				PlayerInfo.ShowRateUsDialogue(false);
+				session.Game.Wait(0.5);
+				Assert.True(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_rate_reminder"));
+
+				session.Game.Click("Star2");
+				Assert.Contains(session.Log, line => line.StartsWith("Application.OpenURL: mailto:"));
+				Assert.True(PlayerInfo.Get.showReminder);
+
+				session.Game.Click("Star5");
+				Assert.Contains(session.Log, line => line == "Application.OpenURL: " + StaticVariables.Get.GetString("androidRateUsLink"));
+				Assert.False(PlayerInfo.Get.showReminder);
+				session.Game.Wait(1);
+				Assert.False(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_rate_reminder"));
+
+				PlayerInfo.ShowRateUsDialogue(false);
+				session.Game.Wait(0.5);
+				Assert.False(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_rate_reminder"));
+			}
+		}
+
+		[Fact]
+		public void AVideoWatchedFromTheVideoAdsScreenStartsItsBoostButNoneIsOfferedBeforeAQuest()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				session.Game.Click("VideoAdsTab");
+				session.Game.Wait(0.5);
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupVideoAds(Clone)/noRewardsLabel\tVideos for rewards open after location 5"));
+				Assert.DoesNotContain(session.Game.Show(), line => line.Contains("WatchButton"));
+				session.Game.Click("BattleTab");
+				session.Game.Wait(0.5);
+
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.Game.Click("VideoAdsTab");
+				session.Game.Wait(0.5);
+				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				session.Game.Wait(0.5);
+
+				Assert.Contains(session.Log, line => line.Contains("Ad closed. Watched to the end: True"));
+				Assert.Single(PlayerInfo.Get.adAbilities);
+				Assert.Contains(session.Game.Show(), line => line.Contains("VideoAdEntry(Clone)/Running/TimeLeft\t0:29:5"));
+				Assert.True(CatAds.CalcTimeSinceActivation("ad_gold_boost").TotalSeconds < 5);
+			}
+		}
 	}
 }
