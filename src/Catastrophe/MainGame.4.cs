@@ -607,7 +607,7 @@ namespace Catastrophe
 
                 CalcGrindValues();
                 double enemiesToKill = Math.Ceiling(coinsToFarm / mGrindCoinsPerEnemy);
-                double secondsPerEnemy = (mGrindDogHP / mLastIdleDPSSaved) + 0.75d;
+                double secondsPerEnemy = (mGrindDogHP / CalculateTickerDPS()) + 0.75d;
                 slotSeconds = enemiesToKill * secondsPerEnemy;
             }
             return slotSeconds;
