@@ -956,7 +956,7 @@ namespace Catastrophe
             if (mCatSlotUpdaters.Count > 0)
             {
                 CatSlotInit slotInit = mCatSlotUpdaters[0].CatSlotInit;
-                KoSingletonManager<PlayerInfo>.Get.SetCatSlotLevel(slotInit.thisCatSlotID, 1);
+                mCatSlotUpdaters[0].SetOwned(true, false);
                 mCatSlotUpdaters[0].RemoveSlotUI();
 
                 CatData catData = KoSingletonManager<CharacterManager>.Get.GetCatData(ActorID.Cat0013);

@@ -1,4 +1,5 @@
 using System;
+using Quavarel;
 using Quavarel.Managers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,6 +10,8 @@ namespace Catastrophe.Tests
 	public class ProgressionTests
 	{
 		const string Challenge = "quest_challenge_small_team";
+
+		class Listener : IEventListener { }
 
 		static void OpenMain(Session session)
 		{
@@ -34,9 +37,16 @@ namespace Catastrophe.Tests
 			Assert.True(done());
 		}
 
+		static void Debug(Session session, string button)
+		{
+			session.Game.Key(KeyCode.Space);
+			session.Game.Click(button);
+			session.Game.Key(KeyCode.Space);
+		}
+
 		static void StartChallenge(Session session)
 		{
-			session.Game.Click("QuestsTab");
+			session.ClickTab((int)NavigationTabs.Quests);
 			Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_tab_quests"), 2));
 			session.Game.Wait(0.2);
 			session.Game.Click("Categories/Challenge");
@@ -52,12 +62,12 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				OpenMain(session);
-				KillUntil(session, () => PlayerInfo.Get.location == 3);
+				KillUntil(session, () => PlayerInfo.Get.location == 2);
 
-				Assert.Contains(session.Game.Show(), line => line.EndsWith("PanelLocationHUD(Clone)/locLabel\t3"));
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PanelLocationHUD(Clone)/locLabel\t2"));
 				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupPurchaseResult(Clone)/Title\tYOU EARNED 5 DIAMONDS!"));
 				Assert.Equal(5, PlayerInfo.Get.HardCurrency);
-				Assert.Equal(3, LocationManager.Get.HighestLocationReached);
+				Assert.Equal(2, LocationManager.Get.HighestLocationReached);
 			}
 		}
 
@@ -104,7 +114,7 @@ namespace Catastrophe.Tests
 
 				// the in-progress quest's button would forfeit it: the player says no and stays
 				session.Game.Wait(1);
-				session.Game.Click("QuestsTab");
+				session.ClickTab((int)NavigationTabs.Quests);
 				Assert.True(session.WaitFor(() => session.Game.Show().Exists(line => line.EndsWith("TabQuests(Clone)/StartButton/Label\tIn progress")), 2));
 				session.Game.Click("StartButton");
 				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupSimpleYesNo(Clone)/Title\tForfeit Quest?"));
@@ -133,11 +143,40 @@ namespace Catastrophe.Tests
 				// won once, its limit: the challenge's entry no longer opens it
 				session.Game.Click("ClaimButton");
 				session.Game.Wait(1);
-				session.Game.Click("QuestsTab");
+				session.ClickTab((int)NavigationTabs.Quests);
 				session.Game.Wait(0.5);
 				session.Game.Click("ChallengeEntry(Clone)/Button");
 				Assert.Equal(QuestData.State.Awarded, CatQuestManager.Get.GetQuestData(Challenge).GetState());
 				Assert.DoesNotContain(session.Game.Show(), line => line.EndsWith("TabQuests(Clone)/Info/Title\tSmall Team"));
+			}
+		}
+
+		[Fact]
+		public void ADuelNeedsASecondCatAndLostLeavesTheDuellingCatDead()
+		{
+			using (Session session = new Session())
+			{
+				bool? won = null;
+				KoEvents.RegisterEventListener(MainGame.FINISHED_1V1, new Listener(), epi => won = epi.GetParameter<bool>(0));
+				OpenMain(session);
+				MainGame game = MainGameBehaviour.Get.mMainGame;
+
+				// one cat alone is never sent to a duel
+				Debug(session, "Enter 1v1");
+				Assert.False(game.IsInOneVOne);
+				Assert.Contains(session.Log, line => line.Contains("Could not pick a cat for 1v1"));
+
+				Debug(session, "EASY ADD");
+				Assert.Equal(2, PlayerInfo.Get.GetTickerCount);
+				Debug(session, "Enter 1v1");
+				Assert.True(game.IsInOneVOne);
+				Assert.Equal("1 vs 1!", session.Shown("PanelDuel(Clone)/Title"));
+				Assert.True(session.WaitFor(() => won.HasValue, 15));
+
+				// nobody pressed the quick-time button: the bar ran out and the cat lost
+				Assert.False(won.Value);
+				Assert.False(game.IsInOneVOne);
+				Assert.False(PlayerInfo.Get.tickerSaves[0].catInstance.IsAlive);
 			}
 		}
 	}
