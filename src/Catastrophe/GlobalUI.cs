@@ -20,6 +20,7 @@ namespace Catastrophe
 		public const string DUEL_PROTOTYPE = "ui_panel_duel";
 		public const string CAT_CARD_PROTOTYPE = "ui_popup_cat_card";
 		public const string SHOP_PROTOTYPE = "ui_tab_shop";
+		public const string LOCATION_HUD_PROTOTYPE = "ui_panel_location_hud";
 		public const string DUEL_STARTED = "DUEL_STARTED";
 		public const string DUEL_FINISHED = "duel_finished";
 		public const float cDuelOutroDuration = 1.5f;
@@ -76,6 +77,17 @@ namespace Catastrophe
 			KoEvents.RegisterEventListener("slot popout Open", this, epi => SetSlotPopoutOpen(true));
 			KoEvents.RegisterEventListener("slot popout Close", this, epi => SetSlotPopoutOpen(false));
 			KoEvents.RegisterEventListener(PanelSelector2.CLOSE_POPOUTS, this, epi => SetSlotPopoutOpen(false));
+		}
+
+		/// <summary>The location HUD is the main UI's first panel, shown from the start.</summary>
+		protected override void Start()
+		{
+			base.Start();
+
+			if (mainUI && !mainUI.IsIDSpawned(LOCATION_HUD_PROTOTYPE))
+			{
+				mainUI.Spawn(LOCATION_HUD_PROTOTYPE);
+			}
 		}
 
 		protected override void OnDestroy()
