@@ -79,6 +79,16 @@ public class CatDialogueManager : KoDialogueManager
         return replacements;
     }
 
+    /// <summary>
+    /// The dialogues were queued when the table loaded, before the save: those the save shows completed leave the queue.
+    /// </summary>
+    public override void Load(KoLoadingContext context)
+    {
+        base.Load(context);
+        dialoguesReadyToSpawn.RemoveAll(data => IsDialogueCompleted(data.id));
+        incompleteDialogues.RemoveAll(data => IsDialogueCompleted(data.id));
+    }
+
     protected override void LoadDialogueData()
     {
         dialogueData = KoAssetLoader.LoadJSONDictionary<uint, KoDialogueData>(ASSET_PATH, data => HashedString.StringToUInt(data.id));

@@ -257,6 +257,7 @@ namespace Catastrophe
 
             KoEvents.RegisterEventListener(DIALOGUE_GIVE_SOFT_CURRENCY, this, FTUEGiveSoftCurrency);
             KoEvents.RegisterEventListener(DIALOGUE_GIVE_HARD_CURRENCY, this, FTUEGiveHardCurrency);
+            KoEvents.RegisterEventListener(DIALOGUE_GIVE_FIRST_CAT, this, FTUEGiveFirstCat);
 
             // Testing/debug resources
             KoEvents.RegisterEventListener(RIG_GACHA, this, RigGacha);
