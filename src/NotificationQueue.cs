@@ -52,6 +52,8 @@ public class NotificationQueue : KoSingletonManager<NotificationQueue>
     #region Public Methods
     public void Enqueue(string message, float duration = 3.0f)
     {
+        messageQueue.Enqueue(message);
+        messageDuration.Enqueue(duration);
     }
     #endregion Public Methods
 }

@@ -486,6 +486,8 @@ namespace Catastrophe {
                     damage = modifier.Result;
                     ProfilerRef.End();
                 }
+                if (tapDamage > 0.0)
+                    KoSingletonManager<PlayerInfo>.Get.DealDamage(damage, PreferredTarget.NoPreference, false, null, null);
                 if (mDPSGrapher != null)
                 {
                     mGraphSamplesTimer += deltaTime;

@@ -347,11 +347,12 @@ namespace Catastrophe
             mCatSlotUpdaters.Insert(index, slotUpdate);
         }
 
+        /// <summary>The slot got its cat: its updater leaves the list and stops listening (the slot's UseCat still runs).</summary>
         private void RemoveCatSlotUpdaterAtIndex(int index)
         {
             CatSlotUpdate slotUpdate = mCatSlotUpdaters[index];
             mCatSlotUpdaters.RemoveAt(index);
-            slotUpdate.Dispose();
+            KoEvents.RemoveListener(slotUpdate);
         }
 
         private void RemoveAllCatSlotUpdaters()
@@ -694,6 +695,10 @@ namespace Catastrophe
                 return;
             }
 
+            // Asking registers the location's goal (and the stat session it counts in) the first time, so this wave counts.
+            LocationManager locationManager = KoSingletonManager<LocationManager>.Get;
+            bool goalMetBefore = locationManager.HasLocationsGoalBeenMet;
+
             if (waveCleared && !group.hasGivenRewards)
             {
                 group.hasGivenRewards = true;
@@ -709,9 +714,8 @@ namespace Catastrophe
                 KoEvents.DispatchEvent(ALL_ENEMIES_DIED);
             }
 
-            LocationManager locationManager = KoSingletonManager<LocationManager>.Get;
             int oldLocation = locationManager.LocationNumber;
-            if (locationManager.HasLocationsGoalBeenMet)
+            if (goalMetBefore || locationManager.HasLocationsGoalBeenMet)
             {
                 locationManager.AdvanceLocation();
             }
@@ -1236,6 +1240,18 @@ namespace Catastrophe
         void FTUEGiveHardCurrency(EventParamsInfo epi)
         {
             GiveDialogueCurrency(epi, CurrencyType.Hard, DIALOGUE_GIVE_HARD_CURRENCY);
+        }
+
+        /// <summary>The tutorial gives the player's first cat, the one it names, with one star: it goes to the inventory.</summary>
+        void FTUEGiveFirstCat(EventParamsInfo epi)
+        {
+            ActorID catID = epi.GetParameter<string>(0, string.Empty).ParseEnum<ActorID>(ActorID.Null);
+            if (catID == ActorID.Null)
+            {
+                Logger.Error("The tutorial names no cat to give");
+                return;
+            }
+            AddCatToInventory(catID, 1);
         }
 
         /// <summary>A tutorial dialogue gives currency: the amount it names, or else the tuning value named after its event.</summary>

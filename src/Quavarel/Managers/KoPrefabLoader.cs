@@ -61,16 +61,17 @@ namespace Quavarel.Managers
         }
 
         /// <summary>
-        /// Loads the prefab over the next frame and hands it to the callback.
+        /// Loads the prefab and hands it to the callback: at once for a prefab under Resources (the coroutine's first
+        /// step runs inside StartCoroutine, so callers such as TapPanel have it before StartCoroutine returns).
         /// </summary>
         public IEnumerator LoadPrefab(string id, Action<GameObject> callback)
         {
-            yield return null;
             GameObject prefab = LoadPrefabDirect(id);
             if (callback != null && prefab != null)
             {
                 callback(prefab);
             }
+            yield break;
         }
 
         public Sprite LoadSpriteFromSteamingAssets(string atlasPath, string spriteName)
