@@ -79,6 +79,31 @@ namespace Player
 			Engine.Frame();
 		}
 
+		/// <summary>A drag with a finger: mouse button 0 pressed on the active object named from, moved over a few frames
+		/// onto the one named to, held still there for half a second, then released. Returns null, or an error line
+		/// when either object is missing.</summary>
+		public string Drag(string from, string to)
+		{
+			if (HasQuit) return "error: the game has quit";
+			GameObject start = Find(from), end = Find(to);
+			if (start == null) return "error: no active object named " + from;
+			if (end == null) return "error: no active object named " + to;
+			Vector3 a = ScreenPosition(start), b = ScreenPosition(end);
+			Engine.SetMousePosition(a);
+			Engine.SetKey(KeyCode.Mouse0, true);
+			Engine.Frame();
+			const int steps = 10;
+			for (int i = 1; i <= steps; i++)
+			{
+				Engine.SetMousePosition(Vector3.Lerp(a, b, i / (float)steps));
+				Engine.Frame();
+			}
+			Engine.Run(0.5);
+			Engine.SetKey(KeyCode.Mouse0, false);
+			Engine.Frame();
+			return null;
+		}
+
 		/// <summary>A key down for one frame, then up for one frame.</summary>
 		public void Key(KeyCode key)
 		{

@@ -1,5 +1,5 @@
 // The start: plays Unity's part for the game (see README). Builds the Bootstrap scene and runs the player loop,
-// reading typed commands from standard input, one a line: wait S, click NAME, tap, key K, show, quit. Each command
+// reading typed commands from standard input, one a line: wait S, click NAME, drag FROM TO, tap, key K, show, quit. Each command
 // is echoed ("> wait 3") to standard output with what it prints; the log goes to standard error.
 using System;
 using System.Globalization;
@@ -47,6 +47,12 @@ namespace Player
 					string error = game.Click(argument);
 					if (error != null) Console.Out.WriteLine(error);
 					break;
+				case "drag":
+					string[] ends = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					if (ends.Length != 2) { Console.Out.WriteLine("error: drag takes the names of two objects"); break; }
+					string dragError = game.Drag(ends[0], ends[1]);
+					if (dragError != null) Console.Out.WriteLine(dragError);
+					break;
 				case "tap":
 					game.Tap();
 					break;
@@ -62,7 +68,7 @@ namespace Player
 					game.Quit();
 					break;
 				default:
-					Console.Out.WriteLine("error: unknown command " + command + " (wait S, click NAME, tap, key K, show, quit)");
+					Console.Out.WriteLine("error: unknown command " + command + " (wait S, click NAME, drag FROM TO, tap, key K, show, quit)");
 					break;
 			}
 		}
