@@ -15,7 +15,7 @@ namespace Catastrophe.Tests
 
 		static void OpenMain(Session session)
 		{
-			Assert.True(session.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && PlayerInfo.Get.GetTickerCount > 0, 25));
+			Assert.True(session.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && PlayerInfo.Get.GetTickerCount > 0 && CatDialogueManager.Get.IsCoreTutorialComplete, 25));
 		}
 
 		static bool InBossFight()
