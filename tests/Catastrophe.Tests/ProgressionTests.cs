@@ -179,5 +179,37 @@ namespace Catastrophe.Tests
 				Assert.False(PlayerInfo.Get.tickerSaves[0].catInstance.IsAlive);
 			}
 		}
+
+		[Fact]
+		public void APrestigePaysForTheLocationsReachedAndAGadgetIsDismantledOnlyWithTheDiamondsItCosts()
+		{
+			using (Session session = new Session())
+			{
+				OpenMain(session);
+				KillUntil(session, () => PlayerInfo.Get.location == 3);
+				Assert.Equal(3, LocationManager.Get.HighestLocationReachedThisPrestige);
+
+				// a paid reset counts the prestige, as PopupPurchaseReset and PopupPrestigeRewards.NoPrestige do
+				KoEvents.DispatchEvent(KoStatManager.INCREMENT_STAT, PrestigeManager.TIMES_PRESTIGED, 1d);
+				Assert.Equal(3, PlayerInfo.Get.PrestigeCurrency);
+				Assert.Equal(0, LocationManager.Get.HighestLocationReachedThisPrestige);
+
+				// a gadget's details, as PrestigeItemEntry.ShowDetails opens them: dismantling costs 10 diamonds, the player has 5
+				PrestigeItem gadget = new PrestigeItem { data = new PrestigeItem.ItemData { id = "gadget", nameLoc = "ui_prestige_assault", fullDescLoc = "ui_prestige_assault" }, purchaseCost = 2 };
+				PlayerInfo.Get.prestigeItems.Add(gadget);
+				GlobalUI.Get.FullscreenUI.Spawn(GlobalUI.Get.FullscreenUI.GetPrototype("ui_popup_gadget"), gadget);
+				Assert.Equal("Dismantle for 2", session.Shown("PopupGadget(Clone)/DismantleLabel"));
+				session.Game.Click("DismantleButton");
+				Assert.Equal("You do not have enough diamonds.", session.Shown("PopupSimpleOkay(Clone)/Description"));
+				Assert.Contains(gadget, PlayerInfo.Get.prestigeItems);
+
+				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 5);
+				session.Game.Click("OkayButton");
+				session.Game.Click("DismantleButton");
+				Assert.DoesNotContain(gadget, PlayerInfo.Get.prestigeItems);
+				Assert.Equal(0, PlayerInfo.Get.HardCurrency);
+				Assert.Equal(5, PlayerInfo.Get.PrestigeCurrency);
+			}
+		}
 	}
 }
