@@ -140,14 +140,16 @@ namespace Catastrophe.Tests
 				Assert.Contains("shop_box_basic", PlayerInfo.Get.gachaboxes);
 				Assert.True(PlayerInfo.Get.SoftCurrency >= soft + 500);
 
-				// won once, its limit: the challenge's entry no longer opens it
+				// won once, its limit: trying to play it again starts nothing
 				session.Game.Click("ClaimButton");
 				session.Game.Wait(1);
 				session.ClickTab((int)NavigationTabs.Quests);
 				session.Game.Wait(0.5);
 				session.Game.Click("ChallengeEntry(Clone)/Button");
+				session.Game.Click("StartButton");
+				session.Game.Wait(0.5);
 				Assert.Equal(QuestData.State.Awarded, CatQuestManager.Get.GetQuestData(Challenge).GetState());
-				Assert.DoesNotContain(session.Game.Show(), line => line.EndsWith("TabQuests(Clone)/Info/Title\tSmall Team"));
+				Assert.Null(PlayerInfo.Get.currentQuestInstance);
 			}
 		}
 
