@@ -486,7 +486,7 @@ namespace Catastrophe {
                     damage = modifier.Result;
                     ProfilerRef.End();
                 }
-                if (tapDamage > 0.0)
+                if (tapDamage > 0.0 && !KoSingletonManager<PlayerInfo>.Get.IsGamePaused)
                     KoSingletonManager<PlayerInfo>.Get.DealDamage(damage, PreferredTarget.NoPreference, false, null, null);
                 if (mDPSGrapher != null)
                 {

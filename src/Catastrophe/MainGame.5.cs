@@ -79,12 +79,14 @@ namespace Catastrophe
                 CheckTimeAway(mAwaySince);
             }
 
+            // The cats update paused too: a paused ticker deals no damage and holds its tap (crit) timer (Ticker.Update).
+            UpdateTickers(gameDeltaTime);
+
             if (!KoSingletonManager<PlayerInfo>.Get.IsGamePaused)
             {
                 UpdateAbilityInstances(gameDeltaTime);
                 UpdateBossBattle(gameDeltaTime);
                 UpdateDuel(gameDeltaTime);
-                UpdateTickers(gameDeltaTime);
                 UpdateEnemies(gameDeltaTime);
 
                 EnemyGroup group = CurrentEnemyGroup;
