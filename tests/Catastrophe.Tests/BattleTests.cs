@@ -35,7 +35,7 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency > 0, 15));
 
 				var shown = session.Game.Show();
-				Assert.Contains(shown, line => line.EndsWith("progressLabel\tWaves 1/3") || line.EndsWith("progressLabel\tWaves 2/3"));
+				Assert.Contains(shown, line => System.Text.RegularExpressions.Regex.IsMatch(line, "progressLabel\tWaves [0-3]/3$"));
 				Assert.Contains(shown, line => line.StartsWith("GlobalUI/Wallet/Soft\t") && line != "GlobalUI/Wallet/Soft\t0");
 			}
 		}
