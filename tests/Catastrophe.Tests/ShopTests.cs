@@ -22,7 +22,7 @@ namespace Catastrophe.Tests
 
 
 		[Fact]
-		public void GoldBoughtWithDiamondsInTheShopIsPaidAndGiven()
+		public void GoldForDiamondsIsPaidAndGivenAndGoldForAVideoWaitsItsCooldown()
 		{
 			using (Session session = StartInQuest())
 			{
@@ -39,6 +39,13 @@ namespace Catastrophe.Tests
 				Assert.Equal(10, PlayerInfo.Get.HardCurrency);
 				Assert.Equal(gold + 6000, PlayerInfo.Get.SoftCurrency, 0);
 				Assert.Equal(1, CatPurchaseManager.Get.GetPurchaseItemContext(CatPurchaseManager.Get.GetPurchaseItem("purchase_gold_large")).timesPurchased);
+
+				session.Game.Click("TabShop");
+				session.Game.Click("OfferCategory/contentRoot/ShopItemEntry(Clone)");
+				session.Game.Wait(1);
+				session.Game.Click("OfferCategory/contentRoot/ShopItemEntry(Clone)");
+				session.Game.Wait(1);
+				Assert.Equal(gold + 6500, PlayerInfo.Get.SoftCurrency, 0);
 			}
 		}
 
