@@ -50,10 +50,13 @@ namespace Catastrophe.Tests
 			return shown;
 		}
 
-		/// <summary>Clicks the navigation menu's tab of that index (NavigationTabs: 3 the summon tab, 4 the store).</summary>
+		/// <summary>Clicks the navigation menu's tab of that index (NavigationTabs: 3 the summon tab, 4 the store), once
+		/// it may be clicked (the tabs stay locked while the core tutorial plays).</summary>
 		public string ClickTab(int index)
 		{
-			return Game.Click(UnityEngine.Headless.Engine.PathOf(Catastrophe.NavigationMenuManager.Get.GetComponentsInChildren<UnityEngine.UI.Button>()[index].gameObject));
+			UnityEngine.UI.Button tab = Catastrophe.NavigationMenuManager.Get.GetComponentsInChildren<UnityEngine.UI.Button>()[index];
+			WaitFor(() => tab.interactable, 10);
+			return Game.Click(UnityEngine.Headless.Engine.PathOf(tab.gameObject));
 		}
 
 		public void Dispose()
