@@ -38,6 +38,27 @@ namespace Catastrophe.Tests
 			return condition();
 		}
 
+		/// <summary>The text shown last on screen by the object whose path ends so, or null.</summary>
+		public string Shown(string pathEnding)
+		{
+			string shown = null;
+			foreach (string line in Game.Show())
+			{
+				string[] pathAndText = line.Split('\t');
+				if (pathAndText[0].EndsWith(pathEnding)) shown = pathAndText[1];
+			}
+			return shown;
+		}
+
+		/// <summary>Clicks the navigation menu's tab of that index (NavigationTabs: 3 the summon tab, 4 the store), once
+		/// it may be clicked (the tabs stay locked while the core tutorial plays).</summary>
+		public string ClickTab(int index)
+		{
+			UnityEngine.UI.Button tab = Catastrophe.NavigationMenuManager.Get.GetComponentsInChildren<UnityEngine.UI.Button>()[index];
+			WaitFor(() => tab.interactable, 10);
+			return Game.Click(UnityEngine.Headless.Engine.PathOf(tab.gameObject));
+		}
+
 		public void Dispose()
 		{
 			Game.Quit();
