@@ -201,7 +201,7 @@ namespace Catastrophe.Tests
 
 				Debug(session, "Jump 10 levels");
 				Assert.True(session.WaitFor(() => Shows(session, "Connect to Facebook"), 2));
-				session.Game.Click("OkayButton");
+				session.Game.Click("PopupFacebookRemind(Clone)/OkayButton");
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.hasSeenFacebookReminder, 2));
 
 				Debug(session, "Jump 10 levels");
