@@ -5,6 +5,7 @@ using Quavarel;
 using Quavarel.Managers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Catastrophe.Tests
@@ -97,6 +98,14 @@ namespace Catastrophe.Tests
 				Debug(session, "Comic Scene");
 				Assert.DoesNotContain("Loading scene ComicScene (additive)", session.Log);
 
+				// the crit tip waits for the popup to close
+				TapTheCat(session);
+				Assert.True(session.WaitFor(() => Object.FindObjectOfType<CatUI>().ReadyForTapAction, 5));
+				session.Game.Wait(0.5);
+				Assert.False(Shows(session, "Crits!"));
+				session.Game.Click("CloseButton");
+				Assert.True(session.WaitFor(() => Shows(session, "Crits!"), 2));
+
 				// a cheat that finds nothing to give says so
 				session.Game.Key(KeyCode.Space);
 				session.Game.Click("Give Unique Cat");
@@ -114,6 +123,33 @@ namespace Catastrophe.Tests
 				Assert.True(Shows(session, "Cats"));
 				session.Game.Click("SettingsButton");
 				Assert.True(session.WaitFor(() => Shows(session, "Damage numbers: On"), 2));
+			}
+		}
+
+		static void TapTheCat(Session session)
+		{
+			session.Game.Click("platformCat0004");
+			session.Game.Tap();
+		}
+
+		[Fact]
+		public void TheFirstReadyCritBringsItsTipThatStaysReadOnceOkayed()
+		{
+			string dataPath;
+			using (Session session = new Session())
+			{
+				Play(session);
+				TapTheCat(session);
+				Assert.True(session.WaitFor(() => Shows(session, "Crits!"), 5));
+				session.Game.Click("OkayButton");
+				Assert.True(session.WaitFor(() => CatDialogueManager.Get.IsDialogueCompleted("dialogue_crit_000"), 2));
+				Assert.False(Shows(session, "Crits!"));
+				dataPath = session.DataPath;
+			}
+			using (Session session = new Session(dataPath))
+			{
+				Play(session);
+				Assert.True(CatDialogueManager.Get.IsDialogueCompleted("dialogue_crit_000"));
 			}
 		}
 
