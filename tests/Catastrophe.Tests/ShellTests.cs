@@ -38,11 +38,11 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				session.Game.Click("Quests");
+				session.Game.Click("QuestsTab");
 				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_tab_quests"), 2));
 				Assert.Equal(2, NavigationMenuManager.Get.currentTab);
 
-				session.Game.Click("Battle");
+				session.Game.Click("BattleTab");
 				Assert.True(session.WaitFor(() => !GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_tab_quests"), 2));
 				Assert.Equal(0, NavigationMenuManager.Get.currentTab);
 			}
