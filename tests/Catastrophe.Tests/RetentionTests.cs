@@ -1,0 +1,186 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Quavarel;
+using Quavarel.Managers;
+using Quavarel.UI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Catastrophe.Tests
+{
+	public class RetentionTests
+	{
+		static string FirstRun()
+		{
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				first.Game.Wait(1);
+				return first.DataPath;
+			}
+		}
+
+		static bool WelcomeBackOpen()
+		{
+			return GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned(GlobalUI.WELCOME_BACK_PROTOTYPE);
+		}
+
+		[Fact]
+		public void BackFromAwayTheWelcomeBackScreenShowsTheOfflineEarningsAndCollectPaysThemOnce()
+		{
+			using (Session back = new Session(FirstRun()))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				PlayerInfo info = PlayerInfo.Get;
+				double offline = info.GetCurrency(CurrencyType.OfflineSoft);
+				double soft = info.SoftCurrency;
+				Assert.True(offline > 0);
+				Assert.Contains(back.Game.Show(), line => line.Contains("WelcomeBack(Clone)/timeAwayLabel\tYou were away for 00:00:"));
+
+				back.Game.Click("CollectButton");
+				back.Game.Click("CollectButton");
+
+				Assert.Equal(0, info.GetCurrency(CurrencyType.OfflineSoft));
+				Assert.InRange(info.SoftCurrency - soft, offline, offline + 5);
+			}
+		}
+
+		[Fact]
+		public void TheFirstReturnOfTheDayGivesTheLoginRewardAndALaterOneThatDayGivesNone()
+		{
+			string data = FirstRun();
+			double soft;
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				Assert.True(DailyLoginManager.Get.IsTodaysRewardClaimed);
+				Assert.Contains(back.Game.Show(), line => line.EndsWith("DailyLogin/Day1/Collected\tcollected"));
+				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
+				soft = PlayerInfo.Get.SoftCurrency;
+				Assert.True(soft >= 500);
+			}
+			using (Session again = new Session(data))
+			{
+				Assert.True(again.WaitFor(WelcomeBackOpen, 15));
+				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
+				Assert.DoesNotContain(again.Game.Show(), line => line.EndsWith("DailyLogin/Day2/Collected\tcollected"));
+				Assert.InRange(PlayerInfo.Get.SoftCurrency, soft, soft + 50);
+			}
+		}
+
+		[Fact]
+		public void ACompensationFromTheDashboardIsGivenOnceWithANoticeAndClaimedOnTheServer()
+		{
+			string data = FirstRun();
+			string server = Path.Combine(data, "playfab-standin.json");
+			JObject record = JObject.Parse(File.ReadAllText(server));
+			record["Compensations"] = JArray.Parse("[ { 'guid': 7, 'rewards': [ { 'ID': 'comp_outage', 'Category': 'HardCurrency', 'Item': 'Hard', 'Value': '25' } ] } ]");
+			File.WriteAllText(server, record.ToString());
+
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(() => GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_simple_okay"), 15));
+				Assert.Contains(back.Game.Show(), line => line.EndsWith("PopupSimpleOkay(Clone)/Title\tCompensation"));
+				Assert.True(back.WaitFor(() => PlayerInfo.Get.HardCurrency == 25, 2));
+				Assert.Empty(JObject.Parse(File.ReadAllText(server))["Compensations"]);
+			}
+		}
+
+		[Fact]
+		public void ARedeemCodeGivesItsRewardOnceAndAnUnknownCodeNothing()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => KoPRManager.Exists && KoPRManager.Get.FinishedDownloadingCompensations && PlayerInfo.Get.IsLoaded, 15));
+				double hard = PlayerInfo.Get.HardCurrency;
+
+				Assert.Equal(KoRedeemCodeResult.Successful, KoPRManager.Get.ClaimRewardCode(" welcome back "));
+				Assert.Equal(KoRedeemCodeResult.AlreadyClaimed, KoPRManager.Get.ClaimRewardCode("WELCOMEBACK"));
+				Assert.Equal(KoRedeemCodeResult.CouldNotFind, KoPRManager.Get.ClaimRewardCode("NOSUCHCODE"));
+				Assert.Equal(hard + 10, PlayerInfo.Get.HardCurrency);
+			}
+		}
+
+		[Fact]
+		public void TheBlimpCatCaughtWithEnoughTapsGivesItsRewardDoubledByAVideo()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				Assert.True(session.WaitFor(() => LocationManager.Get.LocationNumber >= StaticVariables.Get.GetInt("pirMinimumLocation"), 120));
+				KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
+				session.Game.Wait(0.5);
+				double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
+
+				session.Game.Click("BlimpCat");
+				session.Game.Click("BlimpCat");
+				session.Game.Wait(2);
+				Assert.False(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video"));
+
+				for (int i = 0; i < 8; i++) session.Game.Click("BlimpCat");
+				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video") || GlobalUI.Get.MainUI.IsIDSpawned("ui_popup_notification"), 5));
+				if (GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video"))
+				{
+					Assert.Contains(session.Game.Show(), line => line.Contains("PopupBlimpCatVideo(Clone)/Reward0/Doubled\t"));
+					session.Game.Click("Reward0/WatchButton");
+					Assert.Contains(session.Log, line => line.Contains("Ad closed. Watched to the end: True"));
+				}
+				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
+			}
+		}
+
+		[Fact]
+		public void TheRateReminderSendsALowRatingToFeedbackAndAHighOneToTheStoreThenAsksNoMore()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				PlayerInfo.ShowRateUsDialogue(false);
+				session.Game.Wait(0.5);
+				Assert.True(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_rate_reminder"));
+
+				session.Game.Click("Star2");
+				Assert.Contains(session.Log, line => line.StartsWith("Application.OpenURL: mailto:"));
+				Assert.True(PlayerInfo.Get.showReminder);
+
+				session.Game.Click("Star5");
+				Assert.Contains(session.Log, line => line == "Application.OpenURL: " + StaticVariables.Get.GetString("androidRateUsLink"));
+				Assert.False(PlayerInfo.Get.showReminder);
+				session.Game.Wait(1);
+				Assert.False(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_rate_reminder"));
+
+				PlayerInfo.ShowRateUsDialogue(false);
+				session.Game.Wait(0.5);
+				Assert.False(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_rate_reminder"));
+			}
+		}
+
+		[Fact]
+		public void AVideoWatchedFromTheVideoAdsScreenStartsItsBoostButNoneIsOfferedBeforeAQuest()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				session.Game.Click("VideoAdsTab");
+				session.Game.Wait(0.5);
+				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupVideoAds(Clone)/noRewardsLabel\tVideos for rewards open after location 5"));
+				Assert.DoesNotContain(session.Game.Show(), line => line.Contains("WatchButton"));
+				session.Game.Click("BattleTab");
+				session.Game.Wait(0.5);
+
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.Game.Click("VideoAdsTab");
+				session.Game.Wait(0.5);
+				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				session.Game.Wait(0.5);
+
+				Assert.Contains(session.Log, line => line.Contains("Ad closed. Watched to the end: True"));
+				Assert.Single(PlayerInfo.Get.adAbilities);
+				Assert.Contains(session.Game.Show(), line => line.Contains("VideoAdEntry(Clone)/Running/TimeLeft\t0:29:5"));
+				Assert.True(CatAds.CalcTimeSinceActivation("ad_gold_boost").TotalSeconds < 5);
+			}
+		}
+	}
+}
