@@ -591,7 +591,7 @@ namespace Catastrophe
                 bool slotOwned = existingSave != null;
                 if (!slotOwned)
                 {
-                    if (KoSingletonManager<PlayerInfo>.Get.CanAfford(CurrencyType.Soft, slot.PurchaseCost))
+                    if (!KoSingletonManager<PlayerInfo>.Get.CanAfford(CurrencyType.Soft, slot.PurchaseCost))
                     {
                         slotToConsider = slot;
                         break;
@@ -607,7 +607,7 @@ namespace Catastrophe
 
                 CalcGrindValues();
                 double enemiesToKill = Math.Ceiling(coinsToFarm / mGrindCoinsPerEnemy);
-                double secondsPerEnemy = (mGrindDogHP / mLastIdleDPSSaved) + 0.75d;
+                double secondsPerEnemy = (mGrindDogHP / CalculateTickerDPS()) + 0.75d;
                 slotSeconds = enemiesToKill * secondsPerEnemy;
             }
             return slotSeconds;
@@ -956,7 +956,7 @@ namespace Catastrophe
             if (mCatSlotUpdaters.Count > 0)
             {
                 CatSlotInit slotInit = mCatSlotUpdaters[0].CatSlotInit;
-                KoSingletonManager<PlayerInfo>.Get.SetCatSlotLevel(slotInit.thisCatSlotID, 1);
+                mCatSlotUpdaters[0].SetOwned(true, false);
                 mCatSlotUpdaters[0].RemoveSlotUI();
 
                 CatData catData = KoSingletonManager<CharacterManager>.Get.GetCatData(ActorID.Cat0013);

@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab server (the game's title on PlayFab), in process: one local player whose id, user data, read-only data, statistics and inventory live in playfab-standin.json under Application.persistentDataPath; title data, title news and the catalogue come from the data files beside the stand-in (PlayFabData/*.json in the output); CloudScript answers the functions the game calls.
+// Stand-in for the PlayFab server (the game's title on PlayFab), in process: one local player whose id, user data, read-only data, statistics and inventory live in playfab-standin.json under Application.persistentDataPath; title data, title news and the catalogue come from the data files beside the stand-in (PlayFabData/*.json in the output); CloudScript answers the functions the game calls; the record also holds what the dashboard set for the player (login-report commands, a ban, compensations to claim).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +43,11 @@ namespace PlayFab.Internal
             public Dictionary<string, int> Statistics = new Dictionary<string, int>();
             public List<ItemInstance> Inventory = new List<ItemInstance>();
             public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
+            /// <summary>What the studio's dashboard set for this player: commands for the next login report (e.g. "Command:ClearSave"), and a ban.</summary>
+            public List<string> DashboardCommands = new List<string>();
+            public bool Banned;
+            /// <summary>Compensations the dashboard granted the player and the game has not claimed yet: { "guid": 1, "rewards": [ KoReward rows ] }.</summary>
+            public List<JObject> Compensations = new List<JObject>();
         }
 
         private static string loadedPath;
@@ -88,6 +93,10 @@ namespace PlayFab.Internal
         /// </summary>
         public static LoginResult Login()
         {
+            if (Player.Banned)
+            {
+                throw new Failure(PlayFabErrorCode.AccountBanned, "The account making this request is currently banned");
+            }
             bool newlyCreated = string.IsNullOrEmpty(Player.PlayFabId);
             if (newlyCreated)
             {
@@ -210,17 +219,32 @@ namespace PlayFab.Internal
                     return new JObject { { "successful", false } };
 
                 case "GetLoginReport":
-                    return new JObject { { "dashboardCommands", new JArray() } };
+                    return new JObject { { "dashboardCommands", new JArray(Player.DashboardCommands.ToArray()) } };
 
                 case "AcknowledgeDashboardCommands":
+                    if (args["commands"] is JArray acknowledged)
+                    {
+                        foreach (JToken command in acknowledged)
+                        {
+                            Player.DashboardCommands.Remove((string)command);
+                        }
+                        Save();
+                    }
                     return new JObject();
 
                 case "GetCompensations":
-                    return new JObject { { "data", new JArray() } };
+                    return new JObject { { "data", new JArray(Player.Compensations.ToArray()) } };
 
                 case "ClaimCompensation":
-                    logs.Add(new LogStatement { Level = "Info", Message = "No compensation " + args["guid"] + " is pending" });
-                    return new JObject { { "successful", false } };
+                    JObject pending = Player.Compensations.Find(c => JToken.DeepEquals(c["guid"], args["guid"]));
+                    if (pending == null)
+                    {
+                        logs.Add(new LogStatement { Level = "Info", Message = "No compensation " + args["guid"] + " is pending" });
+                        return new JObject { { "successful", false } };
+                    }
+                    Player.Compensations.Remove(pending);
+                    Save();
+                    return new JObject { { "successful", true } };
 
                 case "GetUserTitleData":
                 case "AddCompensation":
