@@ -1,4 +1,4 @@
-// The main scene's UI shell, as its scene file holds it: the bottom navigation menu, the main panel selector, the
+// The main scene's UI shell, as its scene file holds it: the labels and tutorial locks of the navigation tabs, the
 // settings menu, the tooltip, the ticker list's scroller and the shifter of the ticker side bar (CatDragBlockersWide).
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,44 +13,19 @@ namespace Player
 	{
 		public static void Build(GameObject gui)
 		{
-			// the navigation menu: Battle shows the arena, the others spawn their tab in the fullscreen UI
-			GameObject menu = Child(gui, "NavigationMenu");
-			menu.SetActive(false);
-			NavigationMenuManager navigation = menu.AddComponent<NavigationMenuManager>();
-			string[] tabs = { "Battle", "Heroes", "Quests", "Summon", "Store" };
-			for (int i = 0; i < tabs.Length; i++)
+			// the navigation tabs: each named on screen; all but Battle stay locked while the core tutorial plays
+			Transform navigation = gui.transform.Find("NavigationMenu");
+			for (int i = 0; navigation != null && i < navigation.childCount; i++)
 			{
-				GameObject tab = Child(menu, tabs[i]);
-				tab.AddComponent<LayoutElement>();
-				Child(tab, navigation.SelectImageObjectName);
-				Label(tab, "ui_nav_" + tabs[i].ToLowerInvariant());
-				int index = i;
-				Button button = tab.AddComponent<Button>();
-				button.onClick.AddListener(() => navigation.ChangeTabs(index));
-				if (i == 0) navigation.DefaultButton = button;
-				else
-				{
-					// the tabs stay locked while the core tutorial plays
-					TutorialLock tutorialLock = tab.AddComponent<TutorialLock>();
-					tutorialLock.criteria = new string[0];
-					Set(tutorialLock, "button", button);
-					Set(tutorialLock, "lockImage", Child(tab, "Lock"));
-					Set(tutorialLock, "buttonIcon", Child(tab, "Icon"));
-				}
+				GameObject tab = navigation.GetChild(i).gameObject;
+				Label(tab, "ui_nav_" + tab.name.Replace("Tab", "").ToLowerInvariant());
+				if (i == 0) continue;
+				TutorialLock tutorialLock = tab.AddComponent<TutorialLock>();
+				tutorialLock.criteria = new string[0];
+				Set(tutorialLock, "button", tab.GetComponent<Button>());
+				Set(tutorialLock, "lockImage", Child(tab, "Lock"));
+				Set(tutorialLock, "buttonIcon", Child(tab, "Icon"));
 			}
-			Set(navigation, "prototypes", new[] { "ui_tab_catabase", "ui_tab_quests", "ui_tab_summon", GlobalUI.SHOP_PROTOTYPE });
-			GameObject tickers = GameObject.Find("TickerScroll");
-			if (tickers != null) navigation.TickerGroup = tickers.AddComponent<CanvasGroup>();
-			menu.SetActive(true);
-
-			// the main panel selector: its one panel is the arena with the location HUD
-			GameObject selector = Child(gui, "PanelSelector");
-			selector.SetActive(false);
-			PanelSelector2 panels = selector.AddComponent<PanelSelector2>();
-			panels.prototypes = new[] { "" };
-			panels.panelButtons = new[] { Child(selector, "Map").AddComponent<Button>() };
-			panels.panelImages = new Sprite[0];
-			selector.SetActive(true);
 
 			// the settings menu: the settings popup, the achievements and the video ads button
 			GameObject settings = Child(gui, "SettingsMenu");
@@ -81,20 +56,21 @@ namespace Player
 			if (gold != null) gold.gameObject.AddComponent<Tooltip>().ToolTipID = "tooltip_shop_gold";
 
 			// the ticker list scrolls to the ticker the game brings into view
-			if (tickers != null && tickers.GetComponent<ScrollRect>() != null) tickers.AddComponent<TickerList>().ScrollListGO = tickers;
+			GameObject tickers = GameObject.Find("Game/TickerScroll");
+			if (tickers != null) tickers.AddComponent<TickerList>().ScrollListGO = tickers;
 
 			// the side bar's shifter: the arena's width follows the tickers shown (none, part, full)
-			GameObject blockers = Child(gui, "CatDragBlockersWide");
-			blockers.AddComponent<RectTransform>();
-			blockers.SetActive(false);
-			ScreenShifter shifter = blockers.AddComponent<ScreenShifter>();
-			shifter.positions = new List<ScreenPosDef>
+			GameObject blockers = GameObject.Find("Game/CatDragBlockersWide");
+			if (blockers != null)
 			{
-				new ScreenPosDef { EventName = MainGame.SCROLL_NO_TICKERS, Position4_3 = 0f, Position16_10 = 0f, Position16_9 = 0f, extent = 0f },
-				new ScreenPosDef { EventName = MainGame.SCROLL_PART_TICKERS, Position4_3 = -150f, Position16_10 = -150f, Position16_9 = -150f, extent = 1f },
-				new ScreenPosDef { EventName = MainGame.SCROLL_FULL_TICKERS, Position4_3 = -400f, Position16_10 = -400f, Position16_9 = -400f, extent = 2f },
-			};
-			blockers.SetActive(true);
+				ScreenShifter shifter = blockers.AddComponent<ScreenShifter>();
+				shifter.positions = new List<ScreenPosDef>
+				{
+					new ScreenPosDef { EventName = MainGame.SCROLL_NO_TICKERS, Position4_3 = 0f, Position16_10 = 0f, Position16_9 = 0f, extent = 0f },
+					new ScreenPosDef { EventName = MainGame.SCROLL_PART_TICKERS, Position4_3 = -150f, Position16_10 = -150f, Position16_9 = -150f, extent = 1f },
+					new ScreenPosDef { EventName = MainGame.SCROLL_FULL_TICKERS, Position4_3 = -400f, Position16_10 = -400f, Position16_9 = -400f, extent = 2f },
+				};
+			}
 		}
 
 		static GameObject Child(GameObject parent, string name)
