@@ -182,5 +182,33 @@ namespace Catastrophe.Tests
 				Assert.True(CatAds.CalcTimeSinceActivation("ad_gold_boost").TotalSeconds < 5);
 			}
 		}
+
+		[Fact]
+		public void QuittingPostsTheCatSlotReminderAndTheBanNoticeShowsInTheNotificationBarOneMessageAtATime()
+		{
+			string data;
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				first.Game.Wait(1);
+				first.Game.Quit();
+				Assert.Contains(first.Log, line => line.StartsWith("[KoNotificationAPI] Scheduled \"Your next cat slot is available for purchase.\""));
+				data = first.DataPath;
+			}
+			string server = Path.Combine(data, "playfab-standin.json");
+			JObject record = JObject.Parse(File.ReadAllText(server));
+			record["Banned"] = true;
+			File.WriteAllText(server, record.ToString());
+
+			using (Session banned = new Session(data))
+			{
+				string notice = null;
+				Assert.True(banned.WaitFor(() => (notice = banned.Game.Show().FirstOrDefault(line => line.StartsWith("GlobalUI/NotificationQueue/"))) != null && notice.EndsWith("This account has been suspended."), 15));
+				NotificationQueue.Get.Enqueue("second", 1f);
+				banned.Game.Wait(1);
+				Assert.Contains(banned.Game.Show(), line => line.EndsWith("This account has been suspended."));
+				Assert.True(banned.WaitFor(() => banned.Game.Show().Any(line => line.StartsWith("GlobalUI/NotificationQueue/") && line.EndsWith("\tsecond")), 12));
+			}
+		}
 	}
 }
