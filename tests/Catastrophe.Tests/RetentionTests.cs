@@ -210,5 +210,32 @@ namespace Catastrophe.Tests
 				Assert.True(banned.WaitFor(() => banned.Game.Show().Any(line => line.StartsWith("GlobalUI/NotificationQueue/") && line.EndsWith("\tsecond")), 12));
 			}
 		}
+
+		[Fact]
+		public void TheShopsOfferwallEntryOpensTheOfferwallOnlyWhenTheConfirmationIsAccepted()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.ClickTab((int)NavigationTabs.Store);
+				session.Game.Wait(1);
+				session.Game.Click("TabSpecial");
+				Assert.Equal("FREE DIAMONDS", session.Shown("HardCategory/contentRoot/ShopOfferwallEntry(Clone)/Title"));
+
+				session.Game.Click("ShopOfferwallEntry(Clone)");
+				session.Game.Wait(0.5);
+				Assert.Equal("Offer Wall", session.Shown("PopupSimpleYesNo(Clone)/Title"));
+				session.Game.Click("NoButton");
+				session.Game.Wait(1);
+				Assert.DoesNotContain(session.Log, line => line.Contains("offerwall opened"));
+
+				session.Game.Click("ShopOfferwallEntry(Clone)");
+				session.Game.Wait(0.5);
+				session.Game.Click("YesButton");
+				session.Game.Wait(1);
+				Assert.Contains(session.Log, line => line == "[CatAds] Showing the offerwall (shop)");
+			}
+		}
 	}
 }
