@@ -237,5 +237,34 @@ namespace Catastrophe.Tests
 				Assert.Contains(session.Log, line => line == "[CatAds] Showing the offerwall (shop)");
 			}
 		}
+
+		[Fact]
+		public void TheDiamondClubEndsUnpaidAndAMembershipPaysItsDiamondsOnTheNextReturn()
+		{
+			string data;
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				GlobalUI.Get.FullscreenUI.Spawn("ui_popup_diamond_club", "shop_diamond_club");
+				session.Game.Wait(0.5);
+				Assert.Equal("20 diamonds a day for 30 days", session.Shown("PopupDiamondClub(Clone)/Line2"));
+
+				session.Game.Click("PurchaseButton");
+				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_purchase_result"), 3));
+				Assert.Empty(CatInventoryManager.Get.GetItemsOfType<RepeatableRewardByDate>());
+
+				CatPurchaseManager.Get.GiveItem(CatPurchaseManager.Get.GetPurchaseItem("purchase_diamond_club"));
+				data = session.DataPath;
+			}
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				Assert.Equal(20, PlayerInfo.Get.HardCurrency);
+				back.Game.Click("CollectButton");
+				Assert.True(back.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned(WelcomeBack.DIAMOND_CLUB_PAYOUT_PROTOTYPE), 3));
+				Assert.Equal("Diamond Club: 20 diamonds for today", back.Shown("PopupDiamondClubPayout(Clone)/descriptionLabel"));
+				Assert.False(CatInventoryManager.Get.GetItemsOfType<RepeatableRewardByDate>()[0].IsClaimableNow());
+			}
+		}
 	}
 }
