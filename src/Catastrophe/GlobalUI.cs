@@ -21,6 +21,7 @@ namespace Catastrophe
 		public const string DUEL_PROTOTYPE = "ui_panel_duel";
 		public const string CAT_CARD_PROTOTYPE = "ui_popup_cat_card";
 		public const string SHOP_PROTOTYPE = "ui_tab_shop";
+		public const string PIR_PROTOTYPE = "ui_panel_pir";
 		public const string LOCATION_HUD_PROTOTYPE = "ui_panel_location_hud";
 		public const string DUEL_STARTED = "DUEL_STARTED";
 		public const string DUEL_FINISHED = "duel_finished";
@@ -89,6 +90,10 @@ namespace Catastrophe
 			if (mainUI && !mainUI.IsIDSpawned(LOCATION_HUD_PROTOTYPE))
 			{
 				mainUI.Spawn(LOCATION_HUD_PROTOTYPE);
+			}
+			if (combatUI && !combatUI.IsIDSpawned(PIR_PROTOTYPE))
+			{
+				combatUI.Spawn(PIR_PROTOTYPE);
 			}
 		}
 
