@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Catastrophe.Tests
@@ -15,7 +14,7 @@ namespace Catastrophe.Tests
 		{
 			using (Session first = new Session())
 			{
-				Assert.True(first.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				Assert.True(first.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && PlayerInfo.Get.tickerSaves.Count > 0, 20));
 				first.Game.Wait(1);
 				return first.DataPath;
 			}
