@@ -109,6 +109,12 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
 				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
 				Assert.True(session.WaitFor(() => LocationManager.Get.LocationNumber >= StaticVariables.Get.GetInt("pirMinimumLocation"), 120));
+				// the blimp flies over the arena only: the player okays what covers it (a tip, the location's reward)
+				for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
+				{
+					session.Game.Click("OkayButton");
+					session.Game.Wait(0.5);
+				}
 				KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
 				session.Game.Wait(0.5);
 				double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
