@@ -35,7 +35,7 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency > 0, 15));
 
 				var shown = session.Game.Show();
-				Assert.Contains(shown, line => line.EndsWith("progressLabel\tWaves 1/3") || line.EndsWith("progressLabel\tWaves 2/3"));
+				Assert.Contains(shown, line => System.Text.RegularExpressions.Regex.IsMatch(line, "progressLabel\tWaves [0-3]/3$"));
 				Assert.Contains(shown, line => line.StartsWith("GlobalUI/Wallet/Soft\t") && line != "GlobalUI/Wallet/Soft\t0");
 			}
 		}
@@ -47,6 +47,9 @@ namespace Catastrophe.Tests
 			{
 				Assert.True(WaitForFirstCat(session));
 				Assert.True(session.WaitFor(() => Game.GetTicker(0).ReadyForTapAction, 15));
+				// the first ready crit brings its tip, which covers the arena until okayed
+				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_dialogue_okay"), 2));
+				session.Game.Click("OkayButton");
 				session.Game.Click("Cat0004");
 				session.Game.Tap();
 

@@ -168,7 +168,7 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
-				session.Game.Click("VideoAdsTab");
+				session.ClickTab(5);
 				session.Game.Wait(0.5);
 				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupVideoAds(Clone)/noRewardsLabel\tVideos for rewards open after location 5"));
 				Assert.DoesNotContain(session.Game.Show(), line => line.Contains("WatchButton"));
@@ -176,7 +176,7 @@ namespace Catastrophe.Tests
 				session.Game.Wait(0.5);
 
 				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
-				session.Game.Click("VideoAdsTab");
+				session.ClickTab(5);
 				session.Game.Wait(0.5);
 				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
 				session.Game.Wait(0.5);

@@ -62,7 +62,7 @@ namespace UnityEngine
 				List<Component> listed = new List<Component>();
 				foreach (GameObject g in Runtime.Hierarchy(go)) listed.AddRange(g.m_Components);
 				foreach (KeyValuePair<Component, JObject> kv in pending) ApplyFields(kv.Key, kv.Value, go, file);
-				foreach (Component c in listed) Serialization.FillNulls(c, 0);
+				foreach (Component c in listed) Serialization.FillNulls(c, 0, KeptEmpty(c, pending));
 				return go;
 			}
 			finally
@@ -105,6 +105,18 @@ namespace UnityEngine
 				foreach (JToken child in children)
 					if (child is JObject) Build((JObject)child, go.transform, "GameObject", pending, file);
 			return go;
+		}
+
+		/// <summary>The fields that the file sets to null on this component ("highlight": null): they stay empty, as a
+		/// reference set to "None" in Unity, rather than getting a blank child.</summary>
+		static HashSet<string> KeptEmpty(Component c, List<KeyValuePair<Component, JObject>> pending)
+		{
+			HashSet<string> names = new HashSet<string>();
+			foreach (KeyValuePair<Component, JObject> kv in pending)
+				if (kv.Key == (object)c)
+					foreach (JProperty p in kv.Value.Properties())
+						if (p.Value.Type == JTokenType.Null) names.Add(p.Name);
+			return names;
 		}
 
 		static void ApplyFields(Component c, JObject fields, GameObject root, string file)
