@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Catastrophe.Tests
@@ -15,7 +14,7 @@ namespace Catastrophe.Tests
 		{
 			using (Session first = new Session())
 			{
-				Assert.True(first.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				Assert.True(first.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && PlayerInfo.Get.tickerSaves.Count > 0, 20));
 				first.Game.Wait(1);
 				return first.DataPath;
 			}
@@ -110,6 +109,12 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
 				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
 				Assert.True(session.WaitFor(() => LocationManager.Get.LocationNumber >= StaticVariables.Get.GetInt("pirMinimumLocation"), 120));
+				// the blimp flies over the arena only: the player okays what covers it (a tip, the location's reward)
+				for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
+				{
+					session.Game.Click("OkayButton");
+					session.Game.Wait(0.5);
+				}
 				KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
 				session.Game.Wait(0.5);
 				double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
@@ -163,7 +168,7 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
-				session.Game.Click("VideoAdsTab");
+				session.ClickTab(5);
 				session.Game.Wait(0.5);
 				Assert.Contains(session.Game.Show(), line => line.EndsWith("PopupVideoAds(Clone)/noRewardsLabel\tVideos for rewards open after location 5"));
 				Assert.DoesNotContain(session.Game.Show(), line => line.Contains("WatchButton"));
@@ -171,7 +176,7 @@ namespace Catastrophe.Tests
 				session.Game.Wait(0.5);
 
 				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
-				session.Game.Click("VideoAdsTab");
+				session.ClickTab(5);
 				session.Game.Wait(0.5);
 				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
 				session.Game.Wait(0.5);
@@ -180,6 +185,90 @@ namespace Catastrophe.Tests
 				Assert.Single(PlayerInfo.Get.adAbilities);
 				Assert.Contains(session.Game.Show(), line => line.Contains("VideoAdEntry(Clone)/Running/TimeLeft\t0:29:5"));
 				Assert.True(CatAds.CalcTimeSinceActivation("ad_gold_boost").TotalSeconds < 5);
+			}
+		}
+
+		[Fact]
+		public void QuittingPostsTheCatSlotReminderAndTheBanNoticeShowsInTheNotificationBarOneMessageAtATime()
+		{
+			string data;
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				first.Game.Wait(1);
+				first.Game.Quit();
+				Assert.Contains(first.Log, line => line.StartsWith("[KoNotificationAPI] Scheduled \"Your next cat slot is available for purchase.\""));
+				data = first.DataPath;
+			}
+			string server = Path.Combine(data, "playfab-standin.json");
+			JObject record = JObject.Parse(File.ReadAllText(server));
+			record["Banned"] = true;
+			File.WriteAllText(server, record.ToString());
+
+			using (Session banned = new Session(data))
+			{
+				string notice = null;
+				Assert.True(banned.WaitFor(() => (notice = banned.Game.Show().FirstOrDefault(line => line.StartsWith("GlobalUI/NotificationQueue/"))) != null && notice.EndsWith("This account has been suspended."), 15));
+				NotificationQueue.Get.Enqueue("second", 1f);
+				banned.Game.Wait(1);
+				Assert.Contains(banned.Game.Show(), line => line.EndsWith("This account has been suspended."));
+				Assert.True(banned.WaitFor(() => banned.Game.Show().Any(line => line.StartsWith("GlobalUI/NotificationQueue/") && line.EndsWith("\tsecond")), 12));
+			}
+		}
+
+		[Fact]
+		public void TheShopsOfferwallEntryOpensTheOfferwallOnlyWhenTheConfirmationIsAccepted()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.ClickTab((int)NavigationTabs.Store);
+				session.Game.Wait(1);
+				session.Game.Click("TabSpecial");
+				Assert.Equal("FREE DIAMONDS", session.Shown("HardCategory/contentRoot/ShopOfferwallEntry(Clone)/Title"));
+
+				session.Game.Click("ShopOfferwallEntry(Clone)");
+				session.Game.Wait(0.5);
+				Assert.Equal("Offer Wall", session.Shown("PopupSimpleYesNo(Clone)/Title"));
+				session.Game.Click("NoButton");
+				session.Game.Wait(1);
+				Assert.DoesNotContain(session.Log, line => line.Contains("offerwall opened"));
+
+				session.Game.Click("ShopOfferwallEntry(Clone)");
+				session.Game.Wait(0.5);
+				session.Game.Click("YesButton");
+				session.Game.Wait(1);
+				Assert.Contains(session.Log, line => line == "[CatAds] Showing the offerwall (shop)");
+			}
+		}
+
+		[Fact]
+		public void TheDiamondClubEndsUnpaidAndAMembershipPaysItsDiamondsOnTheNextReturn()
+		{
+			string data;
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				GlobalUI.Get.FullscreenUI.Spawn("ui_popup_diamond_club", "shop_diamond_club");
+				session.Game.Wait(0.5);
+				Assert.Equal("20 diamonds a day for 30 days", session.Shown("PopupDiamondClub(Clone)/Line2"));
+
+				session.Game.Click("PurchaseButton");
+				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_purchase_result"), 3));
+				Assert.Empty(CatInventoryManager.Get.GetItemsOfType<RepeatableRewardByDate>());
+
+				CatPurchaseManager.Get.GiveItem(CatPurchaseManager.Get.GetPurchaseItem("purchase_diamond_club"));
+				data = session.DataPath;
+			}
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				Assert.Equal(20, PlayerInfo.Get.HardCurrency);
+				back.Game.Click("CollectButton");
+				Assert.True(back.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned(WelcomeBack.DIAMOND_CLUB_PAYOUT_PROTOTYPE), 3));
+				Assert.Equal("Diamond Club: 20 diamonds for today", back.Shown("PopupDiamondClubPayout(Clone)/descriptionLabel"));
+				Assert.False(CatInventoryManager.Get.GetItemsOfType<RepeatableRewardByDate>()[0].IsClaimableNow());
 			}
 		}
 	}
