@@ -1,4 +1,4 @@
-// The main scene's UI shell, as its scene file holds it: the labels and tutorial locks of the navigation tabs, the
+// The main scene's UI shell, as its scene file holds it: the labels of the navigation tabs, the
 // settings menu, the tooltip, the ticker list's scroller and the shifter of the ticker side bar (CatDragBlockersWide).
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,18 +13,12 @@ namespace Player
 	{
 		public static void Build(GameObject gui)
 		{
-			// the navigation tabs: each named on screen; all but Battle stay locked while the core tutorial plays
+			// the navigation tabs, each named on screen
 			Transform navigation = gui.transform.Find("NavigationMenu");
 			for (int i = 0; navigation != null && i < navigation.childCount; i++)
 			{
 				GameObject tab = navigation.GetChild(i).gameObject;
 				Label(tab, "ui_nav_" + tab.name.Replace("Tab", "").ToLowerInvariant());
-				if (i == 0) continue;
-				TutorialLock tutorialLock = tab.AddComponent<TutorialLock>();
-				tutorialLock.criteria = new string[0];
-				Set(tutorialLock, "button", tab.GetComponent<Button>());
-				Set(tutorialLock, "lockImage", Child(tab, "Lock"));
-				Set(tutorialLock, "buttonIcon", Child(tab, "Icon"));
 			}
 
 			// the settings menu: the settings popup, the achievements and the video ads button
