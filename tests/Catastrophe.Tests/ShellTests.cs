@@ -171,13 +171,19 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
-		public void PressingTheGoldShowsItsTooltip()
+		public void TheQuestsTabShowsTheTeamsStatsAndPressingTheGoldShowsItsTooltip()
 		{
 			using (Session session = new Session())
 			{
 				Play(session);
 				session.Game.Click("Wallet/Soft");
 				Assert.True(Shows(session, "Cats earn gold by beating dogs. Spend it to level them up."));
+
+				session.Game.Click("QuestsTab");
+				session.Game.Wait(0.5);
+				session.Game.Click("StatsButton");
+				Assert.True(session.WaitFor(() => Shows(session, "Your best team"), 1));
+				Assert.Equal(2, session.Game.Show().Count(line => line.EndsWith("/Title\tDamage per second")));
 			}
 		}
 
