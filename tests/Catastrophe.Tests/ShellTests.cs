@@ -106,6 +106,13 @@ namespace Catastrophe.Tests
 				session.Game.Click("CloseButton");
 				Assert.True(session.WaitFor(() => Shows(session, "Crits!"), 2));
 
+				// the open tab is not opened again
+				session.Game.Click("QuestsTab");
+				session.Game.Wait(0.5);
+				session.Game.Click("QuestsTab");
+				session.Game.Wait(0.5);
+				Assert.Single(session.Game.Show(), line => line.EndsWith("TabQuests(Clone)/StatsButton/Label\tStats"));
+
 				// a cheat that finds nothing to give says so
 				session.Game.Key(KeyCode.Space);
 				session.Game.Click("Give Unique Cat");
