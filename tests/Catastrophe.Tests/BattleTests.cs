@@ -47,6 +47,9 @@ namespace Catastrophe.Tests
 			{
 				Assert.True(WaitForFirstCat(session));
 				Assert.True(session.WaitFor(() => Game.GetTicker(0).ReadyForTapAction, 15));
+				// the first ready crit brings its tip, which covers the arena until okayed
+				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_dialogue_okay"), 2));
+				session.Game.Click("OkayButton");
 				session.Game.Click("Cat0004");
 				session.Game.Tap();
 
