@@ -56,7 +56,7 @@ namespace Catastrophe.Tests
 				PlayerInfo.Get.AddCurrency(CurrencyType.Soft, 150);
 
 				session.Game.Click("purchaseButton");
-				session.Game.Click("YesButton");
+				session.Game.Click("PopupSimpleYesNo(Clone)/YesButton");
 				session.Game.Wait(1);
 
 				Assert.InRange(PlayerInfo.Get.SoftCurrency, 50, 60);
@@ -74,7 +74,7 @@ namespace Catastrophe.Tests
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
 
-				session.Game.Click("hireButton");
+				session.Game.Click("CatCard(Clone)/hireButton");
 				session.Game.Wait(0.5);
 
 				Assert.Equal(ActorID.Cat0003, PlayerInfo.Get.FindTickerSave(CatSlotID.CatSlot02).CatID);
@@ -91,8 +91,8 @@ namespace Catastrophe.Tests
 				string first = PlayerInfo.Get.tickerSaves[0].CatID.ToString();
 				session.Game.Click("catFaceImage");
 				session.Game.Wait(0.5);
-				session.Game.Click("EjectButton");
-				session.Game.Click("YesButton");
+				session.Game.Click("CatCardPopup(Clone)/EjectButton");
+				session.Game.Click("PopupSimpleYesNo(Clone)/YesButton");
 				session.Game.Wait(1);
 
 				Assert.Empty(PlayerInfo.Get.tickerSaves);
@@ -112,7 +112,7 @@ namespace Catastrophe.Tests
 
 				session.Game.Click("upgradeButton");
 				Assert.True(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_revive"));
-				session.Game.Click("BuyButton");
+				session.Game.Click("PopupRevive(Clone)/BuyButton");
 
 				Assert.True(PlayerInfo.Get.tickerSaves[0].catInstance.IsAlive);
 				Assert.True(PlayerInfo.Get.HardCurrency < 100);
@@ -130,7 +130,7 @@ namespace Catastrophe.Tests
 				Assert.True(Shows(session, "SORT_UNCOMMON"));
 				Assert.True(Shows(session, "Warrior"));
 
-				session.Game.Click("FavoriteButton");
+				session.Game.Click("CatCard(Clone)/FavoriteButton");
 
 				Assert.Equal(new List<ActorID> { ActorID.Cat0003 }, PlayerInfo.Get.favoriteCats);
 			}
@@ -145,8 +145,8 @@ namespace Catastrophe.Tests
 				session.Game.Wait(2);
 				session.Game.Click("MergeSort");
 				session.Game.Wait(2);
-				session.Game.Click("mergeButton");
-				session.Game.Click("promoteButton");
+				session.Game.Click("CatabasePanel(Clone)/mergeButton");
+				session.Game.Click("CatCard(Clone)/promoteButton");
 
 				Assert.Equal(new List<int> { 2 }, Stars("Cat0002"));
 				Assert.Equal(new List<int> { 1 }, Stars("Cat0003"));
@@ -161,9 +161,9 @@ namespace Catastrophe.Tests
 				PlayerInfo.Get.AddCurrency(CurrencyType.Enhance, 100);
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
-				session.Game.Click("mergeButton");
-				session.Game.Click("EnhanceButton");
-				session.Game.Click("ConfirmButton");
+				session.Game.Click("CatabasePanel(Clone)/mergeButton");
+				session.Game.Click("promoteRoot/EnhanceButton");
+				session.Game.Click("PromotePopup(Clone)/ConfirmButton");
 
 				Assert.Equal(new List<int> { 2 }, Stars("Cat0003"));
 				Assert.Equal(100 - PlayerInfo.Get.GetEnhancmentValue(CatRarity.Uncommon, 1), PlayerInfo.Get.EnhanceCurrency);
@@ -185,18 +185,18 @@ namespace Catastrophe.Tests
 				KoEvents.DispatchEvent(MainGame.KILL_CAT, PlayerInfo.Get.tickerSaves[0]);
 				session.Game.Wait(0.2);
 				session.Game.Click("upgradeButton");
-				session.Game.Click("BuyButton");
+				session.Game.Click("PopupRevive(Clone)/BuyButton");
 				session.Game.Wait(0.2);
 				Assert.False(PlayerInfo.Get.tickerSaves[0].catInstance.IsAlive);
 				Assert.True(Shows(session, CatLocalizationManager.Get.Translate("ui_not_enough_currency_title")));
-				session.Game.Click("NoButton");
-				session.Game.Click("CloseButton");
+				session.Game.Click("PopupSimpleYesNo(Clone)/NoButton");
+				session.Game.Click("PopupRevive(Clone)/CloseButton");
 
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
-				session.Game.Click("mergeButton");
-				session.Game.Click("EnhanceButton");
-				session.Game.Click("ConfirmButton");
+				session.Game.Click("CatabasePanel(Clone)/mergeButton");
+				session.Game.Click("promoteRoot/EnhanceButton");
+				session.Game.Click("PromotePopup(Clone)/ConfirmButton");
 				Assert.Equal(new List<int> { 1 }, Stars("Cat0003"));
 			}
 		}
@@ -209,14 +209,14 @@ namespace Catastrophe.Tests
 				MainGameBehaviour.Get.mMainGame.FindCatSlotUpdate(CatSlotID.CatSlot02).SetOwned(true, false);
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
-				session.Game.Click("mainButton");
-				session.Game.Click("hireButton");
+				session.Game.Click("CatabaseEntry(Clone)/mainButton");
+				session.Game.Click("CatCard(Clone)/hireButton");
 				session.Game.Wait(0.5);
 				Assert.True(Shows(session, CatLocalizationManager.Get.Translate("hire_free_cat")));
 				double soft = PlayerInfo.Get.SoftCurrency;
 
 				session.Game.Click("CatSelectEntry(Clone)");
-				session.Game.Click("closeButton");
+				session.Game.Click("CatCardEntry(Clone)/closeButton");
 				session.Game.Wait(0.5);
 
 				Assert.Equal(ActorID.Cat0005, PlayerInfo.Get.FindTickerSave(CatSlotID.CatSlot02).CatID);
@@ -233,7 +233,7 @@ namespace Catastrophe.Tests
 				// no free slot: the card's hire button does nothing
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
-				session.Game.Click("hireButton");
+				session.Game.Click("CatCard(Clone)/hireButton");
 				Assert.Equal(new List<int> { 1 }, Stars("Cat0003"));
 
 				// one copy of each cat: nothing to merge
@@ -246,20 +246,20 @@ namespace Catastrophe.Tests
 				session.Game.Click("BattleTab");
 				session.Game.Click("catFaceImage");
 				session.Game.Wait(0.5);
-				session.Game.Click("EjectButton");
+				session.Game.Click("CatCardPopup(Clone)/EjectButton");
 				Assert.True(Shows(session, CatLocalizationManager.Get.Translate("ui_cant_eject_title")));
 				Assert.Single(PlayerInfo.Get.tickerSaves);
-				session.Game.Click("OkayButton");
-				session.Game.Click("CloseButton");
+				session.Game.Click("PopupSimpleOkay(Clone)/OkayButton");
+				session.Game.Click("CatCardPopup(Clone)/CloseButton");
 
 				// the free cat's pick closed without a cat: no cat joins
 				MainGameBehaviour.Get.mMainGame.FindCatSlotUpdate(CatSlotID.CatSlot02).SetOwned(true, false);
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
-				session.Game.Click("mainButton");
-				session.Game.Click("hireButton");
+				session.Game.Click("CatabaseEntry(Clone)/mainButton");
+				session.Game.Click("CatCard(Clone)/hireButton");
 				session.Game.Wait(0.5);
-				session.Game.Click("closeButton");
+				session.Game.Click("PopupCatSelect(Clone)/closeButton");
 				Assert.Equal(2, PlayerInfo.Get.tickerSaves.Count);
 				Assert.Equal(new List<int> { 1 }, Stars("Cat0003"));
 			}
