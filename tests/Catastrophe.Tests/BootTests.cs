@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Quavarel;
@@ -48,6 +49,19 @@ namespace Catastrophe.Tests
 			{
 				Assert.True(second.WaitFor(() => SceneManager.GetActiveScene().name == "main", 12));
 				Assert.DoesNotContain("Loading scene ComicScene", second.Log);
+			}
+		}
+
+		[Fact]
+		public void TheBootLogsInToThePlayFabStandInAndTheGameTakesItsTimeFromIt()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => KoTimeManager.Get.HasInternetTime, 25));
+				Assert.Contains(session.Log, line => line.StartsWith("[KoPlayFabClient] Successfully logged in user"));
+				Assert.Contains("[KoPlayFabManager] Successfully downloaded title", session.Log);
+				DateTime serverTime = KoTimeManager.Get.TimeFromSource(KoTimeManager.Source.Internet).Value;
+				Assert.True(Math.Abs((serverTime - DateTime.Now).TotalSeconds) < 5);
 			}
 		}
 	}
