@@ -13,6 +13,7 @@ using Quavarel.Utils;
 /// The compensations the dashboard granted the player are downloaded from the server after the login, and claimed
 /// there as they are given.
 /// </summary>
+[AutoImport(typeof(KoSerializationManager))]
 public class CatPRManager : KoPRManager, ILoadable, ISavableSystem
 {
     public const string COMPENSATION_ASSET_PATH = "StaticData/Compensations";

@@ -93,6 +93,16 @@ namespace Catastrophe
 			}
 			if (combatUI && !combatUI.IsIDSpawned(PIR_PROTOTYPE))
 			{
+				StartCoroutine(SpawnPIRPanel());
+			}
+		}
+
+		/// <summary>The blimp cat's panel reads the cats' buffs as it opens, which needs the running game.</summary>
+		IEnumerator SpawnPIRPanel()
+		{
+			yield return new WaitUntil(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized);
+			if (!combatUI.IsIDSpawned(PIR_PROTOTYPE))
+			{
 				combatUI.Spawn(PIR_PROTOTYPE);
 			}
 		}
