@@ -46,6 +46,15 @@ namespace Catastrophe.Tests
 			}
 		}
 
+		/// <summary>A text field of a form, as the form's prefab would hold it, with what the player typed.</summary>
+		static UnityEngine.UI.InputField Field(string text)
+		{
+			UnityEngine.UI.InputField field = new GameObject("Field").AddComponent<UnityEngine.UI.InputField>();
+			field.textComponent = new GameObject("Text").AddComponent<UnityEngine.UI.Text>();
+			field.textComponent.text = text;
+			return field;
+		}
+
 		static JObject Server(string dataPath)
 		{
 			return JObject.Parse(File.ReadAllText(Path.Combine(dataPath, "playfab-standin.json")));
@@ -261,6 +270,38 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => session.Log.Count(line => line == "Loading scene ComicScene") == 2, 15));
 				Play(session);
 				Assert.Equal(1, PlayerInfo.Get.location);
+			}
+		}
+
+		[Fact]
+		public void TheSupportTicketAttachesTheLogAndAFormWithAnEmptyFieldSendsNothing()
+		{
+			using (Session session = new Session())
+			{
+				Play(session);
+				// nothing in the tree spawns the support popups (no prototype names them): made here as a scene would hold them
+				SupportPopup support = new GameObject("Support").AddComponent<SupportPopup>();
+				support.ClickTicket();
+				Assert.True(File.Exists(Path.Combine(session.DataPath, "attachment.txt")));
+				Assert.Contains(session.Log, line => line.StartsWith("[Prime31 Etcetera stand-in] E-mail to support@studio.example, subject \"Tap Cats - Ticket\""));
+
+				TicketSubmissionPopup form = new GameObject("Ticket").AddComponent<TicketSubmissionPopup>();
+				form.nameField = Field("Player");
+				form.emailField = Field("player@example.com");
+				form.subjectField = Field("Lost cats");
+				form.ticketField = Field("");
+				form.SubmitTicket();
+				session.Game.Wait(1);
+				Assert.False(Directory.Exists(Path.Combine(session.DataPath, "tickets")));
+
+				// the form's SendTicket cannot post: the Authorization blob it decrypts is not encrypted with the game's key (it
+				// throws); the address it posts to is served on this machine, as a direct post shows
+				WWW post = new WWW("https://quavarel.zendesk.com/api/v2/tickets.json",
+					System.Text.Encoding.UTF8.GetBytes("{\"ticket\": {\"subject\": \"Lost cats\", \"comment\": {\"body\": \"My cats are gone\"}}}"),
+					new Dictionary<string, string> { { "Content-Type", "application/json" } });
+				Assert.True(session.WaitFor(() => post.isDone, 2));
+				Assert.Null(post.error);
+				Assert.Equal("Lost cats", (string)JObject.Parse(File.ReadAllText(Path.Combine(session.DataPath, "tickets", "ticket-1.json")))["subject"]);
 			}
 		}
 	}
