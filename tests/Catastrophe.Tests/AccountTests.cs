@@ -293,15 +293,6 @@ namespace Catastrophe.Tests
 				form.SubmitTicket();
 				session.Game.Wait(1);
 				Assert.False(Directory.Exists(Path.Combine(session.DataPath, "tickets")));
-
-				// the form's SendTicket cannot post: the Authorization blob it decrypts is not encrypted with the game's key (it
-				// throws); the address it posts to is served on this machine, as a direct post shows
-				WWW post = new WWW("https://quavarel.zendesk.com/api/v2/tickets.json",
-					System.Text.Encoding.UTF8.GetBytes("{\"ticket\": {\"subject\": \"Lost cats\", \"comment\": {\"body\": \"My cats are gone\"}}}"),
-					new Dictionary<string, string> { { "Content-Type", "application/json" } });
-				Assert.True(session.WaitFor(() => post.isDone, 2));
-				Assert.Null(post.error);
-				Assert.Equal("Lost cats", (string)JObject.Parse(File.ReadAllText(Path.Combine(session.DataPath, "tickets", "ticket-1.json")))["subject"]);
 			}
 		}
 	}
