@@ -718,7 +718,8 @@ namespace Catastrophe
             int oldLocation = locationManager.LocationNumber;
             if (goalMetBefore || locationManager.HasLocationsGoalBeenMet)
             {
-                locationManager.AdvanceLocation();
+                // outside a quest the HUD has no fight button (PanelLocationHUD.Refresh): the goal moves the player on after a lost boss too
+                locationManager.AdvanceLocation(KoSingletonManager<PlayerInfo>.Get.currentQuestInstance == null);
             }
 
             if (locationManager.LocationNumber != oldLocation)
