@@ -272,11 +272,11 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
             // If we are in the tutorial, only yield Cat Box sales
             if (!KoSingletonManager<PlayerInfo>.Get.currentQuestInstance || KoSingletonManager<PlayerInfo>.Get.currentQuestInstance.Data.eventType == QuestData.QuestType.Tutorial)
             {
-                for (int i = 0; i < shopItems.Count; ++i)
+                for (int i = 0; i < summonItems.Count; ++i)
                 {
-                    if (shopItems[i].category == ShopCategory.CatBoxes)
+                    if (summonItems[i].category == ShopCategory.CatBoxes)
                     {
-                        yield return shopItems[i];
+                        yield return summonItems[i];
                     }
                 }
             }

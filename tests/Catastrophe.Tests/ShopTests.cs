@@ -131,5 +131,25 @@ namespace Catastrophe.Tests
 				Assert.False(CatPurchaseManager.Get.GetShopItemData("shop_starter_pack_merch").CalculateAvailability());
 			}
 		}
+
+		[Fact]
+		public void BeforeAQuestTheShopSellsACatBoxThatOpensInTheSummonPage()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.mMainGame != null, 20));
+				int cats = CatInventoryManager.Get.GetItemsOfType<CatInstance>().Count;
+				PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 30);
+				session.ClickTab((int)NavigationTabs.Store);
+				session.Game.Wait(1);
+				Assert.Equal("BASIC BOX", session.Shown("CatBoxesCategory/contentRoot/ShopGachaBoxEntry(Clone)/Title"));
+
+				session.Game.Click("CatBoxesCategory/contentRoot/ShopGachaBoxEntry(Clone)/PurchaseButton");
+				Assert.True(session.WaitFor(() => session.Shown("SummonPagePopup(Clone)/Cards/CatCardEntry(Clone)/catName") != null, 5));
+
+				Assert.Equal(5, PlayerInfo.Get.HardCurrency);
+				Assert.Equal(cats + 1, CatInventoryManager.Get.GetItemsOfType<CatInstance>().Count);
+			}
+		}
 	}
 }
