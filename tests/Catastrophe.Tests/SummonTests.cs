@@ -65,7 +65,7 @@ namespace Catastrophe.Tests
 				CatInstance rerolled = CatInventoryManager.Get.GetItemsOfType<CatInstance>().Except(before).Single();
 				Assert.Equal(cats, Cats());
 				Assert.NotEqual(summoned.data.actorID, rerolled.data.actorID);
-				Assert.Equal(CatLocalizationManager.Get.Translate(rerolled.data.name), session.Shown("CatCard(Clone)/Name"));
+				Assert.True(session.WaitFor(() => session.Shown("CatCard(Clone)/Name") == CatLocalizationManager.Get.Translate(rerolled.data.name), 5));
 				Assert.Equal("error: no active object named RerollButton", session.Game.Click("RerollButton"));
 			}
 		}
