@@ -24,18 +24,6 @@ namespace Catastrophe.Tests
 			Assert.True(session.WaitFor(() => SceneManager.GetActiveScene().name == "main" && MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
 		}
 
-		static bool Shows(Session session, string text)
-		{
-			return session.Game.Show().Any(line => line.EndsWith("\t" + text));
-		}
-
-		static void Debug(Session session, string button)
-		{
-			session.Game.Key(KeyCode.Space);
-			Assert.Null(session.Game.Click(button));
-			session.Game.Key(KeyCode.Space);
-		}
-
 		/// <summary>The data folder of a player who has played once (an account on the server, a local save).</summary>
 		static string Player()
 		{
@@ -107,7 +95,7 @@ namespace Catastrophe.Tests
 					epi => failedAttempts.Add(epi.GetParameter<int>(KoSerializationManager.EVENT_KEY_ATTEMPT_NUMBER)));
 				string path = CatSerializationManager.Get.SavePath();
 
-				Debug(session, "Save Now");
+				session.Debug("Save Now");
 				File.WriteAllText(path, "not a save");
 
 				Assert.True(session.WaitFor(() => failedAttempts.Count == 1 && File.ReadAllText(path) != "not a save", 4));
@@ -130,7 +118,7 @@ namespace Catastrophe.Tests
 				Assert.Equal(PlayerInfo.Get.HardCurrency, (double)JObject.Parse(UserData(session.DataPath, "Currencies"))["Hard"]);
 
 				string pushed = UserData(session.DataPath, "saveNumber");
-				Debug(session, "Save Now");
+				session.Debug("Save Now");
 				session.Game.Wait(1);
 				Assert.True(CatSerializationManager.Get.LastSaveNumber > int.Parse(pushed));
 				Assert.Equal(pushed, UserData(session.DataPath, "saveNumber"));
@@ -147,7 +135,7 @@ namespace Catastrophe.Tests
 				Play(session);
 				Assert.True(CatPlayFabManager.Get.IsBanned);
 				Assert.False(CatPlayFabManager.Get.IsLoggedIn);
-				Assert.True(session.WaitFor(() => Shows(session, "This account has been suspended."), 2));
+				Assert.True(session.WaitFor(() => session.Shows("This account has been suspended."), 2));
 
 				Dashboard(dataPath, record => record["Banned"] = false);
 				Assert.True(session.WaitFor(() => session.Log.Contains("No cloud save found"), 35));
@@ -165,7 +153,7 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Jump 10 levels");
+				session.Debug("Jump 10 levels");
 				dataPath = session.DataPath;
 			}
 			Dashboard(dataPath, record => record["DashboardCommands"] = new JArray("Command:ClearSave"));
@@ -185,7 +173,7 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Jump 10 levels");
+				session.Debug("Jump 10 levels");
 				Assert.Equal(11, PlayerInfo.Get.location);
 				dataPath = session.DataPath;
 			}
@@ -204,18 +192,18 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Jump back 10 levels");
+				session.Debug("Jump back 10 levels");
 				session.Game.Wait(0.5);
-				Assert.False(Shows(session, "Connect to Facebook"));
+				Assert.False(session.Shows("Connect to Facebook"));
 
-				Debug(session, "Jump 10 levels");
-				Assert.True(session.WaitFor(() => Shows(session, "Connect to Facebook"), 2));
+				session.Debug("Jump 10 levels");
+				Assert.True(session.WaitFor(() => session.Shows("Connect to Facebook"), 2));
 				session.Game.Click("PopupFacebookRemind(Clone)/OkayButton");
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.hasSeenFacebookReminder, 2));
 
-				Debug(session, "Jump 10 levels");
+				session.Debug("Jump 10 levels");
 				session.Game.Wait(0.5);
-				Assert.False(Shows(session, "Connect to Facebook"));
+				Assert.False(session.Shows("Connect to Facebook"));
 			}
 		}
 
@@ -248,7 +236,7 @@ namespace Catastrophe.Tests
 			using (Session session = new Session(dataPath))
 			{
 				Play(session);
-				Assert.True(Shows(session, "Version 2.15.0"));
+				Assert.True(session.Shows("Version 2.15.0"));
 				Assert.True(PlayerInfo.Get.IsGamePaused);
 
 				session.Game.Click("CloseButton");
@@ -263,8 +251,8 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Jump 10 levels");
-				Debug(session, "Reset Game State");
+				session.Debug("Jump 10 levels");
+				session.Debug("Reset Game State");
 
 				Assert.True(session.WaitFor(() => session.Log.Contains("Loading scene Cobble"), 2));
 				Assert.True(session.WaitFor(() => session.Log.Count(line => line == "Loading scene ComicScene") == 2, 15));

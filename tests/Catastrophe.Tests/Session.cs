@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Player;
 using Quavarel;
 using UnityEngine;
@@ -57,6 +58,20 @@ namespace Catastrophe.Tests
 			UnityEngine.UI.Button tab = Catastrophe.NavigationMenuManager.Get.GetComponentsInChildren<UnityEngine.UI.Button>()[index];
 			WaitFor(() => tab.interactable, 10);
 			return Game.Click(UnityEngine.Headless.Engine.PathOf(tab.gameObject));
+		}
+
+		/// <summary>Whether some active text on screen is exactly that.</summary>
+		public bool Shows(string text)
+		{
+			return Game.Show().Any(line => line.EndsWith("\t" + text));
+		}
+
+		/// <summary>Presses the debug menu's button of that label: the menu opens (Space), the button, the menu closes.</summary>
+		public void Debug(string button)
+		{
+			Game.Key(KeyCode.Space);
+			Assert.Null(Game.Click(button));
+			Game.Key(KeyCode.Space);
 		}
 
 		public void Dispose()

@@ -20,18 +20,6 @@ namespace Catastrophe.Tests
 				&& MainGameBehaviour.Get.IsInitialized && CatDialogueManager.Get.IsCoreTutorialComplete && !GlobalUI.Get.IsUIDisabled, 20));
 		}
 
-		static bool Shows(Session session, string text)
-		{
-			return session.Game.Show().Any(line => line.EndsWith("\t" + text));
-		}
-
-		static void Debug(Session session, string button)
-		{
-			session.Game.Key(KeyCode.Space);
-			Assert.Null(session.Game.Click(button));
-			session.Game.Key(KeyCode.Space);
-		}
-
 		[Fact]
 		public void TheNavigationMenuOpensATabAndBattleClosesIt()
 		{
@@ -56,11 +44,11 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				session.Game.Click("SettingsButton");
-				Assert.True(session.WaitFor(() => Shows(session, "Cat animations: On"), 2));
+				Assert.True(session.WaitFor(() => session.Shows("Cat animations: On"), 2));
 				session.Game.Click("Anims");
 				session.Game.Click("Music");
 
-				Assert.True(Shows(session, "Cat animations: Off") && Shows(session, "Music: Off"));
+				Assert.True(session.Shows("Cat animations: Off") && session.Shows("Music: Off"));
 				Assert.False(MainGameBehaviour.Get.mMainGame.ShowCatAnimations);
 				dataPath = session.DataPath;
 			}
@@ -95,16 +83,16 @@ namespace Catastrophe.Tests
 				session.Game.Click("CloseButton");
 				Assert.True(GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_settings"));
 				session.Log.Clear();
-				Debug(session, "Comic Scene");
+				session.Debug("Comic Scene");
 				Assert.DoesNotContain("Loading scene ComicScene (additive)", session.Log);
 
 				// the crit tip waits for the popup to close
 				TapTheCat(session);
 				Assert.True(session.WaitFor(() => Object.FindObjectOfType<CatUI>().ReadyForTapAction, 5));
 				session.Game.Wait(0.5);
-				Assert.False(Shows(session, "Crits!"));
+				Assert.False(session.Shows("Crits!"));
 				session.Game.Click("CloseButton");
-				Assert.True(session.WaitFor(() => Shows(session, "Crits!"), 2));
+				Assert.True(session.WaitFor(() => session.Shows("Crits!"), 2));
 
 				// the open tab is not opened again
 				session.Game.Click("QuestsTab");
@@ -116,7 +104,7 @@ namespace Catastrophe.Tests
 				// a cheat that finds nothing to give says so
 				session.Game.Key(KeyCode.Space);
 				session.Game.Click("Give Unique Cat");
-				Assert.True(Shows(session, "No unique cat"));
+				Assert.True(session.Shows("No unique cat"));
 			}
 		}
 
@@ -127,9 +115,9 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				Assert.Equal("en", CatLocalizationManager.Get.CurrentLanguage);
-				Assert.True(Shows(session, "Cats"));
+				Assert.True(session.Shows("Cats"));
 				session.Game.Click("SettingsButton");
-				Assert.True(session.WaitFor(() => Shows(session, "Damage numbers: On"), 2));
+				Assert.True(session.WaitFor(() => session.Shows("Damage numbers: On"), 2));
 			}
 		}
 
@@ -147,10 +135,10 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				TapTheCat(session);
-				Assert.True(session.WaitFor(() => Shows(session, "Crits!"), 5));
+				Assert.True(session.WaitFor(() => session.Shows("Crits!"), 5));
 				session.Game.Click("OkayButton");
 				Assert.True(session.WaitFor(() => CatDialogueManager.Get.IsDialogueCompleted("dialogue_crit_000"), 2));
-				Assert.False(Shows(session, "Crits!"));
+				Assert.False(session.Shows("Crits!"));
 				dataPath = session.DataPath;
 			}
 			using (Session session = new Session(dataPath))
@@ -167,7 +155,7 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				session.Log.Clear();
-				Debug(session, "Comic Scene");
+				session.Debug("Comic Scene");
 				Assert.Contains("Loading scene ComicScene (additive)", session.Log);
 				Assert.NotNull(GameObject.Find("Comic"));
 
@@ -184,12 +172,12 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				session.Game.Click("Wallet/Soft");
-				Assert.True(Shows(session, "Cats earn gold by beating dogs. Spend it to level them up."));
+				Assert.True(session.Shows("Cats earn gold by beating dogs. Spend it to level them up."));
 
 				session.Game.Click("QuestsTab");
 				session.Game.Wait(0.5);
 				session.Game.Click("StatsButton");
-				Assert.True(session.WaitFor(() => Shows(session, "Your best team"), 1));
+				Assert.True(session.WaitFor(() => session.Shows("Your best team"), 1));
 				Assert.Equal(2, session.Game.Show().Count(line => line.EndsWith("/Title\tDamage per second")));
 			}
 		}
@@ -201,9 +189,9 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Set Gold to 1.57M");
+				session.Debug("Set Gold to 1.57M");
 				Assert.Equal(1570000d, PlayerInfo.Get.SoftCurrency);
-				Debug(session, "Save Now");
+				session.Debug("Save Now");
 				dataPath = session.DataPath;
 			}
 			using (Session session = new Session(dataPath))
@@ -221,7 +209,7 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Kill current enemy");
+				session.Debug("Kill current enemy");
 				Assert.True(session.WaitFor(() => KoStatManager.Get.GetStat("game", "ENEMIES_KILLED") > 0, 5));
 				killed = KoStatManager.Get.GetStat("lifetime", "ENEMIES_KILLED");
 				Assert.Equal(killed, KoStatManager.Get.GetStat("game", "ENEMIES_KILLED"));
@@ -244,7 +232,7 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				int before = CatInventoryManager.Get.GetItemsOfType<CatInstance>().Count;
-				Debug(session, "Give Non-Unique Cat");
+				session.Debug("Give Non-Unique Cat");
 				count = CatInventoryManager.Get.GetItemsOfType<CatInstance>().Count;
 				Assert.Equal(before + 1, count);
 				dataPath = session.DataPath;
@@ -262,8 +250,8 @@ namespace Catastrophe.Tests
 			using (Session session = new Session())
 			{
 				Play(session);
-				Debug(session, "Set Gold to 1.57M");
-				Debug(session, "Save Now");
+				session.Debug("Set Gold to 1.57M");
+				session.Debug("Save Now");
 				Assert.Contains("profile Soft=1570000", KoLogger.GetLogList("Unity_Analytics").Select(entry => entry.message));
 				string server = Path.Combine(session.DataPath, "playfab-standin.json");
 				Assert.True(session.WaitFor(() => JToken.Parse(File.ReadAllText(server)).SelectTokens("$..Statistics.Soft").Any(v => (int)v == 1570000), 35));
