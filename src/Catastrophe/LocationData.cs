@@ -54,9 +54,14 @@ namespace Catastrophe
 				return value;
 			}
 
-			/// <summary>Whether the reward was already claimed in the current quest.</summary>
+			/// <summary>Whether the reward was already claimed in the current quest; outside a quest, whether a one-time
+			/// reward was ever claimed outside one.</summary>
 			public bool HasBeenAwardedAlready()
 			{
+				if (!PlayerInfo.Get.currentQuestInstance)
+				{
+					return Repeatability != RepeatType.Repeatable && PlayerInfo.Get.claimedLocationRewards.Contains(ID);
+				}
 				return HasBeenAwardedAlready(PlayerInfo.Get.currentQuestInstance);
 			}
 

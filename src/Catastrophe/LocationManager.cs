@@ -498,6 +498,10 @@ namespace Catastrophe
 								PlayerInfo.Get.currentQuestInstance.claimedLocationRewardsThisPlaythrough.Add(reward.ID);
 							}
 						}
+						else if(!string.IsNullOrEmpty(reward.ID) && !PlayerInfo.Get.claimedLocationRewards.Contains(reward.ID))
+						{
+							PlayerInfo.Get.claimedLocationRewards.Add(reward.ID);
+						}
 					}
 
 					if (rewards.Count > 0)

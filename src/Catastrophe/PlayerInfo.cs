@@ -37,6 +37,7 @@ namespace Catastrophe
             public List<QuestInstance> questInstances;
             public int location;
             public Dictionary<string, int> highestLocationReachedByEventID;
+            public List<string> claimedLocationRewards;
             public bool debugAllQuestsUnlocked;
             public int waveNumber;
             public int bossFightAttemptsAtThisLevel;
@@ -245,6 +246,8 @@ namespace Catastrophe
         public QuestInstance lastQuestInstance;
         public int location = 1;
         public Dictionary<string, int> highestLocationReachedByEventID = new Dictionary<string, int>();
+        /// <summary>The location rewards claimed outside a quest (a quest keeps its own in its QuestInstance).</summary>
+        public List<string> claimedLocationRewards = new List<string>();
         public bool debugAllQuestsUnlocked;
 
         public QuestInstance GetQuestInstance(QuestData data)
@@ -720,6 +723,7 @@ namespace Catastrophe
             data.questInstances = new List<QuestInstance>(mQuestInstances.Values);
             data.location = location;
             data.highestLocationReachedByEventID = highestLocationReachedByEventID;
+            data.claimedLocationRewards = claimedLocationRewards;
             data.debugAllQuestsUnlocked = debugAllQuestsUnlocked;
             data.waveNumber = waveNumber;
             data.bossFightAttemptsAtThisLevel = bossFightAttemptsAtThisLevel;
@@ -772,6 +776,7 @@ namespace Catastrophe
             lastQuestInstance = FindQuestInstance(data.lastQuestID);
             location = Math.Max(1, data.location);
             highestLocationReachedByEventID = data.highestLocationReachedByEventID ?? new Dictionary<string, int>();
+            claimedLocationRewards = data.claimedLocationRewards ?? new List<string>();
             debugAllQuestsUnlocked = data.debugAllQuestsUnlocked;
             waveNumber = data.waveNumber;
             bossFightAttemptsAtThisLevel = data.bossFightAttemptsAtThisLevel;

@@ -72,6 +72,23 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void OutsideAQuestAOneTimeLocationRewardIsGivenOnceThoughTheLocationIsPassedAgain()
+		{
+			using (Session session = new Session())
+			{
+				OpenMain(session);
+				KillUntil(session, () => PlayerInfo.Get.location == 5);
+				KillUntil(session, InBossFight);
+
+				// the boss outlasts the timer: back to location 4, whose goal moves the player on again without Recruiter
+				Assert.True(session.WaitFor(() => PlayerInfo.Get.location == 4, 40));
+				KillUntil(session, () => PlayerInfo.Get.location == 5);
+				Assert.Single(CatInventoryManager.Get.GetItemsOfType<CatInstance>(new CatActorIDRestriction(ActorID.Cat0005)));
+				Assert.DoesNotContain(session.Log, line => line.Contains("trying to unlock a cage"));
+			}
+		}
+
+		[Fact]
 		public void ALostBossFightFallsBackALocationUntilThePlayerFightsAgain()
 		{
 			using (Session session = new Session())
