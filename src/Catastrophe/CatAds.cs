@@ -15,6 +15,7 @@ namespace Catastrophe
 	/// the end, and gives the ad rewards of StaticData/AdRewards, each of which can be had again once its cooldown
 	/// has passed since it was last given.
 	/// </summary>
+	[AutoImport(typeof(KoSerializationManager))]
 	public class CatAds : KoLoadableManager<CatAds>, ILoadable, ISavableSystem
 	{
 		public const string LOG_CATEGORY = "Ads";
@@ -171,7 +172,7 @@ namespace Catastrophe
 			if (ability == null)
 				return null;
 
-			AbilityInstance running = PlayerInfo.Get.adAbilities.Find(delegate(AbilityInstance instance) { return instance.data == ability && instance.guid == 0; });
+			AbilityInstance running = PlayerInfo.Get.adAbilities.Find(delegate(AbilityInstance instance) { return instance.data.id == ability.id && instance.guid == 0; });
 			return running ?? new AbilityInstance(ability, 0);
 		}
 

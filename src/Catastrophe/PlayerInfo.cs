@@ -58,6 +58,7 @@ namespace Catastrophe
             public List<PrestigeItem> prestigeItems;
             public DateTime lastTimePrestiged;
             public List<uint> activatedPowerups;
+            public List<AbilityInstance> adAbilities;
             public Dictionary<string, int> timesPIRAwarded;
             public DateTime timesPIRAwardedDay;
             public DateTime firstTimePlayed;
@@ -744,6 +745,7 @@ namespace Catastrophe
             data.prestigeItems = prestigeItems;
             data.lastTimePrestiged = lastTimePrestiged;
             data.activatedPowerups = new List<uint>(activatedPowerups);
+            data.adAbilities = adAbilities;
             data.timesPIRAwarded = mTimesPIRAwarded;
             data.timesPIRAwardedDay = mTimesPIRAwardedDay;
             data.firstTimePlayed = firstTimePlayed;
@@ -797,6 +799,7 @@ namespace Catastrophe
             prestigeItems = data.prestigeItems ?? new List<PrestigeItem>();
             lastTimePrestiged = data.lastTimePrestiged;
             activatedPowerups = data.activatedPowerups != null ? new HashSet<uint>(data.activatedPowerups) : new HashSet<uint>();
+            adAbilities = data.adAbilities ?? new List<AbilityInstance>();
             mTimesPIRAwarded = data.timesPIRAwarded ?? new Dictionary<string, int>();
             mTimesPIRAwardedDay = data.timesPIRAwardedDay;
             firstTimePlayed = data.firstTimePlayed;

@@ -189,6 +189,32 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void AWatchedVideosCooldownAndGoldBoostLastThroughARestart()
+		{
+			string data;
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.ClickTab(5);
+				session.Game.Wait(0.5);
+				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				session.Game.Wait(1);
+				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				session.Game.Wait(1);
+				data = session.DataPath;
+			}
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				back.ClickTab(5);
+				back.Game.Wait(0.5);
+				Assert.Equal(2, back.Game.Show().Count(line => line.Contains("VideoAdEntry(Clone)/Running/TimeLeft\t0:29:")));
+				Assert.Equal(2, ModifierManager.Get.GetGlobalModifiers("Gold", ModifierSource.Abilities).PercentCompounding);
+			}
+		}
+
+		[Fact]
 		public void QuittingPostsTheCatSlotReminderAndTheBanNoticeShowsInTheNotificationBarOneMessageAtATime()
 		{
 			string data;
