@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
+using UnityEngine;
 using Xunit;
 
 namespace Catastrophe.Tests
@@ -133,6 +134,39 @@ namespace Catastrophe.Tests
 					Assert.Contains(session.Log, line => line.Contains("Ad closed. Watched to the end: True"));
 				}
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
+			}
+		}
+
+		[Fact]
+		public void ASecondBlimpCatInOneSessionIsCaughtAndPaysToo()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.Game.Key(KeyCode.Space);
+				for (int i = 0; i < 10 && LocationManager.Get.LocationNumber < 2; i++)
+				{
+					session.Game.Click("Kill current enemy");
+					session.Game.Wait(0.5);
+				}
+				session.Game.Key(KeyCode.Space);
+
+				for (int blimp = 0; blimp < 2; blimp++)
+				{
+					for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
+					{
+						session.Game.Click("OkayButton");
+						session.Game.Wait(0.5);
+					}
+					double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
+					KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
+					session.Game.Wait(0.5);
+					for (int i = 0; i < 10; i++) Assert.Null(session.Game.Click("BlimpCat"));
+					Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video") || GlobalUI.Get.MainUI.IsIDSpawned("ui_popup_notification"), 5));
+					session.Game.Click("Reward0/TakeButton");
+					Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
+				}
 			}
 		}
 

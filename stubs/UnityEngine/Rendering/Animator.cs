@@ -1,7 +1,7 @@
 // Stand-in for Unity's Animator: parameters (triggers, bools, ints, floats) are kept, Play and SetTrigger record the
 // current state name that GetCurrentAnimatorStateInfo(...).IsName answers; the controller has no clips, states or
 // transitions unless a prefab gives them (its default state, and transitions on a bool or at the end of a state, run
-// when the state is asked for).
+// when the state is asked for or a bool is set; a state's clip may set objects active when the state is entered).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -29,7 +29,7 @@ namespace UnityEngine
 
 		public void SetTrigger(string name) { m_Parameters[name] = true; Enter(name); }
 		public void ResetTrigger(string name) { m_Parameters.Remove(name); }
-		public void SetBool(string name, bool value) { m_Parameters[name] = value; }
+		public void SetBool(string name, bool value) { m_Parameters[name] = value; Advance(); }
 		public bool GetBool(string name) { object v; return m_Parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
 		public void SetInteger(string name, int value) { m_Parameters[name] = value; }
 		public int GetInteger(string name) { object v; return m_Parameters.TryGetValue(name, out v) && v is int ? (int)v : 0; }
@@ -44,9 +44,23 @@ namespace UnityEngine
 		{
 			m_State = state ?? "";
 			m_StateTime = Time.time;
+			AnimationClip clip = System.Array.Find(runtimeAnimatorController.m_Clips, c => c != null && c.name == m_State);
+			if (clip == null) return;
+			foreach (string path in clip.m_Activates)
+			{
+				Transform target = transform.Find(path);
+				if (target != null) target.gameObject.SetActive(true);
+			}
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			Advance();
+			return new AnimatorStateInfo(m_State, Time.time - m_StateTime);
+		}
+
+		/// <summary>Enters the default state if none was entered, then takes the transitions whose condition holds.</summary>
+		void Advance()
 		{
 			RuntimeAnimatorController controller = runtimeAnimatorController;
 			if (m_State.Length == 0 && !string.IsNullOrEmpty(controller.m_DefaultState)) Enter(controller.m_DefaultState);
@@ -57,7 +71,6 @@ namespace UnityEngine
 				if (next == null) break;
 				Enter(next.to);
 			}
-			return new AnimatorStateInfo(m_State, Time.time - m_StateTime);
 		}
 	}
 
@@ -87,7 +100,7 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
-		[SerializeField] AnimationClip[] m_Clips = new AnimationClip[0];
+		[SerializeField] internal AnimationClip[] m_Clips = new AnimationClip[0];
 		[SerializeField] internal string m_DefaultState;
 		[SerializeField] internal AnimatorTransition[] m_Transitions = new AnimatorTransition[0];
 
@@ -115,6 +128,9 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		public float length { get; set; }
+
+		/// <summary>The objects (paths from the animator's object) that the clip turns on, as a clip keying their active flag.</summary>
+		[SerializeField] internal string[] m_Activates = new string[0];
 	}
 
 	public sealed class Avatar : Object
