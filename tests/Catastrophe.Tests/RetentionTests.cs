@@ -26,17 +26,29 @@ namespace Catastrophe.Tests
 			return GlobalUI.Exists && GlobalUI.Get.FullscreenUI.IsIDSpawned(GlobalUI.WELCOME_BACK_PROTOTYPE);
 		}
 
+		/// <summary>A return after an hour away, as a tester makes one: the debug menu's "Cheat Away Time 1 hour" once
+		/// the game runs; the welcome back screen opens.</summary>
+		static void BackAfterAnHour(Session back)
+		{
+			Assert.True(back.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && PlayerInfo.Get.currentEnemyGroup != null, 20));
+			back.Game.Wait(2);
+			back.Debug("Cheat Away Time 1 hour");
+			Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+		}
+
 		[Fact]
 		public void BackFromAwayTheWelcomeBackScreenShowsTheOfflineEarningsAndCollectPaysThemOnce()
 		{
 			using (Session back = new Session(FirstRun()))
 			{
-				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				// a few seconds away are within the welcome back delay: no screen
+				Assert.False(back.WaitFor(WelcomeBackOpen, 12));
+				BackAfterAnHour(back);
 				PlayerInfo info = PlayerInfo.Get;
 				double offline = info.GetCurrency(CurrencyType.OfflineSoft);
 				double soft = info.SoftCurrency;
 				Assert.True(offline > 0);
-				Assert.Contains(back.Game.Show(), line => line.Contains("WelcomeBack(Clone)/timeAwayLabel\tYou were away for 00:00:"));
+				Assert.Contains(back.Game.Show(), line => line.Contains("WelcomeBack(Clone)/timeAwayLabel\tYou were away for 01:00:"));
 
 				back.Game.Click("CollectButton");
 				back.Game.Click("CollectButton");
@@ -53,7 +65,7 @@ namespace Catastrophe.Tests
 			double soft;
 			using (Session back = new Session(data))
 			{
-				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				BackAfterAnHour(back);
 				Assert.True(DailyLoginManager.Get.IsTodaysRewardClaimed);
 				Assert.Contains(back.Game.Show(), line => line.EndsWith("DailyLogin/Day1/Collected\tcollected"));
 				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
@@ -62,7 +74,7 @@ namespace Catastrophe.Tests
 			}
 			using (Session again = new Session(data))
 			{
-				Assert.True(again.WaitFor(WelcomeBackOpen, 15));
+				BackAfterAnHour(again);
 				Assert.Equal(1, DailyLoginManager.Get.GetActiveLoginSetInstance().collectedRewards);
 				Assert.DoesNotContain(again.Game.Show(), line => line.EndsWith("DailyLogin/Day2/Collected\tcollected"));
 				Assert.InRange(PlayerInfo.Get.SoftCurrency, soft, soft + 50);
@@ -323,7 +335,7 @@ namespace Catastrophe.Tests
 			}
 			using (Session back = new Session(data))
 			{
-				Assert.True(back.WaitFor(WelcomeBackOpen, 15));
+				BackAfterAnHour(back);
 				Assert.Equal(20, PlayerInfo.Get.HardCurrency);
 				back.Game.Click("CollectButton");
 				Assert.True(back.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned(WelcomeBack.DIAMOND_CLUB_PAYOUT_PROTOTYPE), 3));
