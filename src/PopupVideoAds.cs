@@ -5,6 +5,7 @@ using Quavarel;
 using Quavarel.UI;
 using Quavarel.Managers;
 using Catastrophe;
+using CatQuestEventType = Catastrophe.QuestData.QuestType;
 
 public class PopupVideoAds : UIPopupBase, IEventListener
 {
@@ -63,7 +64,7 @@ public class PopupVideoAds : UIPopupBase, IEventListener
 					entry.Initialize(options[i]);
 					entries.Add(entry);
 				}
-				else if (CatQuestManager.Get.CurrentQuest != null && options[i].ID == "ad_auto_heal")
+				else if (CatQuestManager.Get.CurrentQuest != null && CatQuestManager.Get.CurrentQuest.Data.eventType != CatQuestEventType.None && options[i].ID == "ad_auto_heal")
 				{
 					GameObject go = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
 					go.transform.SetParent(container, false);

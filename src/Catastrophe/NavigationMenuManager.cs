@@ -5,6 +5,7 @@ using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
 using System.Collections.Generic;
+using CatQuestEvent = Catastrophe.QuestData.QuestType;
 
 namespace Catastrophe
 {
@@ -112,7 +113,8 @@ namespace Catastrophe
             {
                 if (KoSingletonManager<CatAds>.Get.IsAdReady && KoSingletonManager<CatQuestManager>.Get.CurrentQuest != null)
                 {
-                    if (KoSingletonManager<CatAds>.Get.AreRewardsReady)
+                    if (KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.eventType == CatQuestEvent.KillEnemy && KoSingletonManager<CatAds>.Get.AreRewardsReadyExcludingHeal ||
+                        KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.eventType != CatQuestEvent.KillEnemy && KoSingletonManager<CatAds>.Get.AreRewardsReady)
                     {
                         adFlash.alpha += Time.deltaTime * multiplier;
                         if(adFlash.alpha >= 1 || adFlash.alpha <=0)

@@ -12,12 +12,16 @@ namespace Catastrophe
     [Serializable]
     public class QuestData
     {
+        /// <summary>The kind of quest; NavigationMenuManager and PopupVideoAds name it CatQuestEvent(Type) and ask of it
+        /// the event kinds None and KillEnemy, which no quest of StaticData/Quests has.</summary>
         public enum QuestType
         {
             Campaign,
             Challenge,
             Event,
             Tutorial,
+            None,
+            KillEnemy,
         }
 
         public enum State

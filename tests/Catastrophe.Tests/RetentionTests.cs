@@ -261,6 +261,40 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void InAQuestTheVideosTabFlashesWhileAVideoRewardIsReady()
+		{
+			string data;
+			using (Session first = new Session())
+			{
+				Assert.True(first.WaitFor(() => MainGameBehaviour.Exists && CatDialogueManager.Get.IsCoreTutorialComplete, 25));
+				data = first.DataPath;
+			}
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized && CatAds.Get.IsAdReady, 20));
+				CanvasGroup flash = GameObject.Find("NavigationMenu/adFlash").GetComponent<CanvasGroup>();
+				float still = flash.alpha;
+				back.Game.Wait(0.5);
+				Assert.Equal(still, flash.alpha);
+
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				back.Game.Wait(0.5);
+				Assert.NotEqual(still, flash.alpha);
+
+				// both videos watched: no reward is ready and the flash stops
+				back.ClickTab(5);
+				back.Game.Wait(0.5);
+				back.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				back.Game.Wait(1);
+				back.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				back.Game.Wait(1);
+				float stopped = flash.alpha;
+				back.Game.Wait(0.5);
+				Assert.Equal(stopped, flash.alpha);
+			}
+		}
+
+		[Fact]
 		public void QuittingPostsTheCatSlotReminderAndTheBanNoticeShowsInTheNotificationBarOneMessageAtATime()
 		{
 			string data;
