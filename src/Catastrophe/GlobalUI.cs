@@ -377,13 +377,37 @@ namespace Catastrophe
 		{
 			KoLogger.Log(string.Format("[GlobalUI] Opening the shop at {0} from {1} ({2})", category, source, item));
 
+			int tab = ShopTab(category);
 			if (!fullscreenUI.IsIDSpawned(SHOP_PROTOTYPE))
 			{
-				KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs((int)NavigationMenu.StoreSubPage, category);
+				KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs((int)NavigationMenu.StoreSubPage, tab);
 				yield return new WaitForEndOfFrame();
 			}
 
-			KoEvents.DispatchEvent("scroll_shop", category);
+			KoEvents.DispatchEvent(PopupShop.SHOP_OPEN_TAB, tab);
+		}
+
+		/// <summary>The tab of the shop (PopupShop) that holds a category, as PopupShop sorts its categories.</summary>
+		static int ShopTab(ShopCategory category)
+		{
+			switch (category)
+			{
+				case ShopCategory.Hard:
+				case ShopCategory.Soft:
+				case ShopCategory.PermanentBuffs:
+				case ShopCategory.Rainbow:
+				case ShopCategory.ShopNoCategory:
+					return PopupShop.TAB_SPECIAL;
+				case ShopCategory.PrestigeBuffs:
+				case ShopCategory.PrestigeCats:
+					return 2;
+				case ShopCategory.MediaCats:
+					return 3;
+				case ShopCategory.EventGeneral:
+					return PopupShop.TAB_EVENT;
+				default:
+					return PopupShop.TAB_SHOP;
+			}
 		}
 
 		/// <summary>A purchase failed for want of currency (CatPurchaseManager): says which and how much is missing.</summary>

@@ -111,6 +111,23 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void TheNotEnoughDiamondsPopupOpensTheShopOnTheDiamondsTab()
+		{
+			using (Session session = StartInQuest())
+			{
+				session.ClickTab((int)NavigationTabs.Summon);
+				session.Game.Wait(1);
+				session.Game.Click("BuyButton");
+				session.Game.Wait(1);
+				session.Game.Click("PopupSimpleYesNo(Clone)/YesButton");
+
+				Assert.True(session.WaitFor(() => session.Shown("HardCategory/contentRoot/ShopItemEntry(Clone)/Cost/Label") == "$0.99", 3));
+				session.Game.Click("TabShop");
+				Assert.Equal("STARTER PACK", session.Shown("StarterPacksCategory/contentRoot/ShopPackEntry(Clone)/Title"));
+			}
+		}
+
+		[Fact]
 		public void RestoringGivesAPackTheServerHoldsOnceAndTheStoreFindsNothingMore()
 		{
 			string dataPath = Path.Combine(Path.GetTempPath(), "catastrophe-tests", Guid.NewGuid().ToString("N"));
