@@ -225,6 +225,31 @@ namespace Catastrophe.Tests
 			}
 		}
 
+		/// <summary>The recruiter (Cat0005, the catabase's first card) hired into the second slot offers a free cat.</summary>
+		static void OfferAFreeCat(Session session)
+		{
+			MainGameBehaviour.Get.mMainGame.FindCatSlotUpdate(CatSlotID.CatSlot02).SetOwned(true, false);
+			session.Game.Click("HeroesTab");
+			session.Game.Wait(2);
+			session.Game.Click("CatCard(Clone)/hireButton");
+			session.Game.Wait(0.5);
+			session.Game.Click("CatSelectEntry(Clone)");
+		}
+
+		[Fact]
+		public void MergingAllCopiesOnTheCardShowsWhatTheMergesMade()
+		{
+			using (Session session = Play("Cat0005", "Cat0002", "Cat0002", "Cat0002", "Cat0002", "Cat0002", "Cat0002"))
+			{
+				OfferAFreeCat(session);
+				session.Game.Click("CatCardEntry(Clone)/mergeAllButton");
+
+				Assert.True(session.WaitFor(() => session.Shown("MergeResultPopup(Clone)/Gained3") == "Gained 1 (3 stars)", 10));
+				Assert.Equal("Gained 1 (2 stars)", session.Shown("MergeResultPopup(Clone)/Gained2"));
+				Assert.Equal(new List<int> { 2, 3 }, Stars("Cat0002"));
+			}
+		}
+
 		[Fact]
 		public void ARosterActionThatDoesNotApplyChangesNothing()
 		{
