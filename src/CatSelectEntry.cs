@@ -88,6 +88,9 @@ public class CatSelectEntry : KoBaseMonoBehaviour, ICatIterator {
             yield return new WaitForEndOfFrame();
         }
 
-        owner.ToggleCatEntry(Instance);
+        if (card.Entity.GetReturnValue<bool>(0)) {
+            var inst = card.Entity.GetReturnValue<CatInstance>(1);
+            owner.ToggleCatEntry(inst);
+        }
     }
 }

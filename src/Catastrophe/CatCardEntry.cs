@@ -1227,6 +1227,15 @@ namespace Catastrophe
 
         public void EquipCat()
         {
+            if (controller is CatSelectEntry)
+            {
+                // the free-cat pick (CatSelectEntry.ShowCatCard) takes the cat of the stars shown
+                returnValues = new List<object> { true, CatInventoryManager.Get.GetItemsOfType<CatInstance>(
+                    new CatStarRestriction(Stars), new CatActorIDRestriction(controller.Instance.data.actorID))[0] };
+                AnimateAndClose();
+                return;
+            }
+
             if(currentSlot == CatSlotID.Invalid)
             {
                 if(KoSingletonManager<MainGameBehaviour>.Get.mMainGame.FindFirstCatSlot() != null)

@@ -216,7 +216,7 @@ namespace Catastrophe.Tests
 				double soft = PlayerInfo.Get.SoftCurrency;
 
 				session.Game.Click("CatSelectEntry(Clone)");
-				session.Game.Click("CatCardEntry(Clone)/closeButton");
+				session.Game.Click("CatCardEntry(Clone)/equipButton");
 				session.Game.Wait(0.5);
 
 				Assert.Equal(ActorID.Cat0005, PlayerInfo.Get.FindTickerSave(CatSlotID.CatSlot02).CatID);
@@ -234,6 +234,23 @@ namespace Catastrophe.Tests
 			session.Game.Click("CatCard(Clone)/hireButton");
 			session.Game.Wait(0.5);
 			session.Game.Click("CatSelectEntry(Clone)");
+		}
+
+		[Fact]
+		public void TheFreeCatsCardClosedAfterAMergeHiresNoCat()
+		{
+			using (Session session = Play("Cat0005", "Cat0002", "Cat0002"))
+			{
+				OfferAFreeCat(session);
+				session.Game.Click("CatCardEntry(Clone)/mergeButton");
+				session.Game.Wait(0.5);
+				session.Game.Click("CatCardEntry(Clone)/closeButton");
+				session.Game.Wait(0.5);
+
+				Assert.Equal(2, PlayerInfo.Get.tickerSaves.Count);
+				Assert.Equal(new List<int> { 2 }, Stars("Cat0002"));
+				Assert.DoesNotContain(session.Log, line => line.Contains("Could not remove cat"));
+			}
 		}
 
 		[Fact]
