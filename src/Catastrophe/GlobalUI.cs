@@ -47,6 +47,7 @@ namespace Catastrophe
 		public DogHPController groupHPBar;
 		public DogTimerController groupTimerBar;
 		public Image duelTimerBar;
+		public GameObject duelButton;
 
 		[Header("Notifications")]
 		public GameObject noInternetIcon;
@@ -319,6 +320,15 @@ namespace Catastrophe
 			}
 		}
 
+		/// <summary>The duel's button: each press pushes the duel's bar towards the cat.</summary>
+		public void ClickDuelButton()
+		{
+			if (!IsUIDisabled && ButtonHandler != null)
+			{
+				ButtonHandler.HitQTButton();
+			}
+		}
+
 		/// <summary>
 		/// Opens the duel: the actors take their places at once (startSetup), and the duel starts (finishSetup) when the
 		/// duel panel has played its intro.
@@ -326,6 +336,10 @@ namespace Catastrophe
 		public void PresentDuel(Action startSetup, Action finishSetup, string catSpriteID, string dogSpriteID)
 		{
 			KoEvents.DispatchEvent(DUEL_STARTED);
+			if (duelButton)
+			{
+				duelButton.SetActive(true);
+			}
 
 			if (startSetup != null)
 			{
@@ -342,6 +356,10 @@ namespace Catastrophe
 		/// <summary>Closes the duel and, after its outro, hands the outcome back to the game (finishOutro).</summary>
 		public void FinishDuel(bool wonDuel, Action finishOutro)
 		{
+			if (duelButton)
+			{
+				duelButton.SetActive(false);
+			}
 			StartCoroutine(FinishDuelAfterOutro(wonDuel, finishOutro));
 		}
 

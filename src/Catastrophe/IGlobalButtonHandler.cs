@@ -4,5 +4,6 @@ namespace Catastrophe
 	public interface IGlobalButtonHandler
 	{
 		void ClickFightBoss();
+		void HitQTButton();
 	}
 }

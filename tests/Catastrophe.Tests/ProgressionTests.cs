@@ -183,6 +183,28 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void ADuelWhoseButtonIsPressedIsWonAndTheCatLives()
+		{
+			using (Session session = new Session())
+			{
+				bool? won = null;
+				KoEvents.RegisterEventListener(MainGame.FINISHED_1V1, new Listener(), epi => won = epi.GetParameter<bool>(0));
+				OpenMain(session);
+				Debug(session, "EASY ADD");
+				Debug(session, "Enter 1v1");
+
+				for (int presses = 0; presses < 40 && !won.HasValue; presses++)
+				{
+					session.Game.Click("DuelQTButton");
+					session.Game.Wait(0.5);
+				}
+
+				Assert.True(won.Value);
+				Assert.True(PlayerInfo.Get.tickerSaves[0].catInstance.IsAlive);
+			}
+		}
+
+		[Fact]
 		public void APrestigePaysForTheLocationsReachedAndAGadgetIsDismantledOnlyWithTheDiamondsItCosts()
 		{
 			using (Session session = new Session())
