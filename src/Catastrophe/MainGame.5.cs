@@ -1226,6 +1226,7 @@ namespace Catastrophe
             }
 
             double dps = CalculateTickerDPS();
+            KoSingletonManager<PlayerInfo>.Get.AverageDPS = dps;
             PanelLocationHUD hud = UnityEngine.Object.FindObjectOfType<PanelLocationHUD>();
             if (hud != null)
             {

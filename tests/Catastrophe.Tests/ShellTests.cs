@@ -183,6 +183,23 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void TheStatsShowTheBuffedDamagePerSecondOfTheHUD()
+		{
+			using (Session session = new Session())
+			{
+				Play(session);
+				session.Game.Click("QuestsTab");
+				session.Game.Wait(0.5);
+				session.Game.Click("StatsButton");
+				Assert.True(session.WaitFor(() => session.Shows("Your team now"), 1));
+
+				var shown = session.Game.Show();
+				int buffed = shown.FindIndex(line => line.EndsWith("/Title\tDamage per second with buffs"));
+				Assert.Equal(shown.Single(line => line.Contains("/dpsReadout\t")).Split('\t')[1], shown[buffed + 1].Split('\t')[1]);
+			}
+		}
+
+		[Fact]
 		public void TheDebugMenuCheatsChangeTheGameAndTheSave()
 		{
 			string dataPath;
