@@ -47,6 +47,7 @@ namespace Catastrophe
 		public DogHPController groupHPBar;
 		public DogTimerController groupTimerBar;
 		public Image duelTimerBar;
+		public GameObject duelButton;
 
 		[Header("Notifications")]
 		public GameObject noInternetIcon;
@@ -319,6 +320,15 @@ namespace Catastrophe
 			}
 		}
 
+		/// <summary>The duel's button: each press pushes the duel's bar towards the cat.</summary>
+		public void ClickDuelButton()
+		{
+			if (!IsUIDisabled && ButtonHandler != null)
+			{
+				ButtonHandler.HitQTButton();
+			}
+		}
+
 		/// <summary>
 		/// Opens the duel: the actors take their places at once (startSetup), and the duel starts (finishSetup) when the
 		/// duel panel has played its intro.
@@ -326,6 +336,10 @@ namespace Catastrophe
 		public void PresentDuel(Action startSetup, Action finishSetup, string catSpriteID, string dogSpriteID)
 		{
 			KoEvents.DispatchEvent(DUEL_STARTED);
+			if (duelButton)
+			{
+				duelButton.SetActive(true);
+			}
 
 			if (startSetup != null)
 			{
@@ -342,6 +356,10 @@ namespace Catastrophe
 		/// <summary>Closes the duel and, after its outro, hands the outcome back to the game (finishOutro).</summary>
 		public void FinishDuel(bool wonDuel, Action finishOutro)
 		{
+			if (duelButton)
+			{
+				duelButton.SetActive(false);
+			}
 			StartCoroutine(FinishDuelAfterOutro(wonDuel, finishOutro));
 		}
 
@@ -377,13 +395,37 @@ namespace Catastrophe
 		{
 			KoLogger.Log(string.Format("[GlobalUI] Opening the shop at {0} from {1} ({2})", category, source, item));
 
+			int tab = ShopTab(category);
 			if (!fullscreenUI.IsIDSpawned(SHOP_PROTOTYPE))
 			{
-				KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs((int)NavigationMenu.StoreSubPage, category);
+				KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs((int)NavigationMenu.StoreSubPage, tab);
 				yield return new WaitForEndOfFrame();
 			}
 
-			KoEvents.DispatchEvent("scroll_shop", category);
+			KoEvents.DispatchEvent(PopupShop.SHOP_OPEN_TAB, tab);
+		}
+
+		/// <summary>The tab of the shop (PopupShop) that holds a category, as PopupShop sorts its categories.</summary>
+		static int ShopTab(ShopCategory category)
+		{
+			switch (category)
+			{
+				case ShopCategory.Hard:
+				case ShopCategory.Soft:
+				case ShopCategory.PermanentBuffs:
+				case ShopCategory.Rainbow:
+				case ShopCategory.ShopNoCategory:
+					return PopupShop.TAB_SPECIAL;
+				case ShopCategory.PrestigeBuffs:
+				case ShopCategory.PrestigeCats:
+					return 2;
+				case ShopCategory.MediaCats:
+					return 3;
+				case ShopCategory.EventGeneral:
+					return PopupShop.TAB_EVENT;
+				default:
+					return PopupShop.TAB_SHOP;
+			}
 		}
 
 		/// <summary>A purchase failed for want of currency (CatPurchaseManager): says which and how much is missing.</summary>
