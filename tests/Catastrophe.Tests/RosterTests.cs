@@ -127,7 +127,7 @@ namespace Catastrophe.Tests
 			{
 				session.Game.Click("HeroesTab");
 				session.Game.Wait(2);
-				Assert.True(Shows(session, "SORT_UNCOMMON"));
+				Assert.Equal("UNCOMMON", session.Shown("CatabaseSortEntry(Clone)/title"));
 				Assert.True(Shows(session, "Warrior"));
 
 				session.Game.Click("CatCard(Clone)/FavoriteButton");
