@@ -149,6 +149,23 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void AnAffordableLevelUpBringsItsTipAndThenACritLeftUntappedBringsItsReminder()
+		{
+			using (Session session = new Session())
+			{
+				Play(session);
+				Assert.True(session.WaitFor(() => session.Shows("Crits!"), 10));
+				session.Game.Click("OkayButton");
+				session.Debug("Set Gold to 1.57M");
+				Assert.True(session.WaitFor(() => session.Shows("Level up!"), 2));
+				session.Game.Click("OkayButton");
+				Assert.True(session.WaitFor(() => CatDialogueManager.Get.IsDialogueCompleted("dialogue_upgrade_002"), 2));
+				TapTheCat(session);
+				Assert.True(session.WaitFor(() => session.Shows("Tap to crit!"), 10));
+			}
+		}
+
+		[Fact]
 		public void TheComicReplaysOverTheGameAndClosesItself()
 		{
 			using (Session session = new Session())
