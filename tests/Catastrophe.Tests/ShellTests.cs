@@ -63,6 +63,22 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void TheHUDKeepsItsDamagePerSecondOnceTheSettingsOpenAndClose()
+		{
+			using (Session session = new Session())
+			{
+				Play(session);
+				string dps = session.Shown("PanelLocationHUD(Clone)/dpsReadout");
+				Assert.False(string.IsNullOrEmpty(dps));
+				session.Game.Click("SettingsButton");
+				session.Game.Wait(1);
+				session.Game.Click("CloseButton");
+				session.Game.Wait(1);
+				Assert.Equal(dps, session.Shown("PanelLocationHUD(Clone)/dpsReadout"));
+			}
+		}
+
+		[Fact]
 		public void TheShellIgnoresWhatThePlayerCannotDoYet()
 		{
 			// a saved language that the game does not have: the system language instead
