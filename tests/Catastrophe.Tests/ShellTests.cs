@@ -63,6 +63,22 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void TheHUDKeepsItsDamagePerSecondOnceTheSettingsOpenAndClose()
+		{
+			using (Session session = new Session())
+			{
+				Play(session);
+				string dps = session.Shown("PanelLocationHUD(Clone)/dpsReadout");
+				Assert.False(string.IsNullOrEmpty(dps));
+				session.Game.Click("SettingsButton");
+				session.Game.Wait(1);
+				session.Game.Click("CloseButton");
+				session.Game.Wait(1);
+				Assert.Equal(dps, session.Shown("PanelLocationHUD(Clone)/dpsReadout"));
+			}
+		}
+
+		[Fact]
 		public void TheShellIgnoresWhatThePlayerCannotDoYet()
 		{
 			// a saved language that the game does not have: the system language instead
@@ -145,6 +161,23 @@ namespace Catastrophe.Tests
 			{
 				Play(session);
 				Assert.True(CatDialogueManager.Get.IsDialogueCompleted("dialogue_crit_000"));
+			}
+		}
+
+		[Fact]
+		public void AnAffordableLevelUpBringsItsTipAndThenACritLeftUntappedBringsItsReminder()
+		{
+			using (Session session = new Session())
+			{
+				Play(session);
+				Assert.True(session.WaitFor(() => session.Shows("Crits!"), 10));
+				session.Game.Click("OkayButton");
+				session.Debug("Set Gold to 1.57M");
+				Assert.True(session.WaitFor(() => session.Shows("Level up!"), 2));
+				session.Game.Click("OkayButton");
+				Assert.True(session.WaitFor(() => CatDialogueManager.Get.IsDialogueCompleted("dialogue_upgrade_002"), 2));
+				TapTheCat(session);
+				Assert.True(session.WaitFor(() => session.Shows("Tap to crit!"), 10));
 			}
 		}
 
