@@ -234,6 +234,18 @@ namespace Catastrophe.Tests
 			}
 		}
 
+		/// <summary>Opens the videos tab and watches both of its videos.</summary>
+		static void WatchBothVideos(Session session)
+		{
+			session.ClickTab(5);
+			session.Game.Wait(0.5);
+			for (int i = 0; i < 2; i++)
+			{
+				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				session.Game.Wait(1);
+			}
+		}
+
 		[Fact]
 		public void AWatchedVideosCooldownAndGoldBoostLastThroughARestart()
 		{
@@ -242,12 +254,7 @@ namespace Catastrophe.Tests
 			{
 				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
 				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
-				session.ClickTab(5);
-				session.Game.Wait(0.5);
-				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
-				session.Game.Wait(1);
-				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
-				session.Game.Wait(1);
+				WatchBothVideos(session);
 				data = session.DataPath;
 			}
 			using (Session back = new Session(data))
@@ -282,12 +289,7 @@ namespace Catastrophe.Tests
 				Assert.NotEqual(still, flash.alpha);
 
 				// both videos watched: no reward is ready and the flash stops
-				back.ClickTab(5);
-				back.Game.Wait(0.5);
-				back.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
-				back.Game.Wait(1);
-				back.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
-				back.Game.Wait(1);
+				WatchBothVideos(back);
 				float stopped = flash.alpha;
 				back.Game.Wait(0.5);
 				Assert.Equal(stopped, flash.alpha);
