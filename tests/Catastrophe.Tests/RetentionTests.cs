@@ -268,6 +268,49 @@ namespace Catastrophe.Tests
 		}
 
 		[Fact]
+		public void AWatchedVideosBoostShowsItsTimeLeftOnTheBattleScreenCountingDownThroughARestart()
+		{
+			string data, watched, other;
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.ClickTab(5);
+				session.Game.Wait(0.5);
+				session.Game.Click("VideoAdEntry(Clone)/Ready/WatchButton");
+				session.Game.Wait(1);
+				session.Game.Click("BattleTab");
+				session.Game.Wait(1.5);
+
+				bool gold = CatAds.CalcTimeSinceActivation("ad_gold_boost").TotalMinutes < 1;
+				watched = gold ? "GoldBoostDuration" : "DamageBoostDuration";
+				other = gold ? "DamageBoostDuration" : "GoldBoostDuration";
+				Transform hud = Object.FindObjectOfType<PanelLocationHUD>().transform;
+				Assert.Equal("0h 29m", session.Shown(watched + "/DurationText"));
+				Assert.True(hud.Find(watched + "/AdGraphic").gameObject.activeSelf);
+				Assert.Equal("", session.Shown(other + "/DurationText"));
+				Assert.False(hud.Find(other + "/AdGraphic").gameObject.activeSelf);
+
+				for (int i = 0; i < 10 && !session.Shows("Reward active"); i++)
+				{
+					session.Game.Click("OkayButton");
+					session.Game.Wait(0.5);
+				}
+				Assert.True(session.Shows("Reward active"));
+				session.Game.Click("OkayButton");
+				session.Game.Wait(2);
+				Assert.False(session.Shows("Reward active"));
+				data = session.DataPath;
+			}
+			using (Session back = new Session(data))
+			{
+				Assert.True(back.WaitFor(() => back.Shown(watched + "/DurationText") == "0h 28m", 70));
+				Assert.Equal("", back.Shown(other + "/DurationText"));
+				Assert.False(back.Shows("Reward active"));
+			}
+		}
+
+		[Fact]
 		public void InAQuestTheVideosTabFlashesWhileAVideoRewardIsReady()
 		{
 			string data;
