@@ -114,6 +114,12 @@ namespace Catastrophe.Tests
 			}
 		}
 
+		/// <summary>The blimp cat popup's entry that pays currency: the one that is not the damage boost.</summary>
+		static string CurrencyEntry(Session session)
+		{
+			return (session.Shown("Reward0/Consolation") ?? "").Contains("damage") ? "Reward1" : "Reward0";
+		}
+
 		[Fact]
 		public void TheBlimpCatCaughtWithEnoughTapsGivesItsRewardDoubledByAVideo()
 		{
@@ -141,8 +147,9 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video") || GlobalUI.Get.MainUI.IsIDSpawned("ui_popup_notification"), 5));
 				if (GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video"))
 				{
-					Assert.Contains(session.Game.Show(), line => line.Contains("PopupBlimpCatVideo(Clone)/Reward0/Doubled\t"));
-					session.Game.Click("Reward0/WatchButton");
+					string currency = CurrencyEntry(session);
+					Assert.Contains(session.Game.Show(), line => line.Contains("PopupBlimpCatVideo(Clone)/" + currency + "/Doubled\t"));
+					session.Game.Click(currency + "/WatchButton");
 					Assert.Contains(session.Log, line => line.Contains("Ad closed. Watched to the end: True"));
 				}
 				Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
@@ -175,10 +182,60 @@ namespace Catastrophe.Tests
 					KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
 					session.Game.Wait(0.5);
 					for (int i = 0; i < 10; i++) Assert.Null(session.Game.Click("BlimpCat"));
-					Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video") || GlobalUI.Get.MainUI.IsIDSpawned("ui_popup_notification"), 5));
-					session.Game.Click("Reward0/TakeButton");
+					// a plain reward is paid with a side notification; the others wait in the popup
+					Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video") || PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 5));
+					session.Game.Click(CurrencyEntry(session) + "/TakeButton");
 					Assert.True(session.WaitFor(() => PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency > before, 3));
 				}
+			}
+		}
+
+		[Fact]
+		public void ABlimpCatsDamageBoostShowsOnTheHUDAndRaisesTheDamagePerSecondUntilItEnds()
+		{
+			using (Session session = new Session())
+			{
+				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+				session.Game.Key(KeyCode.Space);
+				for (int i = 0; i < 10 && LocationManager.Get.LocationNumber < 2; i++)
+				{
+					session.Game.Click("Kill current enemy");
+					session.Game.Wait(0.5);
+				}
+				session.Game.Key(KeyCode.Space);
+
+				// blimp cats until one offers the damage boost: its entry is taken, the other blimps' first one
+				string entry = null;
+				double before = 0;
+				for (int blimp = 0; blimp < 15 && entry == null; blimp++)
+				{
+					for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
+					{
+						session.Game.Click("OkayButton");
+						session.Game.Wait(0.5);
+					}
+					KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
+					Assert.True(session.WaitFor(() => session.Game.Click("BlimpCat") == null, 10));
+					for (int i = 0; i < 9; i++) session.Game.Click("BlimpCat");
+					// a plain reward is given with a side notification, and no popup
+					if (!session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_popup_blimp_cat_video"), 5)) continue;
+					entry = new[] { "Reward0", "Reward1" }.FirstOrDefault(reward => (session.Shown(reward + "/Consolation") ?? "").Contains("damage"));
+					before = PlayerInfo.Get.AverageDPS;
+					session.Game.Click((entry ?? "Reward0") + "/TakeButton");
+					session.Game.Wait(1);
+				}
+				Assert.NotNull(entry);
+
+				Assert.Equal("x1.5", session.Shown("BlimpBuffIcon(Clone)/Multiplier"));
+				int left = int.Parse(session.Shown("BlimpBuffIcon(Clone)/Countdown"));
+				Assert.InRange(left, 25, 29);
+				Assert.Equal(before * 1.5, PlayerInfo.Get.AverageDPS, 3);
+				session.Game.Wait(2);
+				Assert.True(int.Parse(session.Shown("BlimpBuffIcon(Clone)/Countdown")) < left);
+
+				Assert.True(session.WaitFor(() => session.Shown("BlimpBuffIcon(Clone)/Countdown") == null, 32));
+				Assert.Equal(before, PlayerInfo.Get.AverageDPS, 3);
 			}
 		}
 
