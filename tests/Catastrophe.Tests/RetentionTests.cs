@@ -128,12 +128,7 @@ namespace Catastrophe.Tests
 				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
 				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
 				Assert.True(session.WaitFor(() => LocationManager.Get.LocationNumber >= StaticVariables.Get.GetInt("pirMinimumLocation"), 120));
-				// the blimp flies over the arena only: the player okays what covers it (a tip, the location's reward)
-				for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
-				{
-					session.Game.Click("OkayButton");
-					session.Game.Wait(0.5);
-				}
+				OkayWhatCoversTheArena(session);
 				KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
 				session.Game.Wait(0.5);
 				double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
@@ -156,28 +151,40 @@ namespace Catastrophe.Tests
 			}
 		}
 
+		/// <summary>A quest started and its enemies killed with the debug menu up to location 2, where blimp cats fly.</summary>
+		static void ToTheBlimpCatsLocation(Session session)
+		{
+			Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
+			CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
+			session.Game.Key(KeyCode.Space);
+			for (int i = 0; i < 10 && LocationManager.Get.LocationNumber < 2; i++)
+			{
+				session.Game.Click("Kill current enemy");
+				session.Game.Wait(0.5);
+			}
+			session.Game.Key(KeyCode.Space);
+		}
+
+		/// <summary>The blimp flies over the arena only: the player okays what covers it (a tip, the location's reward).</summary>
+		static void OkayWhatCoversTheArena(Session session)
+		{
+			for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
+			{
+				session.Game.Click("OkayButton");
+				session.Game.Wait(0.5);
+			}
+		}
+
 		[Fact]
 		public void ASecondBlimpCatInOneSessionIsCaughtAndPaysToo()
 		{
 			using (Session session = new Session())
 			{
-				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
-				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
-				session.Game.Key(KeyCode.Space);
-				for (int i = 0; i < 10 && LocationManager.Get.LocationNumber < 2; i++)
-				{
-					session.Game.Click("Kill current enemy");
-					session.Game.Wait(0.5);
-				}
-				session.Game.Key(KeyCode.Space);
+				ToTheBlimpCatsLocation(session);
 
 				for (int blimp = 0; blimp < 2; blimp++)
 				{
-					for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
-					{
-						session.Game.Click("OkayButton");
-						session.Game.Wait(0.5);
-					}
+					OkayWhatCoversTheArena(session);
 					double before = PlayerInfo.Get.SoftCurrency + PlayerInfo.Get.HardCurrency + PlayerInfo.Get.PrestigeCurrency;
 					KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
 					session.Game.Wait(0.5);
@@ -195,26 +202,14 @@ namespace Catastrophe.Tests
 		{
 			using (Session session = new Session())
 			{
-				Assert.True(session.WaitFor(() => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, 20));
-				CatQuestManager.Get.StartQuest(CatQuestManager.Get.GetQuestData("quest_location_1_100"));
-				session.Game.Key(KeyCode.Space);
-				for (int i = 0; i < 10 && LocationManager.Get.LocationNumber < 2; i++)
-				{
-					session.Game.Click("Kill current enemy");
-					session.Game.Wait(0.5);
-				}
-				session.Game.Key(KeyCode.Space);
+				ToTheBlimpCatsLocation(session);
 
 				// blimp cats until one offers the damage boost: its entry is taken, the other blimps' first one
 				string entry = null;
 				double before = 0;
 				for (int blimp = 0; blimp < 15 && entry == null; blimp++)
 				{
-					for (int i = 0; i < 5 && !GlobalUI.Get.IsCombatScreenInFocus; i++)
-					{
-						session.Game.Click("OkayButton");
-						session.Game.Wait(0.5);
-					}
+					OkayWhatCoversTheArena(session);
 					KoEvents.DispatchEvent(PanelPIR.DEBUG_SPAWN_BLIMP_CAT);
 					Assert.True(session.WaitFor(() => session.Game.Click("BlimpCat") == null, 10));
 					for (int i = 0; i < 9; i++) session.Game.Click("BlimpCat");
