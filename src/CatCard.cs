@@ -958,7 +958,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener {
                 {
                     title = CatLocalizationManager.Get.Translate("required_cat_title");
                     desc = CatLocalizationManager.Get.Translate("required_cat_desc");
-                    KoSingletonManager<GlobalUI>.Get.FullscreenUI.SpawnEntityType<PopupSimpleOkay>(protoID, title, desc);
+                    KoSingletonManager<GlobalUI>.Get.FullscreenUI.Spawn("ui_popup_simple_okay", title, desc);
                 }
 
                 KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs(0);
