@@ -10,7 +10,9 @@ public class CatCardClickInterpreter : KoBaseMonoBehaviour, IPointerDownHandler,
     }
 
     public bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera) {
-        KoEvents.DispatchEvent(CAT_CARD_CLICKED);
+        if (Input.GetMouseButtonDown(0)) {
+            KoEvents.DispatchEvent(CAT_CARD_CLICKED);
+        }
 
         return false;
     }
