@@ -143,7 +143,6 @@ public class CatLocalizationManager : KoLocalizationManager
 
     public override string GetSystemLanguage()
     {
-        if (stringTable != null)
         {
             string result = string.Empty;
             switch (Application.systemLanguage)
