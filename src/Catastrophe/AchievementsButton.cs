@@ -22,7 +22,18 @@ namespace Catastrophe
         {
             if (!Social.localUser.authenticated)
             {
-                Social.localUser.Authenticate(success => KoLogger.Log(string.Format("[AchievementsButton] Sign-in: {0}", success)));
+                Social.localUser.Authenticate(success =>
+                {
+                    KoLogger.Log(string.Format("[AchievementsButton] Sign-in: {0}", success));
+                    if (success)
+                    {
+                        Social.ShowAchievementsUI();
+                    }
+                });
+            }
+            else
+            {
+                Social.ShowAchievementsUI();
             }
         }
     }

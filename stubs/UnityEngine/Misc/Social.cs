@@ -18,10 +18,13 @@ namespace UnityEngine
 
 		public static ILocalUser localUser { get { return Active.localUser; } }
 
+		public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
+
 		sealed class NotSignedInPlatform : ISocialPlatform
 		{
 			readonly NotSignedInUser m_User = new NotSignedInUser();
 			public ILocalUser localUser { get { return m_User; } }
+			public void ShowAchievementsUI() { Debug.Log("Social: no achievements screen; the player is not signed in"); }
 		}
 
 		sealed class NotSignedInUser : ILocalUser
@@ -52,5 +55,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface ISocialPlatform
 	{
 		ILocalUser localUser { get; }
+		void ShowAchievementsUI();
 	}
 }
