@@ -42,9 +42,9 @@ namespace Catastrophe
                 excludedCats.Add(new int[] { 82, 83 });		// Sushi Chef & Naruto
                 excludedCats.Add(new int[] { 84, 199 });	// not done yet
                 excludedCats.Add(new int[] { 209, 299 });   // not done yet
-                excludedCats.Add(new int[] { 302, 302 });	// Hel		
-                excludedCats.Add(new int[] { 303, 303 });	// Loki		
-                excludedCats.Add(new int[] { 304, 304 });	// Mani		
+                excludedCats.Add(new int[] { 300, 300 });	// Hel		
+                excludedCats.Add(new int[] { 301, 301 });	// Loki		
+                excludedCats.Add(new int[] { 302, 302 });	// Mani		
                 excludedCats.Add(new int[] { 306, 306 });	// Mimir		
                 excludedCats.Add(new int[] { 309, 309 });	// Bragi		
                 excludedCats.Add(new int[] { 310, 310 });	// Sif		
