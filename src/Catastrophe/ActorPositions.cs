@@ -38,7 +38,7 @@ namespace Catastrophe
             Vector3 v = circle2 - circle1;
             float d = v.magnitude;
 
-            if( d < ( radius1 + radius2 ) )
+            if( d < ( radius1 + radius2 ) && d > Mathf.Abs( radius1 - radius2 ) )
             {
                 float a = ( ( d * d ) - ( radius2 * radius2 ) + ( radius1 * radius1 ) ) / ( 2.0f * d );
                 float h = Mathf.Sqrt( ( radius1 * radius1 ) - ( a * a ) );
@@ -275,8 +275,8 @@ namespace Catastrophe
                                 {
                                     List<Vector3> poiList = CalcIntersectionPoints( collidingCentreList[ 0 ], collidingRadList[ 0 ], collidingRectList[ 0 ] );
                                     Vector3 ipoint1 = retPos;
-                                    float d1 = ( ipoint1 - poiList[ 0 ] ).sqrMagnitude;
-                                    for( int i = 1 ; i < poiList.Count ; i++ )
+                                    float d1 = float.MaxValue;
+                                    for( int i = 0 ; i < poiList.Count ; i++ )
                                     {
                                         float d2 = ( ipoint1 - poiList[ i ] ).sqrMagnitude;
                                         if( d2 < d1 )
@@ -294,7 +294,10 @@ namespace Catastrophe
                             else if( collidingCentreList.Count > 1 )
                             {
                                 List<Vector3> poiList = CalcIntersectionPoints( collidingCentreList, collidingRadList );
-                                retPos = poiList[ 0 ];
+                                if( poiList.Count > 0 )
+                                {
+                                    retPos = poiList[ 0 ];
+                                }
 
                             } // else if
                             else
@@ -324,7 +327,10 @@ namespace Catastrophe
                     else if( collidingCentreList.Count > 1 )
                     {
                         List<Vector3> poiList = CalcIntersectionPoints( collidingCentreList, collidingRadList );
-                        retPos = poiList[ 0 ];
+                        if( poiList.Count > 0 )
+                        {
+                            retPos = poiList[ 0 ];
+                        }
                     
                     } // else if
                     else
