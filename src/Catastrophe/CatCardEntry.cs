@@ -1036,8 +1036,9 @@ namespace Catastrophe
 
                     if (i > 1)
                     {
-                        numGained[i - 2]-=2;
-                        totalCatsGained-=2;
+                        int usedGained = Math.Min(2, numGained[i - 2]);
+                        numGained[i - 2] -= usedGained;
+                        totalCatsGained -= usedGained;
                     }
 
                     KoEvents.DispatchEvent("INCREMENT_STAT", "CATS_MERGED", 1d);
@@ -1193,6 +1194,15 @@ namespace Catastrophe
                 {
                     catUI = controller.catUI;
                 }
+                else if (controller.Instance != null
+                    && KoSingletonManager<MainGameBehaviour>.Get.mMainGame.FindTicker(controller.Instance) != null)
+                {
+                    catUI = KoSingletonManager<MainGameBehaviour>.Get.mMainGame.FindTicker(controller.Instance).GetUI();
+                }
+                else
+                {
+                    catUI = null;
+                }
 				CreateCatCard();
 				HideClose(false);
 			}
@@ -1207,6 +1217,15 @@ namespace Catastrophe
                 if (controller.catUI != null)
                 {
                     catUI = controller.catUI;
+                }
+                else if (controller.Instance != null
+                    && KoSingletonManager<MainGameBehaviour>.Get.mMainGame.FindTicker(controller.Instance) != null)
+                {
+                    catUI = KoSingletonManager<MainGameBehaviour>.Get.mMainGame.FindTicker(controller.Instance).GetUI();
+                }
+                else
+                {
+                    catUI = null;
                 }
 				CreateCatCard();
 				HideClose(false);
