@@ -152,7 +152,8 @@ namespace Catastrophe
 		public void Activate(bool enable){
 			transform.GetChild(0).gameObject.SetActive(enable);
 			
-			SetUpPanel ();
+			if (enable)
+				SetUpPanel ();
 		}
 
 		private void CreateEntry(ICatEntry catEntry) {
