@@ -113,9 +113,7 @@ namespace Catastrophe
 			{
 				if (IsAlive)
 				{
-					Modifier damageTaken = GetCachedModifier("Health").GetValue();
-					damageTaken.Flat += this.DamageReceived;
-					double result = damageTaken.Result;
+					double result = this.DamageReceived;
 					return Math.Max(0, TotalHealth - result);
 				}
 				else
