@@ -353,6 +353,7 @@ namespace Catastrophe
             if (promoteRoot.activeSelf)
             {
                 SwitchPanels(false);
+                ClearCatabase();
             }
             for (int i = 0; i < filterButtons.Length; i++)
             {
@@ -365,6 +366,7 @@ namespace Catastrophe
             MainGameBehaviour.Get.mMainGame.isPlayerInMerge = false;
             shopButton.SetActive(true);
             ClearCatabase();
+            sortList.Clear();
             LastViewedSorting = (int)ListSortType.Normal;
 
             List<CatInstance> allActors = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
@@ -1565,7 +1567,7 @@ namespace Catastrophe
                         {
                             ReleaseCatabaseEntryToPool(catabaseEntries[i]);
                             catabaseEntries.RemoveAt(i);
-                            if (PlayerInfo.Get.favoriteCats.Count == 0)
+                            if (sortEntries[0].container.transform.childCount == 0)
                             {
                                 sortEntries[0].gameObject.SetActive(false);
                             }
@@ -2324,10 +2326,13 @@ namespace Catastrophe
 
 			bool merge = false;
 			int[] allCatCounts = new int[5];
-			for (int i = 1; i <= level && i < 5; i++)
+			for (int i = 1; i <= level; i++)
 			{
 				allCatCounts[i - 1] += PlayerInfo.Get.GetCatCount(data.actorID, false, true, i);
-				allCatCounts[i] += allCatCounts[i - 1] / 2;
+				if (i < 5)
+				{
+					allCatCounts[i] += allCatCounts[i - 1] / 2;
+				}
 			}
 			allCatCounts[level - 1] -= PlayerInfo.Get.GetCatCount(data.actorID, false, true, level);
 			if (allCatCounts[level - 1] > 0 && level != 1)//Because of the way this is written the first check is false
