@@ -128,6 +128,7 @@ namespace Catastrophe
                 stackIndexList = new List<int>{ 1, 3 };
             }
 
+            numExplosions = Math.Min( numExplosions, stackIndexList.Count );
             double goldPerStack = goldResult / numExplosions;
             for( int i = 0; i < numExplosions; ++i )
             {
