@@ -57,7 +57,7 @@ namespace Catastrophe
             mTime = 0;
             mCurrActionID = action;
 
-            if (!mActionTriggerTimes.TryGetValue(mCurrActionID, out mTimeTriggers))
+            if (!mActionTriggerTimes.TryGetValue(mCurrActionID, out mTimeTriggers) || mTimeTriggers.Count == 0)
             {
                 if (animsAreReady && !mHasReportedNoTimeTriggers)
                 {
@@ -177,7 +177,7 @@ namespace Catastrophe
             if (mCurrActionID != ActionID.None)
             {
                 mTime += deltaTime;
-                if (mTimeTriggers == null)
+                if (mTimeTriggers == null || mTimeTriggers.Count == 0)
                 {
                     if (!mHasReportedNoTimeTriggers)
                     {
