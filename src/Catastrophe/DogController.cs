@@ -58,7 +58,7 @@ namespace Catastrophe
 		{
 			base.Start();
 			mNormalRecoilTimer = 0f;
-			mNumTriggers = new Dictionary<ActionID, int>();
+			mNumTriggers = mNumTriggers ?? new Dictionary<ActionID, int>();
 			if (mCurrPos == 0)
 			{
 				mCurrPos = ActorPosition.OffScreen;
@@ -412,7 +412,7 @@ namespace Catastrophe
 		public void MoveDogInstance(Transform newTrans, string sortingLayerName, int sortingWithinLayer)
 		{
 			UITools.SetSpriteLayer(mDogInstance, sortingLayerName, sortingWithinLayer);
-			mDogInstance.transform.localScale = Vector3.zero;
+			mDogInstance.transform.localScale = Vector3.one * mCombinedDogScale;
 			mDogInstance.transform.localPosition = Vector3.zero;
 		}
 
