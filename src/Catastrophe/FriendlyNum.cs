@@ -18,8 +18,9 @@ namespace Catastrophe
 
         public FriendlyNum(double val, bool longFormat)
         {
-            mCachedValue = val;
+            mCachedValue = double.NaN;
             mLongFormat = longFormat;
+            CacheString(val);
         }
 
         public bool IsCached(double val)
