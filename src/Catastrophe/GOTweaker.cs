@@ -741,7 +741,11 @@ namespace Catastrophe
 		/// <summary>Clears the position tweens of the id and puts the object at the position.</summary>
 		public static void SetPos(GameObject go, Vector3 position, bool local, uint id = 0)
 		{
-			ClearAllTweaksWithID(go, id);
+			GOTweaker tweaker;
+			if (sTweakers.TryGetValue(go, out tweaker))
+			{
+				tweaker.mTweens.RemoveAll(tween => tween.id == id && (tween is GOTweakerMove || tween is GOTweakerOscillate));
+			}
 			SetPosition(go, position, local);
 		}
 
