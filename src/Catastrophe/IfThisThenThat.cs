@@ -51,8 +51,12 @@ namespace Catastrophe
                     rule.action();
                     if (rule.mode == RunMode.RunOnce)
                     {
-                        mRules.RemoveAt(i);
-                        i--;
+                        int index = mRules.IndexOf(rule);
+                        if (index >= 0)
+                        {
+                            mRules.RemoveAt(index);
+                            if (index <= i) i--;
+                        }
                         continue;
                     }
                 }
