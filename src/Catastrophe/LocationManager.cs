@@ -368,7 +368,7 @@ namespace Catastrophe
 				Debug.LogErrorFormat("[LocationManager] GetLocationsWaveData: Invalid offset {0}", locationOffset);
 			} else if (wave == null) {
 				int locationRound = PlayerInfo.Get.currentQuestInstance != null ? PlayerInfo.Get.currentQuestInstance.timesCompleted : 0;
-				wave = ConstructWaveData(LocationNumber, locationRound);
+				wave = ConstructWaveData(LocationNumber + locationOffset, locationRound + 1);
 			}
 			
 			return wave;
