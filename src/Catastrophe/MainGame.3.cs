@@ -548,7 +548,7 @@ namespace Catastrophe {
                         for (int index = 0; index < CurrentEnemyGroup.enemies.Count; ++index)
                         {
                             EnemyInstance enemy = CurrentEnemyGroup.enemies[index];
-                            if (CurrentWave.doMinionsRespawn && CurrentEnemyGroup.BossHealthRemaining <= 0.0 && CurrentEnemyGroup.TotalBossHealth > 0.0)
+                            if (enemy != null && CurrentWave.doMinionsRespawn && CurrentEnemyGroup.BossHealthRemaining <= 0.0 && CurrentEnemyGroup.TotalBossHealth > 0.0)
                                 enemy.damageReceived = enemy.TotalHealth;
                             if (enemy != null && !enemy.hasPerformedDeathActions && !enemy.IsAlive)
                             {
