@@ -256,6 +256,8 @@ namespace Catastrophe
 				else
 				{
 					KoLogger.Log("No conflict detected");
+					PlayerInfo.Get.SetPause(false, this.GetType().Name);
+					CatSerializationManager.Get.SaveLock.Unlock(saveLock);
 				}
 			}
 			else
