@@ -90,7 +90,8 @@ namespace Catastrophe
 			// close the popouts before switching panels
 			KoEvents.DispatchEvent(CLOSE_POPOUTS);
 			SetPanelActive(panelIndex, mPanelIndex, false);
-			mPanelIndex = panelIndex;
+			if (!KoSingletonManager<GlobalUI>.Get.IsUIDisabled)
+				mPanelIndex = panelIndex;
 		}
 		
 		private void SetPanelActive(int index, int oldIndex, bool allowDisabledUI)
