@@ -50,7 +50,7 @@ namespace Catastrophe
 
         private void Update()
         {
-            if (mPlatformInstance && mPlatformInstance.activeSelf != mIsActive)
+            if (mPlatformInstance && mPlatformInstance.activeSelf != mIsActive && mCurrPos != ActorPosition.OffScreen)
             {
                 Debug.LogWarningFormat("{0}{1} was active={2} when it should be {3}. Fixing", name, name, mPlatformInstance.activeSelf, mIsActive);
                 mPlatformInstance.SetActive(mIsActive);
@@ -257,6 +257,7 @@ namespace Catastrophe
                             this.gameObject.transform.SetParent(mInitTrans, false);
                             this.gameObject.transform.localPosition = Vector3.zero;
 
+                            if (mPlatformInstance != null) UnityEngine.Object.Destroy(mPlatformInstance);
                             GameObject catView1 = UIPopulator.AddAtPosition<ICatUI, PlatformController>(toInstantiate, this.gameObject.transform, mInitTrans.position, false, out catView);
                             int sortingWithinLayer = 0;
                             mSortingLayerName = CatPosLookup.GetString(actorPos);
@@ -274,6 +275,7 @@ namespace Catastrophe
                 {
                     GOTweaker.GrowScale(mPlatformInstance, mPlatformInstance.transform.localScale, mPlatformInstance.transform.localScale * 0.02f, 0.7f);
                     GOTweaker.SetActiveInSeconds(mPlatformInstance, 2.0f, false);
+                    mIsActive = false;
                 }
                 else
                 {
