@@ -35,7 +35,7 @@ namespace Catastrophe {
           }
           if (reward.Quantity > 1 && !double.IsNaN(reward.Quantity)) {
             labelValue = CatLocalizationManager.Get.FormatNumber(reward.Quantity, "N0");
-          } else {
+          } else if (data != null) {
             labelValue = CatLocalizationManager.Get.Translate(data.name);
           }
 
