@@ -52,7 +52,7 @@ namespace Catastrophe
             GameObject newSelf = null;
             GameObject catCage = null;
 
-            if (_instance == null)
+            if (_instance == null || _instance.mCatGO != null)
             {
                 newSelf = Instantiate(CatPrefabLoader.Get.LoadPrefabDirect(PrefabID.RewardCage)) as GameObject;
                 newSelf.AddComponent<RewardCage>();
