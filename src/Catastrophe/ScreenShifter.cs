@@ -35,6 +35,7 @@ namespace Catastrophe
 
         float mEndPos = 0.0f;
         float mStartPos = 0.0f;
+        bool mShrinking = false;
 
 
         float mStartExtent;
@@ -119,6 +120,7 @@ namespace Catastrophe
             float time = 0.22f;
 
             mAnimTimer = time;
+            mShrinking = false;
             mOldPosDef = posDef;
 
             mLastPosName = posDef.EventName;
@@ -151,7 +153,13 @@ namespace Catastrophe
 
                 float curMax = mStartExtent + (mEndExtent - mStartExtent) * curRatio;
 
-                if (curMax <= positions[1].extent)
+                if (mShrinking)
+                {
+                    RectTransform rt = (transform as RectTransform);
+
+                    rt.offsetMax = new Vector2(mStartPos + (mEndPos - mStartPos) * curRatio, rt.offsetMax.y);
+                }
+                else if (curMax <= positions[1].extent)
                 {
                     float ratio = Mathf.Clamp01((curMax - positions[0].extent) / (positions[1].extent - positions[0].extent));
 
@@ -187,7 +195,7 @@ namespace Catastrophe
                     rt.offsetMin = new Vector2(minValue, rt.offsetMin.y);
                 }
 
-                if (mAnimTimer == 0.0f && this == _last && !string.IsNullOrEmpty(mLastPosName))
+                if (!mShrinking && mAnimTimer == 0.0f && this == _last && !string.IsNullOrEmpty(mLastPosName))
                 {
                     KoEvents.DispatchEvent(SCREEN_FINISHED_MOVING, mLastPosName);
                 }
@@ -202,6 +210,7 @@ namespace Catastrophe
 
             mStartPos = rt.offsetMax.x;
             mEndPos = posX;
+            mShrinking = true;
 
 
             Logger.Info(string.Format("'{0}' shrinking from <b>{1} to {2}</b>", rt.name, mStartPos, mEndPos));
