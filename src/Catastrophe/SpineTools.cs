@@ -164,7 +164,7 @@ namespace Catastrophe
 					}
 				}
 				//we set the default mixing above, but we MUST overwrite it this way or else it's ignored
-				skelAnim.state.SetAnimation(0, animStr, loop);
+				Spine.TrackEntry newEntry = skelAnim.state.SetAnimation(0, animStr, loop);
 
 				//if not looping, queue up the followup anim and set up a callback for when the animation ends
 				if (!loop)
@@ -179,7 +179,7 @@ namespace Catastrophe
 
 					if (endOfAnimFunc != null)
 					{
-						skelAnim.state.End += endOfAnimFunc;
+						newEntry.End += endOfAnimFunc;
 					}
 				}
 			}
@@ -206,7 +206,7 @@ namespace Catastrophe
                     }
                 }
                 //we set the default mixing above, but we MUST overwrite it this way or else it's ignored
-                skelAnim.state.SetAnimation(0, animStr, loop);
+                Spine.TrackEntry newEntry = skelAnim.state.SetAnimation(0, animStr, loop);
 
                 //if not looping, queue up the followup anim and set up a callback for when the animation ends
                 if (!loop)
@@ -221,7 +221,7 @@ namespace Catastrophe
 
                     if (endOfAnimFunc != null)
                     {
-                        skelAnim.state.End += endOfAnimFunc;
+                        newEntry.End += endOfAnimFunc;
                     }
                 }
             }

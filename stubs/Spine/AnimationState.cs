@@ -1,4 +1,4 @@
-// Stand-in for spine-csharp's AnimationState and TrackEntry (the 3.0-era runtime): it keeps the current entry and the queued ones per track and, as time advances, fires Start when an entry starts, Event when its time passes an event of its animation, Complete each time it reaches its duration (loops repeat) and End when it is replaced or, not looping and with nothing queued, when it reaches its end and the track empties.
+// Stand-in for spine-csharp's AnimationState and TrackEntry (the 3.0-era runtime): it keeps the current entry and the queued ones per track and, as time advances, fires Start when an entry starts, Event when its time passes an event of its animation, Complete each time it reaches its duration (loops repeat) and End (on the state and on the entry) when it is replaced or, not looping and with nothing queued, when it reaches its end and the track empties.
 using System;
 using System.Collections.Generic;
 
@@ -10,6 +10,16 @@ namespace Spine
         internal bool loop;
         internal float delay, time, lastTime = -1f, endTime;
         internal TrackEntry next;
+
+        public event AnimationState.StartEndDelegate End;
+
+        internal void OnEnd(AnimationState state, int trackIndex)
+        {
+            if (End != null)
+            {
+                End(state, trackIndex);
+            }
+        }
 
         public Animation Animation
         {
@@ -143,6 +153,7 @@ namespace Spine
                 else if (!current.loop && current.time >= endTime)
                 {
                     tracks[i] = null;
+                    current.OnEnd(this, i);
                     if (End != null)
                     {
                         End(this, i);
@@ -166,6 +177,10 @@ namespace Spine
 
             TrackEntry current = tracks[trackIndex];
             tracks[trackIndex] = entry;
+            if (current != null)
+            {
+                current.OnEnd(this, trackIndex);
+            }
             if (current != null && End != null)
             {
                 End(this, trackIndex);
