@@ -27,6 +27,12 @@ namespace Catastrophe {
     }
 
     public void Refresh() {
+      foreach (StatEntry oldEntry in entries) {
+        if (oldEntry) {
+          GameObject.Destroy(oldEntry.gameObject);
+        }
+      }
+      entries.Clear();
       Dictionary<PopupStats.RosterStats, double> data = PlayerInfo.Get.RosterStats(rosterType);
       int index = 0;
       foreach (var stat in data.Keys) {
