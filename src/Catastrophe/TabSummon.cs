@@ -87,7 +87,7 @@ namespace Catastrophe
 
         private bool didSummon = false;
         ShopGachaBoxEntry currentItem;
-        Dictionary<string, string> mReplacementTable;
+        Dictionary<string, string> mReplacementTable = new Dictionary<string, string>();
         Dictionary<string, double> mScalerTable;
 
         public override void OnInitialize(object[] args)
@@ -171,7 +171,7 @@ namespace Catastrophe
                 soldOutBoxes[i].transform.SetAsLastSibling();
             }
             yield return null;
-            if(!CatDialogueManager.Get.IsDialogueRunning)
+            if(!CatDialogueManager.Get.IsDialogueRunning && preSelectedBox)
             {
                 boxSelectionScrollRect.VerticalCenterOnObject(preSelectedBox.transform, ScrollRectJustification.TOP);
             }
@@ -731,7 +731,7 @@ namespace Catastrophe
         }
         public void ClearInfo()
         {
-            if (Cats.Count > 0)
+            if (Cats.Count > 0 || catEntries.Count > 0)
             {
                 for (int i = 0; i < catEntries.Count;)
                 {
