@@ -94,6 +94,11 @@ namespace Catastrophe
         {
             var endOfFrame = new WaitForEndOfFrame();
 
+            if (this.CalculateDamage() > 0 && !this.isActive && this.TapAnimation == null)
+            {
+                while (this._tapAnimation == null) yield return endOfFrame;
+            }
+
             if (this.CalculateDamage() > 0 && !this.isActive && this.TapAnimation != null)
             {
                 this.TapAnimation.gameObject.SetActive(true);
