@@ -646,6 +646,8 @@ namespace Catastrophe
 		
 		private Dictionary<int, bool>	shouldRefreshCache 				= new Dictionary<int, bool>();
 		
+		private Dictionary<string, bool>	cachedRandomBuffToggles		= new Dictionary<string, bool>();
+		
 		public bool HasAutoCritClicker
 		{
 			get
@@ -3227,9 +3229,9 @@ namespace Catastrophe
 			int numLevelsToAdvance = mCappedUpgradeScalar[scaleMode];
 			
 			double totalCost = 0;
-			for(int i = 0; i < numLevelsToAdvance - 1; i++)
+			for(int i = 0; i < numLevelsToAdvance; i++)
 			{
-				totalCost += GetUpgradeCostAtLevel(i + Level + 1);
+				totalCost += GetUpgradeCostAtLevel(i + Level);
 			}
 
 			for (int i = 0; i < mTickerSave.catInstance.data.bonuses.Count; i++)
@@ -4020,11 +4022,18 @@ namespace Catastrophe
 			
 			if(!shouldRefreshCache.ContainsKey(5) || shouldRefreshCache[5])
 			{
-				cachedToggleResults[5] = ModifierManager.Get.GetToggle(boostID, mTickerSave.catInstance.guid.ToString());
+				cachedRandomBuffToggles.Clear();
 				shouldRefreshCache[5] = false;
 			}
 			
-			if(cachedToggleResults[5])
+			bool toggle;
+			if(!cachedRandomBuffToggles.TryGetValue(boostID, out toggle))
+			{
+				toggle = ModifierManager.Get.GetToggle(boostID, mTickerSave.catInstance.guid.ToString());
+				cachedRandomBuffToggles[boostID] = toggle;
+			}
+			
+			if(toggle)
 			{
 				return true;
 			}
