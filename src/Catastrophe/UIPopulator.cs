@@ -23,7 +23,7 @@ namespace Catastrophe
         public int numVisibleSlots = 6;
         public bool deactivateOffscreenItems = true;
 
-        public static int mEnemyIDOverride = (0);
+        public static int mEnemyIDOverride = (-1);
 
         private List<GameObject>[] mItemLists;
         List<IWidgetContainerUI> mContainers;
