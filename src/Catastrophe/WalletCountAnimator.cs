@@ -283,6 +283,9 @@ namespace Catastrophe
 			double actualWalletAmount = 0;
 			switch (walletType)
 			{
+				case CurrencyType.Soft:
+					actualWalletAmount = KoSingletonManager<PlayerInfo>.Get.SoftCurrency;
+					break;
 				case CurrencyType.Hard:
 					actualWalletAmount = KoSingletonManager<PlayerInfo>.Get.HardCurrency;
 					break;
