@@ -36,6 +36,8 @@ public class CreateBlurredTexture : MonoBehaviour {
 		image.ReadPixels (new Rect(0, 0, width, height), 0, 0);
 		image.Apply();
 		RenderTexture.active = null;
+		activeRenderTexture.Release();
+		Object.Destroy(activeRenderTexture);
 		return image;
 	}
 	

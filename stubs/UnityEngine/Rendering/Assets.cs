@@ -40,6 +40,8 @@ namespace UnityEngine
 		public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; }
 
 		public static RenderTexture active { get; set; }
+
+		public void Release() { }
 	}
 
 	public sealed class Sprite : Object
