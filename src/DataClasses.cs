@@ -293,7 +293,7 @@ public class EnemyInstance : IDamager, IEventListener
 										if (mDamageDealer != null)
 												mDamageDealer.Update (deltaTime);
 								}
-								else {
+								else if (HealthRemaining <= 0) {
 										mDamageDealer = null;
 								}
 						}
@@ -341,7 +341,7 @@ public class EnemyInstance : IDamager, IEventListener
 
 				switch (preferredTarget) {
 				case PreferredTarget.AllAlive:
-						tickers.AddRange (allTickers);
+						tickers.AddRange (allTickers.Where (t => !t.IsDead));
 						break;
 
 				case PreferredTarget.ClosestFront:
@@ -915,6 +915,8 @@ public class GachaBoxData
 						return;
 
 				int timeInRotation = ((int)(DateTime.Now - new DateTime ()).TotalDays % (totalDaysAvailable));
+				if (timeInRotation == 0)
+						timeInRotation = totalDaysAvailable;
 				for (int i = 0; i < this.sources.Count; ++i)
 				{
 						var currentEntry = this.sources [i];
@@ -950,6 +952,9 @@ public class GachaBoxData
 								}
 						}
 				}
+
+				if (totalDaysAvailable <= 0)
+						return TimeSpan.Zero;
 
 				int timeInRotation = ((int)(DateTime.Now - new DateTime ()).TotalDays % (totalDaysAvailable));
 				int daysLeft = 0;
