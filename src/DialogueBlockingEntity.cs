@@ -188,7 +188,7 @@ public class DialogueBlockingEntity : KoDialoguePanelBase {
 	}
 
 	private void ReparentCloseButton() {
-		if( closeButton.transform.parent != transform ) {
+		if( closeButton != null && closeButton.transform.parent != transform ) {
 			closeButton.transform.SetParent( transform, true );
 			closeButton.transform.SetSiblingIndex( 1 );
 		}
@@ -282,7 +282,7 @@ public class DialogueBlockingEntity : KoDialoguePanelBase {
 			canvas.sortingLayerID = SortingLayer.NameToID("TutorialLayer");
 			canvas.sortingOrder = 2;
 
-			if( finger.GetComponent<Canvas>() == null ) {
+			if( finger != null && finger.GetComponent<Canvas>() == null ) {
 				Canvas fingerCanvas = finger.AddComponent<Canvas>();
 				fingerCanvas.overrideSorting = true;
 				fingerCanvas.sortingLayerID = SortingLayer.NameToID("TutorialLayer");
