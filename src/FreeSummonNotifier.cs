@@ -60,7 +60,7 @@ public class FreeSummonNotifier : KoBaseMonoBehaviour, IEventListener
                     break;
                 }
 
-                this.gameObject.SetActive(false);
+                RefreshNotifier();
             }
         }
     }
