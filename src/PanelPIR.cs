@@ -415,10 +415,10 @@ public class PanelPIR : UIPanelBase, IEventListener
             switch (rewardAfter.rewardType)
             {
                 case PIRType.Currency:
-                    GiveCurrency(rewardAfter, passedAd, adAttempted);
+                    GiveCurrency(rewardAfter, passedAd, doubled);
                     break;
                 case PIRType.Ability:
-                    GiveAbility(rewardAfter, adAttempted);
+                    GiveAbility(rewardAfter, doubled);
                     break;
                 default:
                     Debug.LogErrorFormat("[PanelPir] GiveReward: Unknown PIR type \"{0}\"", rewardAfter.rewardType);
@@ -433,10 +433,10 @@ public class PanelPIR : UIPanelBase, IEventListener
             switch (rewardAfter.rewardType)
             {
                 case PIRType.Currency:
-                    GiveCurrency(rewardAfter, passedAd, adAttempted);
+                    GiveCurrency(rewardAfter, passedAd, doubled);
                     break;
                 case PIRType.Ability:
-                    GiveAbility(rewardAfter, adAttempted);
+                    GiveAbility(rewardAfter, doubled);
                     break;
                 default:
                     Debug.LogErrorFormat("[PanelPir] GiveReward: Unknown PIR type \"{0}\"", rewardAfter.rewardType);
