@@ -565,7 +565,7 @@ public class PopupCatInfoCard : UIPopupBase
 
         for (int i = 0; i < buffs.Count; i++)
         {
-            amount = buffs[i].GetBuffValueByStars(stars, 0);
+            amount = buffs[i].GetBuffValueByStars(Mathf.Max(catEntry.NumberOfBoostedStars, 1), 0);
             CatLocalizationManager.AddAmountReplacements(amount, ref targetArg, "buff" + i + "Amount", "absBuff" + i + "Amount", "buff" + i + "CompAmount", "absBuff" + i + "CompAmount");
         }
 
