@@ -382,7 +382,7 @@ public class PopupQuestInfo : UIPopupBase
 				HashSet<string> scales = new HashSet<string>();
 
 				TimeSpan remains = Data.timeWindow.GetCurrentPeriodEnd( DateTime.Now ) - DateTime.Now;
-				text[ "days" ] = remains.TotalDays.ToString( "0" );
+				text[ "days" ] = remains.Days.ToString();
 				text[ "hours" ] = remains.Hours.ToString( "D2" );
 				text[ "min" ] = remains.Minutes.ToString( "D2" );
 
