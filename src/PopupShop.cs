@@ -95,7 +95,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
             activeTab = tab;
         }
 
-        bool[] shopCategoryPresent = new bool[tabEntries.Count];
+        bool[] shopCategoryPresent = new bool[Math.Max(tabEntries.Count, TAB_EVENT + 1)];
         for (int i = 0; i < categories.Count; i++) {
             ShopCategoryEntry category = categories[i];
             category.Initialize(this);
@@ -134,7 +134,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
             }
         }
 
-        for (int i = 0; i < shopCategoryPresent.Length; i++) {
+        for (int i = 0; i < tabEntries.Count; i++) {
             if (shopCategoryPresent[i] == false) {
                 tabEntries[i].gameObject.SetActive(false);
             }
@@ -182,20 +182,20 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
 								itemData.category == ShopCategory.Rainbow ||
 								itemData.category == ShopCategory.ShopNoCategory)
 							{
-								tabEntries[TAB_SPECIAL].Notify();
+								if (TAB_SPECIAL < tabEntries.Count) tabEntries[TAB_SPECIAL].Notify();
 							}
 							else if (itemData.category == ShopCategory.PrestigeCats ||
 									 itemData.category == ShopCategory.PrestigeBuffs)
 							{
-								tabEntries[2].Notify();
+								if (2 < tabEntries.Count) tabEntries[2].Notify();
 							}
 							else if (itemData.category == ShopCategory.MediaCats)
 							{
-								tabEntries[3].Notify();
+								if (3 < tabEntries.Count) tabEntries[3].Notify();
 							}
 							else if (itemData.category == ShopCategory.EventGeneral)
 							{
-								tabEntries[TAB_EVENT].Notify();
+								if (TAB_EVENT < tabEntries.Count) tabEntries[TAB_EVENT].Notify();
 							}
 						}
 					}
@@ -248,7 +248,8 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
     }
 
     public void SetActiveTab(TabEntry tabEntry) {
-        KoEvents.DispatchEvent("TabChange", new object[]{tabEntry.name, tabEntries[activeTab].name});
+        string previousTabName = (activeTab >= 0 && activeTab < tabEntries.Count) ? tabEntries[activeTab].name : string.Empty;
+        KoEvents.DispatchEvent("TabChange", new object[]{tabEntry.name, previousTabName});
 
         for (int i = 0; i < tabEntries.Count; i++) {
             TabEntry currentTab = tabEntries[i];
@@ -428,6 +429,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
 
             if (waitHandle != null) {
                 waitHandle.Entity.Close();
+                waitHandle = null;
             }
 
 
