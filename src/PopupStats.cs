@@ -284,7 +284,8 @@ public class PopupStats : UIPopupBase
 		stats.Add(_stat);
 
 		// last time prestiged
-		mReplacementTable["hour"] = MathTools.CreateFriendlyNumString(KoSingletonManager<PlayerInfo>.Get.lastTimePrestiged.Hour);
+		DateTime lastTimePrestiged = KoSingletonManager<PlayerInfo>.Get.lastTimePrestiged;
+		mReplacementTable["hour"] = MathTools.CreateFriendlyNumString(lastTimePrestiged == default(DateTime) ? 0 : (MainGame.GameNow - lastTimePrestiged).TotalHours);
 		_stat.title = CatLocalizationManager.Get.Translate("time_since_prestige_title");
 		_stat.current = string.Empty;
 		_stat.highest = CatLocalizationManager.Get.Translate("stats_time_since_prestige", mReplacementTable);
