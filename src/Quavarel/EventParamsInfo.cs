@@ -28,7 +28,7 @@ namespace Quavarel
             guid = Guid.NewGuid();
             timestamp = default(DateTime);
 
-            formattedEventName = unformattedEventName = eventName;
+            formattedEventNameInternal = unformattedEventNameInternal = eventName;
             unnamedParameters = null;
             namedParameters = null;
         }
