@@ -272,7 +272,7 @@ namespace Quavarel
                 Texture2D downloadedTexture = KoSingletonManager<KoSideloadingCache>.Get.GetTexture(spriteName);
                 if (downloadedTexture)
                 {
-                    output = Sprite.Create(downloadedTexture, new Rect(0f, 0f, downloadedTexture.width, downloadedTexture.height), new Vector2(downloadedTexture.width / 2, downloadedTexture.height / 2));
+                    output = Sprite.Create(downloadedTexture, new Rect(0f, 0f, downloadedTexture.width, downloadedTexture.height), new Vector2(0.5f, 0.5f));
                 }
             }
             #endif
@@ -377,6 +377,17 @@ namespace Quavarel
                         file.creationTime = entry.DateTime;
                         file.size = entry.Size;
 
+                        if (file.size < 0)
+                        {
+                            using (MemoryStream ms = new MemoryStream())
+                            {
+                                zis.CopyTo(ms);
+                                file.data = ms.ToArray();
+                            }
+                            file.size = file.data.Length;
+                        }
+                        else
+                        {
                         file.data = new byte[file.size];
 
                         int offset = 0;
@@ -387,6 +398,7 @@ namespace Quavarel
                             readed = zis.Read(file.data, offset, toRead);
                             offset += readed;
                         } while (readed > 0);
+                        }
 
                         try
                         {
@@ -412,7 +424,7 @@ namespace Quavarel
             Sprite output = null;
             if (texture2D != null)
             {
-                output = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(texture2D.width / 2, texture2D.height / 2));
+                output = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
             }
 
             return output;
