@@ -110,7 +110,8 @@ namespace Quavarel
                         bool result2 = true;
                         if (this.Awarder != null)
                         {
-                            for (int i = 0; i < data.rewards.Count && result2 != false; ++i)
+                            int i;
+                            for (i = 0; i < data.rewards.Count && result2 != false; ++i)
                             {
                                 result2 = this.Awarder.Award(data.rewards[i]);
                             }
@@ -118,6 +119,11 @@ namespace Quavarel
                             if (result2)
                             {
                                 result = KoRedeemCodeResult.Successful;
+                            }
+
+                            // Any reward already granted uses up the code
+                            if (result2 || i > 1)
+                            {
                                 this.claimedRedeemCodes.Add(hash);
                             }
                         }
