@@ -105,6 +105,7 @@ namespace Quavarel.Managers
                 DontDestroyOnLoad(this);
 
                 this.zones = new List<string>(zones);
+                this.isInitialized = true;
 
                 Debug.Log("[AdManager] Initialize: Successful");
             }
