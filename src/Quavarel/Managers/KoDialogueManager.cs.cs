@@ -685,9 +685,10 @@ namespace Quavarel.Managers
 
         protected virtual void CheckForCompletedDialogues( bool registerGoals )
         {
-            for( int i = 0; i < incompleteDialogues.Count; i++ )
+            List<KoDialogueData> pendingDialogues = new List<KoDialogueData>( incompleteDialogues );
+            for( int i = 0; i < pendingDialogues.Count; i++ )
             {
-                KoDialogueData data = incompleteDialogues[i];
+                KoDialogueData data = pendingDialogues[i];
 
                 KoDialogueInstance kdi = dialogueInstances[ data.id ];
 
