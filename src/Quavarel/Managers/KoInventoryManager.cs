@@ -83,6 +83,7 @@ namespace Quavarel.Managers
             set
             {
                 items.Clear();
+                usedSlots = 0;
 
                 for (int index = 0; index < value.Count; index++)
                 {
@@ -258,6 +259,7 @@ namespace Quavarel.Managers
         public virtual void ClearContents()
         {
             items.Clear();
+            usedSlots = 0;
         }
 
         public virtual bool ItemsEqual(IItem lhs, IItem rhs)
@@ -345,9 +347,8 @@ namespace Quavarel.Managers
                                 if (typeof(ICustomSerializationItem).IsAssignableFrom(item.DesiredType))
                                 {
                                     ICustomSerializationItem instance = (ICustomSerializationItem)Activator.CreateInstance(item.DesiredType);
-                                    if (instance != null && instance.LoadFromString(item.Source))
+                                    if (instance != null && instance.LoadFromString(item.Source) && AddItem(instance))
                                     {
-                                        AddItem(instance);
                                         RemoveItem(item);
 
                                         KoLogger.Debug(
@@ -359,9 +360,8 @@ namespace Quavarel.Managers
                                 else
                                 {
                                     IItem instance = JsonConvert.DeserializeObject(item.Source, item.DesiredType) as IItem;
-                                    if (instance != null)
+                                    if (instance != null && AddItem(instance))
                                     {
-                                        AddItem(instance);
                                         RemoveItem(item);
 
                                         KoLogger.Debug(
