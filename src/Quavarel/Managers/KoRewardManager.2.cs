@@ -58,7 +58,7 @@ namespace Quavarel.Managers
                     result = false;
                 }
 
-                if (result && (flags & (int)RewardFlags.Mock) == 0)
+                if (result && (flags & (int)RewardFlags.Mock) != (int)RewardFlags.Mock)
                 {
                     this.AwardContent(reward, flags);
                 }
