@@ -52,7 +52,7 @@ namespace Quavarel.Managers
                 {
                     retValue = false;
                 }
-                if (retValue && (flags & (int)RewardFlags.Mock) == 0)
+                if (retValue && (flags & (int)RewardFlags.Mock) != (int)RewardFlags.Mock)
                 {
                     AwardContent(reward, flags);
                 }
