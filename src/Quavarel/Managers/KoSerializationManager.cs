@@ -521,13 +521,15 @@ namespace Quavarel.Managers {
                     }
 
                     if (loadingContext.loadResult == LoadResult.ErrorOccuredUseBackup) {
-                        if (redundantDepth < MaximumRedundantDepth) {
+                        if (redundantDepth < MaximumRedundantDepth && redundantDepth != CLEAR_SAVE_REDUNDANT_DEPTH) {
                             KoLogger.LogError(LOG_CATEGORY, string.Format("[KoSerializationManager] Load: Failed to load, attempting to use backup. Depth {0}", redundantDepth));
                             return Load(redundantDepth + 1);
                         }
                         else {
                             KoLogger.LogError(LOG_CATEGORY, "[KoSerializationManager] Load: Failed to load backup, clearing save");
-                            Load(CLEAR_SAVE_REDUNDANT_DEPTH);
+                            if (redundantDepth != CLEAR_SAVE_REDUNDANT_DEPTH) {
+                                Load(CLEAR_SAVE_REDUNDANT_DEPTH);
+                            }
                             return false;
                         }
                     }
@@ -849,6 +851,7 @@ namespace Quavarel.Managers {
                 using (MemoryStream expectedStream = new MemoryStream()) {
                     using (StreamWriter writer = new StreamWriter(expectedStream)) {
                         writer.Write(expectedSaveSource);
+                        writer.Flush();
                         expectedStream.Position = 0;
                         md5.Initialize();
                         expectedHash = md5.ComputeHash(expectedStream);
@@ -866,6 +869,7 @@ namespace Quavarel.Managers {
                         using (MemoryStream resultStream = new MemoryStream()) {
                             using (StreamWriter writer = new StreamWriter(resultStream)) {
                                 writer.Write(result);
+                                writer.Flush();
                                 resultStream.Position = 0;
                                 md5.Initialize();
                                 actualHash = md5.ComputeHash(resultStream);
