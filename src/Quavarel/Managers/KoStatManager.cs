@@ -65,13 +65,14 @@ namespace Quavarel.Managers
 
         public void Save(KoSavingContext context)
         {
+            var persistentSessions = new List<string>(sessionCache);
             using (var enumerator = nonPersistentSessions.GetEnumerator())
             	while (enumerator.MoveNext())
-            		sessionCache.Remove(enumerator.Current);
+            		persistentSessions.Remove(enumerator.Current);
 
 
             context.SaveObject(STAT_VALUES, GetPersistentStatTables());
-            context.SaveObject(SESSION_CACHE, sessionCache);
+            context.SaveObject(SESSION_CACHE, persistentSessions);
         }
 
         public void Load(KoLoadingContext context)
