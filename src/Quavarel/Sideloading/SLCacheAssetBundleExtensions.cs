@@ -45,7 +45,7 @@ namespace Quavarel.Sideloading
 			{
 				string platform = "Unknown";
 
-				platform = "Android";
+				platform = Constants.devicePlatform;
 
 				assetID = keyFormat.Replace(ASSET_ID_REPLACEMENT, assetID).Replace(PLATFORM_REPLACEMENT, platform);
 			}
@@ -63,7 +63,7 @@ namespace Quavarel.Sideloading
 			{
 				string platform = "Unknown";
 
-				platform = "Android";
+				platform = Constants.devicePlatform;
 
 				assetID = keyFormat.Replace(ASSET_ID_REPLACEMENT, assetID).Replace(PLATFORM_REPLACEMENT, platform);
 			}
