@@ -313,7 +313,7 @@ namespace Quavarel.Store
 
                     if (targetProduct != null && targetProduct.availableToPurchase)
                     {
-                        productStoreID = targetProduct.definition.id;
+                        productStoreID = targetProduct.definition.storeSpecificId;
                         KoLogger.Debug(LOG_CATEGORY, string.Format("[KoIAPManager] GetModifiedStoreProductID: Translated '{0}' to '{1}'", originalProduct.definition.id, targetProduct.definition.id));
                     }
                 }
@@ -362,7 +362,7 @@ namespace Quavarel.Store
 
                     if(unmodifiedMasterID != maybeTranslatedProduct.definition.id)
                     {
-                        Product unTransltedProduct = GetProductByStoreID(unmodifiedMasterID, false);
+                        Product unTransltedProduct = GetProductByMasterID(unmodifiedMasterID, false);
 
                         if(unTransltedProduct != null)
                         {
