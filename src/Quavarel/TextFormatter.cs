@@ -230,7 +230,7 @@ namespace Quavarel
 					string modString;
 					double mod;
 					if (Properties.TryGetValue("mod", out modString) && double.TryParse(modString, out mod))
-						value = Math.IEEERemainder(value, mod);
+						value = value % mod;
 					if (Properties.ContainsKey("abs"))
 						value = Math.Abs(value);
 					if (Properties.ContainsKey("floor"))
