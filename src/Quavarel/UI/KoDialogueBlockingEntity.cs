@@ -157,12 +157,12 @@ namespace Quavarel.UI
 			}
 
 			// Overrides
-			if (windowTransform)
+			if (windowTransform && data != null)
 			{
 				data.windowTransformOverride.ApplyToTransform(windowTransform);
 			}
 
-			if (pointerTransform)
+			if (pointerTransform && data != null)
 			{
 				data.pointerTransformOverride.ApplyToTransform(pointerTransform);
 			}
@@ -231,9 +231,12 @@ namespace Quavarel.UI
 						rectTransform.sizeDelta = Vector2.zero;
 
 
-						Transform oldParent = rescaledFinger.parent;
-						rescaledFinger.transform.SetParent(blockedObject.transform, false);
-						rescaledFinger.transform.SetParent(oldParent, true);
+						if (rescaledFinger)
+						{
+							Transform oldParent = rescaledFinger.parent;
+							rescaledFinger.transform.SetParent(blockedObject.transform, false);
+							rescaledFinger.transform.SetParent(oldParent, true);
+						}
 					}
 				}
 				
@@ -304,7 +307,7 @@ namespace Quavarel.UI
 
 		public override void OnTerminate()
 		{
-			for (int i = 0; data.blockingRoots != null && i < data.blockingRoots.Count; i++)
+			for (int i = 0; data != null && data.blockingRoots != null && i < data.blockingRoots.Count; i++)
 			{
 				string tag = data.blockingRoots[i];
 
@@ -320,7 +323,7 @@ namespace Quavarel.UI
 				}
 			}
 
-			for (int i = 0; data.secondaryBlockingRoots != null && i < data.secondaryBlockingRoots.Count; i++)
+			for (int i = 0; data != null && data.secondaryBlockingRoots != null && i < data.secondaryBlockingRoots.Count; i++)
 			{
 				string tag = data.secondaryBlockingRoots[i];
 
