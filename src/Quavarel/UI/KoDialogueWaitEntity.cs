@@ -37,7 +37,7 @@ namespace Quavarel.UI
         {
             if (secondaryCanvases != null)
             {
-               if (data.shouldRemoveSecondaryBlockers)
+               if (data != null && data.shouldRemoveSecondaryBlockers)
                {
                   secondaryCanvases.ForEach(delegate(Canvas canvas) {
                       if (canvas)
@@ -72,9 +72,8 @@ namespace Quavarel.UI
                Canvas dialogCanvas = blockedObject.GetComponent<Canvas>();
                if(dialogCanvas == null) {
                   dialogCanvas = blockedObject.AddComponent<Canvas>();
+                  secondaryCanvases.Add(dialogCanvas);
                }
-
-               secondaryCanvases.Add(dialogCanvas);
 
                dialogCanvas.overrideSorting = true;
                dialogCanvas.sortingLayerID = SortingLayer.NameToID("TutorialLayer");
