@@ -144,7 +144,7 @@ namespace Quavarel.UI
 
 			if (handle != null)
 			{
-				List<UIHandle> listToSearch = GetSearchList(handle.entity.Prototype.EntityType);
+				List<UIHandle> listToSearch = GetSearchList(handle.prototype.EntityType);
 				if (listToSearch != null)
 				{
 					for (int index = 0; index < listToSearch.Count; ++index)
@@ -159,7 +159,7 @@ namespace Quavarel.UI
 				}
 				else
 				{
-					Debug.LogErrorFormat("[UIManager] IsHandleSpawned: Unknown UI entity type \"{0}\"", handle.entity.Prototype.EntityType.ToString());
+					Debug.LogErrorFormat("[UIManager] IsHandleSpawned: Unknown UI entity type \"{0}\"", handle.prototype.EntityType.ToString());
 				}
 			}
 			else
@@ -644,7 +644,17 @@ namespace Quavarel.UI
             bool result = false;
             if (handle != null)
             {
-                List<UIHandle> listToSearch = GetSearchList(handle.entity.Prototype.EntityType);
+                for (int index = 0; index < spawnRequests.Count; ++index)
+                {
+                    if (spawnRequests[index].handle == handle)
+                    {
+                        spawnRequests.RemoveAt(index);
+                        result = true;
+                        break;
+                    }
+                }
+
+                List<UIHandle> listToSearch = GetSearchList(handle.prototype.EntityType);
                 if (listToSearch != null)
                 {
                     for (int index = 0; index < listToSearch.Count; ++index)
@@ -652,7 +662,8 @@ namespace Quavarel.UI
                         if (listToSearch[index] == handle)
                         {
                             StartCoroutine(DelayDespawn(animator, handle));
-							fading = true;
+							if (handle.prototype.BlockMode != PopupBlockMode.None)
+								fading = true;
                             listToSearch.RemoveAt(index);
                             result = true;
                             break;
@@ -662,7 +673,7 @@ namespace Quavarel.UI
                 }
                 else
                 {
-                    Debug.LogErrorFormat("[UIManager] DespawnHandle: Unknown UI entity type \"{0}\"", handle.entity.Prototype.EntityType.ToString());
+                    Debug.LogErrorFormat("[UIManager] DespawnHandle: Unknown UI entity type \"{0}\"", handle.prototype.EntityType.ToString());
                 }
             }
             else
