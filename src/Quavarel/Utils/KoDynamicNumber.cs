@@ -121,6 +121,7 @@ namespace Quavarel.Utils
     {
         #region Public Properties
         public string statSession { get; protected set; }
+        private bool ownsStatSession;
 
         public override int numberType
         {
@@ -143,6 +144,7 @@ namespace Quavarel.Utils
             else
             {
                 statSession = string.Format("action-listener-{0}", GUID.ToString());
+                ownsStatSession = true;
                 KoStatManager.Get.BeginSession(statSession, false);
             }
 
@@ -159,7 +161,10 @@ namespace Quavarel.Utils
         public override void Dispose()
         {
             base.Dispose();
-            KoStatManager.Get.EndSession(statSession);
+            if (ownsStatSession)
+            {
+                KoStatManager.Get.EndSession(statSession);
+            }
         }
         #endregion
 
