@@ -528,7 +528,17 @@ namespace Quavarel.Utils
                     Params = parameter,
                 };                
 
-                PlayFabClientAPI.RunCloudScript(request, CloudScriptSuccess, CloudScriptError);
+                PlayFabClientAPI.RunCloudScript(request, delegate(RunCloudScriptResult result)
+                {
+                    this.scriptResultCallbak = _callback;
+                    this.scriptErrorCallback = _errorCallback;
+                    CloudScriptSuccess(result);
+                }, delegate(PlayFabError error)
+                {
+                    this.scriptResultCallbak = _callback;
+                    this.scriptErrorCallback = _errorCallback;
+                    CloudScriptError(error);
+                });
             };
 
             this.scriptResultCallbak = _callback;
@@ -1060,11 +1070,23 @@ namespace Quavarel.Utils
             while(!PlayFabClientAPI.IsClientLoggedIn())
                 yield return new WaitForEndOfFrame();
 
-            RunCloudScript(TIME_SCRIPT_NAME, OnResult);
+            bool failed = false;
+            DateTime syncedBefore = lastSyncTime;
+            RunCloudScript(TIME_SCRIPT_NAME, OnResult, delegate()
+            {
+                failed = true;
+                syncingTime = false;
+            });
 
             while(syncingTime)
             {
                 yield return new WaitForEndOfFrame();
+            }
+
+            if(failed || lastSyncTime == syncedBefore)
+            {
+                callback(null, "Failed to run time script");
+                yield break;
             }
 
             gotInternetTime = true;
@@ -1073,7 +1095,8 @@ namespace Quavarel.Utils
 
         private void OnResult(Dictionary<string, string> result)
         {
-            var strKey = result[SERVER_TIME_KEY];
+            string strKey = null;
+            if(result != null) result.TryGetValue(SERVER_TIME_KEY, out strKey);
             double time = 0.0;
             bool success = double.TryParse(strKey, out time);
             if(success)
