@@ -65,7 +65,8 @@ public class ShopScrollEntry : KoBaseMonoBehaviour, IEventListener
             rect.pageSelectionIcons.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(0f, 0f);
             rect.gameObject.SetActive(true);
 
-            buttons[0].GetComponent<Button>().interactable = false;
+            if (buttons.Count > 0)
+                buttons[0].GetComponent<Button>().interactable = false;
             currentTime = timeToChange;
 
             Inited = true;
