@@ -337,7 +337,7 @@ public class TabQuests : UIPopupBase, IEventListener
         if (switcher)
             startButton.gameObject.SetActive((!KoSingletonManager<PlayerInfo>.Get.currentQuestInstance || KoSingletonManager<PlayerInfo>.Get.currentQuestInstance.Data == CurrentData) && !switcher.IsSwitching && !CatDialogueManager.IsInTutorialQuest);
         else
-            startButton.gameObject.SetActive(KoSingletonManager<PlayerInfo>.Get.currentQuestInstance.Data == CurrentData && !CatDialogueManager.IsInTutorialQuest);
+            startButton.gameObject.SetActive((!KoSingletonManager<PlayerInfo>.Get.currentQuestInstance || KoSingletonManager<PlayerInfo>.Get.currentQuestInstance.Data == CurrentData) && !CatDialogueManager.IsInTutorialQuest);
 
         if (CurrentData != null)
         {
@@ -349,7 +349,7 @@ public class TabQuests : UIPopupBase, IEventListener
 
             var offset = 0;
 
-            if (doubleReplacements["timesCompleted"] % 10 == 0)
+            if (doubleReplacements["timesCompleted"] >= 10)
             {
                 offset = (int)(doubleReplacements["timesCompleted"] / 10) * 10;
             }
