@@ -37,6 +37,13 @@ public class TutorialLock : KoBaseMonoBehaviour, IEventListener
 
     public void RefreshState()
     {
+        if (!this.gameObject.activeInHierarchy)
+        {
+            IEnumerator refresh = DelayRefresh();
+            while (refresh.MoveNext()) { }
+            return;
+        }
+
         StartCoroutine(DelayRefresh());
     }
 
