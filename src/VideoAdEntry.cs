@@ -72,7 +72,8 @@ public class VideoAdEntry : KoBaseMonoBehaviour
 		}
 
 		this.abilityInstance = KoSingletonManager<CatAds>.Get.GetAbilityInstance( this.adData );
-		this.abilityDesc.text = KoSingletonManager<KoLocalizationManager>.Get.Translate( this.abilityInstance.data.boostData.desc );
+		if ( this.abilityInstance != null )
+			this.abilityDesc.text = KoSingletonManager<KoLocalizationManager>.Get.Translate( this.abilityInstance.data.boostData.desc );
 
 		StopCoroutine("doTimerUpdates");
 		StartCoroutine("doTimerUpdates");
@@ -165,6 +166,7 @@ public class VideoAdEntry : KoBaseMonoBehaviour
 				this.watchText.LocalizationID = timeRemaining.Ticks > 0 ? "ui_watched" : "ui_watch";
 			}
 
+			this.showNotAvailableLabel = false;
 			if ( !KoSingletonManager<CatAds>.Get.IsAdReady && timeRemainingOnActive.Ticks <= 0 || Application.internetReachability == NetworkReachability.NotReachable )
 			{
 				this.showNotAvailableLabel = true;
