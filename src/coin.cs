@@ -45,7 +45,7 @@ public class coin : MonoBehaviour {
 	private IEnumerator CollectingCoin() {
 		GetComponent<Animator>().Play("coin_collect_glow");
 		yield return new WaitForSeconds(1f);
-		this.transform.position = oldPos;
+		this.transform.localPosition = oldPos;
 	}
 
 	public void ShowCoinGlow() {
@@ -64,7 +64,7 @@ public class coin : MonoBehaviour {
 
 	public void ResetCoin(){
 		isCollecting = false;
-		this.transform.position = oldPos;
+		this.transform.localPosition = oldPos;
 	}
 			  
 	public bool Collecting(){
