@@ -918,7 +918,7 @@ namespace Catastrophe
                     title = CatLocalizationManager.Get.Translate("required_cat_title");
                     desc = CatLocalizationManager.Get.Translate("required_cat_desc");
 
-                    KoSingletonManager<GlobalUI>.Get.FullscreenUI.SpawnEntityType<PopupSimpleOkay>(prototype, title, desc);
+                    KoSingletonManager<GlobalUI>.Get.FullscreenUI.Spawn("ui_popup_simple_okay", title, desc);
                 }
             }
         }
