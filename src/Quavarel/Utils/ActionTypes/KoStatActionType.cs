@@ -14,6 +14,7 @@ namespace Quavarel.Utils.ActionTypes
         public string StatSession { get; private set; }
         public string StatName { get; private set; }
         double initialValue;
+        bool ownsStatSession;
 
         public override void Initialize(KoActionListener actionListener, double initialValue, Action<bool> changeSatisfactionState, Action goalUpdatedFunc)
         {
@@ -31,6 +32,7 @@ namespace Quavarel.Utils.ActionTypes
             {
                 StatName = ActionListener.Init.actionTarget;
                 StatSession = string.Format("action-listener-{0}", ActionListener.GUID.ToString());
+                ownsStatSession = true;
                 KoStatManager.Get.BeginSession(StatSession, false);
             }
 
@@ -67,7 +69,10 @@ namespace Quavarel.Utils.ActionTypes
             if (KoStatManager.Exists)
             {
                 KoStatManager.Get.RemoveGoals(this);
-                KoStatManager.Get.EndSession(StatSession);
+                if (ownsStatSession)
+                {
+                    KoStatManager.Get.EndSession(StatSession);
+                }
             }
 
             base.Dispose();
