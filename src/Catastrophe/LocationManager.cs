@@ -426,6 +426,7 @@ namespace Catastrophe
 									ActorID characterID;
 									CatRewardManager.ExtractCatFromReward(new KoReward(reward), out inventoryId, out characterID);
 									CatData cat = CharacterManager.Get.GetCatData(characterID);
+									if (cat == null) break;
 									icon = KoAssetLoader.LoadSpriteFromAtlas(cat.catPortraitAtlas, cat.portraitSpriteID);
 									
 									if (reward.Quantity > 1 && !double.IsNaN(reward.Quantity))

@@ -385,12 +385,12 @@ namespace Catastrophe
 
 								CatData data = KoSingletonManager<CharacterManager>.Get.GetCatData (actorID);
 
-								UnityEngine.Sprite portraitSprite = KoAssetLoader.LoadSpriteFromAtlas (data.catPortraitAtlas, data.portraitSpriteID);
+								UnityEngine.Sprite portraitSprite = data != null ? KoAssetLoader.LoadSpriteFromAtlas (data.catPortraitAtlas, data.portraitSpriteID) : null;
 
 
 								if (item.Rewards [0].Quantity > 1 && !double.IsNaN (item.Rewards [0].Quantity)) {
 									descReplacements ["item"] = CatLocalizationManager.Get.FormatNumber (item.Rewards [0].Quantity, "N0");
-								} else {
+								} else if (data != null) {
 									descReplacements ["item"] = CatLocalizationManager.Get.Translate (data.name);
 								}
 
