@@ -180,6 +180,7 @@ namespace Catastrophe
             
 
             // divy up the gold results
+            stacks = Mathf.Min( stacks, availableStacks.Count );
             double goldPerStack	= goldResult / stacks;
 			
 			for( int ii = 0; ii < stacks; ++ii )
