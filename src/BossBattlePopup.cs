@@ -20,7 +20,7 @@ public class BossBattlePopup : UIPopupBase
     {
         base.OnInitialize(args);
 
-        KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.worldOverride.GetLocationOverride(KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.endLocation, KoSingletonManager<CatQuestManager>.Get.CurrentQuest.timesCompleted, out data);
+        KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.worldOverride.GetLocationOverride(KoSingletonManager<CatQuestManager>.Get.CurrentQuest.Data.endLocation, KoSingletonManager<CatQuestManager>.Get.CurrentQuest.timesCompleted + 1, out data);
 
         EnemyWaveData wave = KoSingletonManager<CharacterManager>.Get.GetEnemyWaveData(data.waveOverrides[0].waveID);
 
