@@ -114,6 +114,7 @@ public class PopupDiamondClub : UIPopupBase {
   private void OnPurchaseFinished(KoPurchaseItem item, string purchaseLocation, KoPurchaseResult result, double scaler) {
     if (waitHandle != null) {
       waitHandle.Entity.Close();
+      waitHandle = null;
     }
 
     if (item != null) {

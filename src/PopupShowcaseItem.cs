@@ -202,6 +202,7 @@ public class PopupShowcaseItem : UIPopupBase
 		if (waitHandle != null)
 		{
 			waitHandle.Entity.Close();
+			waitHandle = null;
 		}
 		if (item == null)
 		{

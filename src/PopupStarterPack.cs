@@ -167,8 +167,10 @@ public class PopupStarterPack : UIPopupBase
 
 	private void OnPurchaseFinished (KoPurchaseItem item, KoPurchaseResult result, double scaler)
 	{
-		if(waitHandle!=null)
+		if(waitHandle!=null) {
 			waitHandle.Entity.Close ();
+			waitHandle = null;
+		}
 
 		if (item != null) {
 			KoLogger.Log ("Store", string.Format ("Transaction| Item {0} - {1}, Result {2}", item.FirstItem, item.ID, KoPurchaseManager<CatPurchaseManager>.ResultToString (result.result)));

@@ -212,6 +212,7 @@ namespace Catastrophe
                 if (this.waitHandle != null)
                 {
                     this.waitHandle.Entity.Close();
+                    this.waitHandle = null;
                 }
 
 				if (item != null) {

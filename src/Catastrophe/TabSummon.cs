@@ -555,6 +555,7 @@ namespace Catastrophe
                 if (waitHandle != null)
                 {
                     waitHandle.Entity.Close();
+                    waitHandle = null;
                 }
                 if (item != null)
                 {
