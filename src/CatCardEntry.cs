@@ -1068,17 +1068,17 @@ public class CatCardEntry : UIPopupBase, IEventListener
                     {
                         case 2:
                             {
-                                youPick1 -= 2;
+                                youPick1 -= Math.Min(2, youPick1);
                                 break;
                             }
                         case 3:
                             {
-                                youPick2 -= 2;
+                                youPick2 -= Math.Min(2, youPick2);
                                 break;
                             }
                         case 4:
                             {
-                                youPick3 -= 2;
+                                youPick3 -= Math.Min(2, youPick3);
                                 break;
                             }
                     }
