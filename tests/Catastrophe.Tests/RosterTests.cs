@@ -133,6 +133,14 @@ namespace Catastrophe.Tests
 				session.Game.Click("CatCard(Clone)/FavoriteButton");
 
 				Assert.Equal(new List<ActorID> { ActorID.Cat0003 }, PlayerInfo.Get.favoriteCats);
+
+				// a sort chosen while the promote panel shows lists each section once
+				session.Game.Click("CatabasePanel(Clone)/mergeButton");
+				session.Game.Click("RaritySort");
+				session.Game.Wait(2);
+				List<string> titles = session.Game.Show().Where(line => line.Contains("CatabaseSortEntry(Clone)/title\t")).Select(line => line.Split('\t')[1]).ToList();
+				Assert.NotEmpty(titles);
+				Assert.Equal(titles.Distinct().ToList(), titles);
 			}
 		}
 
