@@ -158,6 +158,11 @@ namespace Catastrophe.Tests
 
 				Assert.Equal(new List<int> { 2 }, Stars("Cat0002"));
 				Assert.Equal(new List<int> { 1 }, Stars("Cat0003"));
+
+				// two four-star copies still merge into a five-star one when a five-star copy is owned
+				foreach (int stars in new[] { 4, 4, 5 })
+					CatInventoryManager.Get.AddItem(new CatInstance(CharacterManager.Get.GetCatData(ActorID.Cat0003)) { NumberOfBoostedStars = stars }, true);
+				Assert.True(CatabasePanel.CanMergeToLevel(CharacterManager.Get.GetCatData(ActorID.Cat0003), 5));
 			}
 		}
 
