@@ -110,7 +110,7 @@ namespace Quavarel
 
             base.Awake();
 
-            // [COIN-28594] adjust splashscreen for low aspect devices
+            // adjust splashscreen for low aspect devices
             this.ClipSplashscreen();
 
             UnityLogger.Install();
@@ -129,7 +129,7 @@ namespace Quavarel
         }
 
         /// <summary>
-        /// [COIN-28594] adjust splashscreen for low aspect devices
+        /// adjust splashscreen for low aspect devices
         /// </summary>
         protected void ClipSplashscreen()
         {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Catastrophe.Tests
 {
-	/// <summary>Account, save and cloud (issue 13). The PlayFab stand-in's record (playfab-standin.json) plays the
+	/// <summary>Account, save and cloud. The PlayFab stand-in's record (playfab-standin.json) plays the
 	/// studio's dashboard: a test writes a ban, a login-report command or user data there between two starts.</summary>
 	public class AccountTests
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Catastrophe.Tests
 {
-	/// <summary>The battle of the main scene (issue 7): the idle loop, crits, the tap panel, dragging, drops, pause.</summary>
+	/// <summary>The battle of the main scene: the idle loop, crits, the tap panel, dragging, drops, pause.</summary>
 	public class BattleTests
 	{
 		class Listener : IEventListener { }
@@ -141,7 +141,7 @@ namespace Catastrophe.Tests
 			}
 		}
 
-		/// <summary>The mistakes each job's code checks: they change nothing.</summary>
+		/// <summary>The mistakes the battle code checks for: they change nothing.</summary>
 		[Fact]
 		public void MistakesInBattleAreHarmless()
 		{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Catastrophe.Tests
 {
-	/// <summary>The cat roster (issue 8): levelling, slots, equipping, ejecting, reviving, the catabase, merging,
+	/// <summary>The cat roster: levelling, slots, equipping, ejecting, reviving, the catabase, merging,
 	/// enhancing and the free-cat pick, played with clicks on a game that has run its tutorial (Bandit in the first
 	/// slot) and started the campaign, with the given cats in the inventory.</summary>
 	public class RosterTests

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Catastrophe.Tests
 {
-	/// <summary>The UI shell, localization, tutorials and the tools the game calls (issue 14).</summary>
+	/// <summary>The UI shell, localization, tutorials and the tools the game calls.</summary>
 	public class ShellTests
 	{
 		/// <summary>Runs until the game plays in main with the first tutorial done and the UI free.</summary>
