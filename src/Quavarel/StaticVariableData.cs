@@ -77,7 +77,7 @@ namespace Quavarel
 		}
 
 		public static void VarConnect_EventSystem_DragThreshold(GameObject go, string variableName ) {
-			var psb = go.GetComponent<UnityEngine.EventSystems.EventSystem>();
+			var eventSystem = go.GetComponent<UnityEngine.EventSystems.EventSystem>();
 			int svalue = 10;
 
 			if (StaticVariables.GetAsIs == null){
@@ -88,7 +88,7 @@ namespace Quavarel
 			if (!StaticVariables.Get.TryGetInt(variableName, out svalue, 10)) {
 				Debug.LogErrorFormat("Unknown Static Variable Constant '{0}'", variableName);
 			}
-			psb.pixelDragThreshold = svalue;
+			eventSystem.pixelDragThreshold = svalue;
 		
 		}
 	}

@@ -340,8 +340,8 @@ namespace Quavarel
 
 		private void ProcessNode(SymbolNode node)
 		{
-			int openFwdSlashInd = -1;
-			int closedFwdSlashInd = -1;
+			int tagOpenIndex = -1;
+			int tagCloseIndex = -1;
 
 			var subNode = (SymbolNode)null;
 
@@ -353,15 +353,15 @@ namespace Quavarel
 
 				if (currentChar == '<')
 				{
-					openFwdSlashInd = i;
+					tagOpenIndex = i;
 				}
 				else if (currentChar == '>')
 				{
-					if (openFwdSlashInd >= 0)
+					if (tagOpenIndex >= 0)
 					{
-						closedFwdSlashInd = i;
-						var symbolStr = node.text.ToString(openFwdSlashInd + 1, closedFwdSlashInd - openFwdSlashInd - 1).Replace("/", string.Empty);
-						bool isClosingTag = node.text[openFwdSlashInd + 1] == symbolTerminator;
+						tagCloseIndex = i;
+						var symbolStr = node.text.ToString(tagOpenIndex + 1, tagCloseIndex - tagOpenIndex - 1).Replace("/", string.Empty);
+						bool isClosingTag = node.text[tagOpenIndex + 1] == symbolTerminator;
 
 						var identifiers = symbolStr.Split(symbolSeperators);
 						if (identifiers != null && identifiers.Length > 0)
@@ -381,26 +381,26 @@ namespace Quavarel
 									if (textSymbol.IsSelfEnclosing)
 									{
 										string symbolProcessed = textSymbol.Process(null);
-										node.text.Remove(openFwdSlashInd, closedFwdSlashInd - openFwdSlashInd + 1);
-										node.text.Insert(openFwdSlashInd, symbolProcessed);
-										i = openFwdSlashInd + symbolProcessed.Length - 1;
-										openFwdSlashInd = -1;
-										closedFwdSlashInd = -1;
+										node.text.Remove(tagOpenIndex, tagCloseIndex - tagOpenIndex + 1);
+										node.text.Insert(tagOpenIndex, symbolProcessed);
+										i = tagOpenIndex + symbolProcessed.Length - 1;
+										tagOpenIndex = -1;
+										tagCloseIndex = -1;
 										textSymbol = null;
 									}
 									else
 									{
 										subNode = new SymbolNode();
 										subNode.symbol = textSymbol;
-										subNode.openSymbolStart = openFwdSlashInd;
-										subNode.openSymbolEnd = closedFwdSlashInd;
+										subNode.openSymbolStart = tagOpenIndex;
+										subNode.openSymbolEnd = tagCloseIndex;
 										continue;
 									}
 								}
 								else
 								{
-									openFwdSlashInd = -1;
-									closedFwdSlashInd = -1;
+									tagOpenIndex = -1;
+									tagCloseIndex = -1;
 								}
 							}
 							else
@@ -408,22 +408,22 @@ namespace Quavarel
 								if (isClosingTag && unclosedSymbols == 0 && subNode.symbol.Identifier == tagIdentifier)
 								{
 									// we have found our closing tag (matching)
-									var subNodeText = node.text.ToString(subNode.openSymbolEnd + 1, openFwdSlashInd - subNode.openSymbolEnd - 1);
+									var subNodeText = node.text.ToString(subNode.openSymbolEnd + 1, tagOpenIndex - subNode.openSymbolEnd - 1);
 									subNode.text = GetStringBuilder();
 									subNode.text.Append(subNodeText);
 									subNode.parent = node;
 									ProcessNode(subNode);
 
 									string symbolProcessed = subNode.symbol.Process(subNode.text.ToString());
-									node.text.Remove(subNode.openSymbolStart, closedFwdSlashInd - subNode.openSymbolStart + 1);
+									node.text.Remove(subNode.openSymbolStart, tagCloseIndex - subNode.openSymbolStart + 1);
 									node.text.Insert(subNode.openSymbolStart, symbolProcessed);
 
 									PoolStringBuilder(subNode.text);
 
 									i = subNode.openSymbolStart + symbolProcessed.Length - 1;
 									subNode = null;
-									openFwdSlashInd = -1;
-									closedFwdSlashInd = -1;
+									tagOpenIndex = -1;
+									tagCloseIndex = -1;
 									continue;
 								}
 								else
@@ -437,11 +437,11 @@ namespace Quavarel
 											textSymbol.Properties = properties;
 
 											string symbolProcessed = textSymbol.Process(null);
-											node.text.Remove(openFwdSlashInd, closedFwdSlashInd - openFwdSlashInd + 1);
-											node.text.Insert(openFwdSlashInd, symbolProcessed);
-											i = openFwdSlashInd + symbolProcessed.Length - 1;
-											openFwdSlashInd = -1;
-											closedFwdSlashInd = -1;
+											node.text.Remove(tagOpenIndex, tagCloseIndex - tagOpenIndex + 1);
+											node.text.Insert(tagOpenIndex, symbolProcessed);
+											i = tagOpenIndex + symbolProcessed.Length - 1;
+											tagOpenIndex = -1;
+											tagCloseIndex = -1;
 											textSymbol = null;
 										}
 										else if (isClosingTag)
@@ -459,8 +459,8 @@ namespace Quavarel
 					}
 					else
 					{
-						openFwdSlashInd = -1;
-						closedFwdSlashInd = -1;
+						tagOpenIndex = -1;
+						tagCloseIndex = -1;
 					}
 				}
 			}

@@ -266,8 +266,8 @@ namespace Quavarel.Managers {
             base.OnDestroy();
         }
 
-        protected virtual void OnApplicationFocus(bool wasPaused) {
-            if (!wasPaused && KoSingletonManager<KoLoader>.Exists && !KoSingletonManager<KoLoader>.Get.IsLoading && saveOnFocus) {
+        protected virtual void OnApplicationFocus(bool hasFocus) {
+            if (!hasFocus && KoSingletonManager<KoLoader>.Exists && !KoSingletonManager<KoLoader>.Get.IsLoading && saveOnFocus) {
                 Save();
             }
         }

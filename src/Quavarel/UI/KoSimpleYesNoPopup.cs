@@ -49,7 +49,7 @@ namespace Quavarel.UI
         {
             string title = string.Empty;
             string description = string.Empty;
-            Sprite sprimg = null;
+            Sprite iconSprite = null;
 
             base.OnInitialize(args);
 
@@ -65,7 +65,7 @@ namespace Quavarel.UI
 
             if (args.Length >= 3)
             {
-                sprimg = args[2] as Sprite;
+                iconSprite = args[2] as Sprite;
             }
 
             if (titleLabel)
@@ -80,9 +80,9 @@ namespace Quavarel.UI
 
             if (icon)
             {
-                if (sprimg)
+                if (iconSprite)
                 {
-                    icon.sprite = sprimg;
+                    icon.sprite = iconSprite;
                     icon.gameObject.SetActive(true);
                 }
                 else

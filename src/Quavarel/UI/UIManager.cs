@@ -311,7 +311,7 @@ namespace Quavarel.UI
                 });
 
                 int prevIndex = -1;
-                bool changed = true;
+                bool isInOrder = true;
                 for (int index = 0; index < entityList.Count; ++index)
                 {
                     GameObject instance = entityList[index].instance as GameObject;
@@ -324,7 +324,7 @@ namespace Quavarel.UI
                         }
                         else if (newIndex <= prevIndex)
                         {
-                            changed = false;
+                            isInOrder = false;
                             break;
                         }
 
@@ -333,7 +333,7 @@ namespace Quavarel.UI
                 }
 
                 // Reparent things to the end if their indices are not sorted
-                if (!changed && entityList.Count > 1)
+                if (!isInOrder && entityList.Count > 1)
                 {
                     for (int index = 0; index < entityList.Count; ++index)
                     {
@@ -526,9 +526,9 @@ namespace Quavarel.UI
 
             if (criteria.maximimumEntitiesSpawned != null)
             {
-                criteria.maximimumEntitiesSpawned.ForEach(delegate(UIEntityType type, int min)
+                criteria.maximimumEntitiesSpawned.ForEach(delegate(UIEntityType type, int max)
                 {
-                    result &= GetSpawnedEntityCount(type) <= min;
+                    result &= GetSpawnedEntityCount(type) <= max;
                 });
             }
 
