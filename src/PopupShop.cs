@@ -418,7 +418,7 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
                     }
 
                 }
-                iHandle.SetSummonedCats(MainGameBehaviour.Get.mMainGame.GachaRoll(gach, (int)amount));
+                iHandle.SetSummonedCats(MainGameBehaviour.Get.mMainGame.GachaRoll(gach, amount));
             }
 
         }

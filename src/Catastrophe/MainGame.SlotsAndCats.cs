@@ -737,7 +737,7 @@ namespace Catastrophe
         {
             ActorID[] catIDs = new ActorID[mCatSlotInits.Count];
             int catIndex = 0;
-            int maxCat = 805;
+            int maxCat = ActorIDConst.NUM_CATS;
             for (int i = startIndex; i <= maxCat; i++)
             {
                 if (!ActorIDConst.IsCatExcluded(i))
@@ -756,7 +756,7 @@ namespace Catastrophe
             ActorID[] catIDs = new ActorID[mCatSlotInits.Count];
             bool catFound = false;
             int catIndex = 0;
-            int maxCat = 805;
+            int maxCat = ActorIDConst.NUM_CATS;
             for (int i = (int)firstCatID + 1; i <= maxCat; i++)
             {
                 if (!ActorIDConst.IsCatExcluded(i))
@@ -803,7 +803,7 @@ namespace Catastrophe
 
             if (!catFound)
             {
-                for (int i = 805; i >= minCat; i--)
+                for (int i = ActorIDConst.NUM_CATS; i >= minCat; i--)
                 {
                     if (!ActorIDConst.IsCatExcluded(i))
                     {
@@ -906,10 +906,10 @@ namespace Catastrophe
         }    // GetCats
         private ActorID ChooseRandomCat()
         {
-            ActorID catID = (ActorID)(1 + mDebugCatRandomizer.Next() % 805);
+            ActorID catID = (ActorID)(1 + mDebugCatRandomizer.Next() % ActorIDConst.NUM_CATS);
             while (ActorIDConst.IsCatExcluded((int)catID))
             {
-                catID = (ActorID)(1 + mDebugCatRandomizer.Next() % 805);
+                catID = (ActorID)(1 + mDebugCatRandomizer.Next() % ActorIDConst.NUM_CATS);
             }
             return catID;
         }

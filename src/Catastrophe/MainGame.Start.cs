@@ -100,7 +100,7 @@ namespace Catastrophe
                 return (KoSingletonManager<PlayerInfo>.Get.debugAllQuestsUnlocked == true) ? "Quests: Unlocked" : "Quests: Locked";
             });
 
-            for( int i = 1; i <= 805; ++i )
+            for( int i = 1; i <= ActorIDConst.NUM_CATS; ++i )
             {
                 if ( !ActorIDConst.IsCatExcluded(i) )
                 {
@@ -109,7 +109,7 @@ namespace Catastrophe
 
                     int numCats = 23;
 
-                    for ( ; numCats > 0 && lastInRange < 805; ++lastInRange )
+                    for ( ; numCats > 0 && lastInRange < ActorIDConst.NUM_CATS; ++lastInRange )
                     {
                         if ( !ActorIDConst.IsCatExcluded(lastInRange) )
                         {

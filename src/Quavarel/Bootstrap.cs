@@ -122,8 +122,8 @@ namespace Quavarel
             // when we switch from running the game to a web view we will eventually return to the
             // game to a black screen
             // explicitly changing the sleepTimeout values seems to go around this issue (no way to tell why it works)
-            Screen.sleepTimeout = (int)UnityEngine.SleepTimeout.SystemSetting;
-            Screen.sleepTimeout = (int)UnityEngine.SleepTimeout.NeverSleep;
+            Screen.sleepTimeout = UnityEngine.SleepTimeout.SystemSetting;
+            Screen.sleepTimeout = UnityEngine.SleepTimeout.NeverSleep;
 
             KoEvents.RegisterEventListener("loader|LOADING_COMPLETE", this, LoadScene);
         }

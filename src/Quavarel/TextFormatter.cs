@@ -314,7 +314,7 @@ namespace Quavarel
 			symbols.TryGetValue(identifier, out output);
 			if (output != null)
 				output.Culture = Culture;
-			return (output != null ? (output as ITextSymbol).Clone() as ITextSymbol : (ITextSymbol)null);
+			return (output != null ? output.Clone() as ITextSymbol : null);
 		}
 
 		public string Format(string input)

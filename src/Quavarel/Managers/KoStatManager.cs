@@ -303,11 +303,9 @@ namespace Quavarel.Managers
 		{
 			double statValue = fallback;
 			Dictionary<string, double> statValueSessions = null;
-			bool flag = statValues.TryGetValue(statName, out statValueSessions);
-			if (flag == true)
+			if (statValues.TryGetValue(statName, out statValueSessions))
 			{
-				bool _get = statValueSessions.TryGetValue(sessionName, out statValue);
-				if (_get == false)
+				if (!statValueSessions.TryGetValue(sessionName, out statValue))
 				{
 					statValue = fallback;
 				}

@@ -27,11 +27,11 @@ namespace Quavarel.UI
 		{
 			get
 			{
-				return (bool)blockerButton && blockerButton.interactable;
+				return blockerButton && blockerButton.interactable;
 			}
 			set
 			{
-				if ((bool)blockerButton)
+				if (blockerButton)
 				{
 					blockerButton.interactable = value;
 				}
