@@ -28,11 +28,11 @@ namespace Catastrophe.Tests
 				Play(session);
 				session.Game.Click("QuestsTab");
 				Assert.True(session.WaitFor(() => GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_tab_quests"), 2));
-				Assert.Equal(2, NavigationMenuManager.Get.currentTab);
+				Assert.Equal((int)NavigationTabs.Quests, NavigationMenuManager.Get.currentTab);
 
 				session.Game.Click("BattleTab");
 				Assert.True(session.WaitFor(() => !GlobalUI.Get.FullscreenUI.IsIDSpawned("ui_tab_quests"), 2));
-				Assert.Equal(0, NavigationMenuManager.Get.currentTab);
+				Assert.Equal((int)NavigationTabs.Battle, NavigationMenuManager.Get.currentTab);
 			}
 		}
 

@@ -136,7 +136,7 @@ namespace UnityEngine
 				Type ft = f.FieldType;
 				if (typeof(Object).IsAssignableFrom(ft))
 				{
-					if ((object)v == null && level < MaxBlankLevel && (keptEmpty == null || !keptEmpty.Contains(f.Name)))
+					if (v == null && level < MaxBlankLevel && (keptEmpty == null || !keptEmpty.Contains(f.Name)))
 					{
 						Object blank = MakeBlank(c, f.Name, ft, level);
 						if (blank != null) f.SetValue(c, blank);
@@ -152,7 +152,7 @@ namespace UnityEngine
 			Type element = ElementType(ft);
 			if (element != null)
 			{
-				if (v == null) return ft.IsArray ? (object)Array.CreateInstance(element, 0) : Activator.CreateInstance(ft);
+				if (v == null) return ft.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(ft);
 				if (IsPlainSerializable(element) && depth < MaxDepth)
 				{
 					IList list = (IList)v;

@@ -27,7 +27,7 @@ namespace UnityEngine
 			throw new UnityException("Index out of bounds.");
 		}
 
-		internal static KeyCode MouseKey(int button) { return (KeyCode)((int)KeyCode.Mouse0 + button); }
+		internal static KeyCode MouseKey(int button) { return KeyCode.Mouse0 + button; }
 
 		/// <summary>Queues a press (down) or release (up) that the next frame sees.</summary>
 		internal static void Queue(KeyCode key, bool down) { s_Pending.Add(new KeyValuePair<KeyCode, bool>(key, down)); }

@@ -22,11 +22,10 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (string.IsNullOrEmpty(path) || systemTypeInstance == null) return null;
-			Type type = systemTypeInstance;
-			string key = type.FullName + "|" + path.ToLowerInvariant();
+			string key = systemTypeInstance.FullName + "|" + path.ToLowerInvariant();
 			Object cached;
 			if (s_Cache.TryGetValue(key, out cached) && cached != null) return cached;
-			Object result = LoadUncached(path, type);
+			Object result = LoadUncached(path, systemTypeInstance);
 			if (result != null) s_Cache[key] = result;
 			return result;
 		}
