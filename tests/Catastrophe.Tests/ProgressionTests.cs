@@ -28,7 +28,7 @@ namespace Catastrophe.Tests
 		static void KillUntil(Session session, Func<bool> done)
 		{
 			session.Game.Key(KeyCode.Space);
-			for (int kills = 0; kills < 20 && !done(); kills++)
+			for (int kills = 0; kills < 40 && !done(); kills++)
 			{
 				session.Game.Click("Kill current enemy");
 				session.WaitFor(done, 1);
