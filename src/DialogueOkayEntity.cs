@@ -47,7 +47,7 @@ public class DialogueOkayEntity : KoDialoguePanelBase {
 			}
 
 			if( highlight != null ) {
-                throw new System.NotSupportedException("Deprecated due to inactivity");
+                highlight.SetActive( false );
 			}
 		}
 	}
