@@ -119,6 +119,8 @@ namespace Catastrophe
                 if (PlayerInfo.Get.HardCurrency < cost)
                     return;
 
+                PlayerInfo.Get.SubtractCurrency(CurrencyType.Hard, cost);
+
                 this.cats[0].IncreaseStars();
                 this.cats[1].IncreaseStars();
 
