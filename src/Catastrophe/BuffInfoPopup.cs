@@ -46,7 +46,13 @@ namespace Catastrophe
 					isOwned = true;
 				}
 
+				entry.gameObject.SetActive(true);
 				entry.SetData(cat.data.bonuses[i], isOwned, false);
+			}
+
+			for(int i = cat.data.bonuses.Count; i < buffs.Count; i++)
+			{
+				buffs[i].gameObject.SetActive(false);
 			}
 		}
 
