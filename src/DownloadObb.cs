@@ -30,8 +30,8 @@ public class DownloadObb : MonoBehaviour {
 
             if (mainPath == null || patchPath == null) { 
                 GooglePlayDownloader.FetchOBB();
-                StartCoroutine(loadLevel());
             }
+            StartCoroutine(loadLevel());
         }
     }
 
