@@ -71,7 +71,7 @@ public class ModifierChangedEvent
                 BuffData buffData = buff.Buff;
                 if( buffData != null )
                 {
-                    if( CatInventoryManager.Get.DoesItemExist(catInstance, null) )
+                    if( (buffData.flags & BuffFlags.ActiveInInventory) != 0 )
                     {
                         flags |= EventFlags.InventoryBuffChanged;
                     }
