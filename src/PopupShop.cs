@@ -117,10 +117,10 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
                 break;
             case ShopCategory.PrestigeBuffs:
             case ShopCategory.PrestigeCats:
-                if (category.HasEntries) shopCategoryPresent[2] = true;
+                if (category.HasEntries) shopCategoryPresent[TAB_PRESTIGE] = true;
                 break;
             case ShopCategory.MediaCats:
-                if (category.HasEntries) shopCategoryPresent[3] = true;
+                if (category.HasEntries) shopCategoryPresent[TAB_MEDIA] = true;
                 break;
             case ShopCategory.EventGeneral:
                 if (category.HasEntries) shopCategoryPresent[TAB_EVENT] = true;
@@ -187,11 +187,11 @@ public class PopupShop : UIPopupBase, ITabController, IEventListener, IShopManag
 							else if (itemData.category == ShopCategory.PrestigeCats ||
 									 itemData.category == ShopCategory.PrestigeBuffs)
 							{
-								if (2 < tabEntries.Count) tabEntries[2].Notify();
+								if (TAB_PRESTIGE < tabEntries.Count) tabEntries[TAB_PRESTIGE].Notify();
 							}
 							else if (itemData.category == ShopCategory.MediaCats)
 							{
-								if (3 < tabEntries.Count) tabEntries[3].Notify();
+								if (TAB_MEDIA < tabEntries.Count) tabEntries[TAB_MEDIA].Notify();
 							}
 							else if (itemData.category == ShopCategory.EventGeneral)
 							{
