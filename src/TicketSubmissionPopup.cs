@@ -15,8 +15,8 @@ public class TicketSubmissionPopup : UIPopupBase
 
     public void SubmitTicket()
     {
-        if(!string.IsNullOrEmpty(ticketField.textComponent.text) && !string.IsNullOrEmpty(emailField.textComponent.text)
-        && !string.IsNullOrEmpty(subjectField.textComponent.text) && !string.IsNullOrEmpty(nameField.textComponent.text))
+        if(!string.IsNullOrEmpty(ticketField.text) && !string.IsNullOrEmpty(emailField.text)
+        && !string.IsNullOrEmpty(subjectField.text) && !string.IsNullOrEmpty(nameField.text))
         {
             StartCoroutine(SendTicket());
         }
@@ -28,10 +28,10 @@ public class TicketSubmissionPopup : UIPopupBase
         headers["Authorization"] = "Basic " + KoSingletonManager<CatCryptography>.Get.Decryptor.Decrypt("aHVkaUBjb2ludjBlLmNvbTpPbmVQdW5jaDEwOSEhQCMhQCVrZW1vam8=");
         headers["Content-Type"] = "application/json";
 
-        string name = EscapeJson(this.nameField.textComponent.text);
-        string subject = EscapeJson(this.subjectField.textComponent.text);
-        string email = EscapeJson(this.emailField.textComponent.text);
-        string ticket = EscapeJson(this.ticketField.textComponent.text);
+        string name = EscapeJson(this.nameField.text);
+        string subject = EscapeJson(this.subjectField.text);
+        string email = EscapeJson(this.emailField.text);
+        string ticket = EscapeJson(this.ticketField.text);
 
         string postData = "{\"ticket\": {\"requester\": {\"name\": \"" + name + "\", \"email\": \"" + email + "\"}, \"submitter_id\": 5519623608, \"subject\": \"" + subject + "\", \"comment\": { \"body\": \"" + ticket + "\" }}}";
 

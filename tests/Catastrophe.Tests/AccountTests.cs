@@ -39,7 +39,7 @@ namespace Catastrophe.Tests
 		{
 			UnityEngine.UI.InputField field = new GameObject("Field").AddComponent<UnityEngine.UI.InputField>();
 			field.textComponent = new GameObject("Text").AddComponent<UnityEngine.UI.Text>();
-			field.textComponent.text = text;
+			field.text = text;
 			return field;
 		}
 
