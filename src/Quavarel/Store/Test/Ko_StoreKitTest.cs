@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Quavarel.Store.Test
 {
-    public class Ko_StorekitTest : MonoBehaviour
+    public class Ko_StoreKitTest : MonoBehaviour
     {
         #region variables
 
